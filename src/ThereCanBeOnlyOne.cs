@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class ThereCanBeOnlyOne : MonoBehaviour
+{
+	public GameObject Prefab;
+	
+    void Awake()
+    {
+		if ( Prefab )
+		{
+			// Lookup is by name, hence the rename below dropping Unity's "(Clone)" suffix.
+			if(!GameObject.Find(Prefab.name))
+			{
+				GameObject _go = (GameObject)Instantiate(Prefab);
+				_go.name = Prefab.name;
+			}
+		}
+		else
+		{
+			Debug.LogError("Error prefab not set so There Can't Be Only One", this);
+		}
+    }
+    
+	void Start () 
+	{
+	
+	}
+}
