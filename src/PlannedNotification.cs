@@ -1,5 +1,4 @@
 using UnityEngine;
-using CIG;
 
 /// <summary>
 /// Notification metadata

@@ -1,6 +1,5 @@
 #pragma warning disable 612
 using System.Collections.Generic;
-using IXBERO.Coroutines;
 
 
 namespace IXBERO.Scheduling

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace IXBERO.Storage.Web {
     public class WWWCache {
