@@ -388,6 +388,8 @@ namespace LanvoRix
                 else
                 {
                     timer.Cancel();
+                    // Cancel takes the timer out of this list, so the next one is now at i.
+                    i--;
                 }
             }
         }
@@ -420,6 +422,8 @@ namespace LanvoRix
                 else
                 {
                     timer.Cancel();
+                    // Cancel takes the timer out of this list, so the next one is now at i.
+                    i--;
                 }
             }
         }
