@@ -511,8 +511,8 @@ public class Builder : MonoBehaviour
                 // The crossed road is taken out of the grid and deactivated rather than destroyed,
                 // and remembered with its index so CancelRoad can restore it.
                 grid.RemoveAtIndex(index, element.Tile.currentSize, false);
-                element.Tile.gameObject.SetActive(false);
-                _removedRoadTiles.Add(new KeyValuePair<GridTile, GridIndex>(element.Tile, index));
+                oldTile.gameObject.SetActive(false);
+                _removedRoadTiles.Add(new KeyValuePair<GridTile, GridIndex>(oldTile, index));
                 GridTile bridgeTile = bridgeObject.GetComponent<GridTile>();
                 // Forced, since the cell was just cleared.
                 BuildAt(bridgeTile, index, false, true);

@@ -1,0 +1,8 @@
+using LanvoRix;
+
+/// <summary>
+/// The game's audio manager: music on its AudioSource, sound effects at the place they happen.
+/// </summary>
+public class CIGAudioManager : AudioManager<CIGAudioManager>
+{
+}

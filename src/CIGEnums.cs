@@ -1,0 +1,10 @@
+/// <summary>
+/// The game's enumerations.
+/// </summary>
+public class CIGEnums
+{
+    public enum CurrenciesSpentReason
+    {
+        Speedup
+    }
+}
