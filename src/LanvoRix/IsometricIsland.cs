@@ -37,11 +37,14 @@ namespace LanvoRix
         {
             get
             {
-                Bounds bounds = new Bounds(grid.transform.position, Vector3.zero);
+                // Corners: (0,0) at the top, (u,0) right, (u,v) bottom, (0,v) left.
                 GridSize size = grid.Size;
-                bounds.Encapsulate(grid.transform.position + grid.GetPositionForGridPoint(new GridPoint(size.u, 0)));
-                bounds.Encapsulate(grid.transform.position + grid.GetPositionForGridPoint(new GridPoint(0, size.v)));
-                bounds.Encapsulate(grid.transform.position + grid.GetPositionForGridPoint(new GridPoint(size.u, size.v)));
+                Vector3 top = grid.GetPositionForGridPoint(new GridPoint(0, 0));
+                Vector3 right = grid.GetPositionForGridPoint(new GridPoint(size.u, 0));
+                Vector3 bottom = grid.GetPositionForGridPoint(new GridPoint(size.u, size.v));
+                Vector3 left = grid.GetPositionForGridPoint(new GridPoint(0, size.v));
+                Vector3 center = grid.transform.position + new Vector3((left.x + right.x) * 0.5f, (top.y + bottom.y) * 0.5f, 0f);
+                Bounds bounds = new Bounds(center, new Vector3(right.x - left.x, top.y - bottom.y, 0f));
                 return bounds;
             }
         }

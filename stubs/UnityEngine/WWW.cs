@@ -87,6 +87,9 @@ namespace UnityEngine {
         internal Texture2D(byte[] data) {
             _data = data;
         }
+
+        public Texture2D(int width, int height) : this(new byte[0]) {
+        }
     }
 
     /// <summary>Holds the sound file's bytes.</summary>
@@ -95,6 +98,13 @@ namespace UnityEngine {
 
         internal AudioClip(byte[] data) {
             _data = data;
+        }
+
+        /// <summary>Seconds; 0 for downloaded clips, whose format is not read.</summary>
+        public float length { get; private set; }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
+            return new AudioClip(new byte[0]) { name = name, length = (float)lengthSamples / frequency };
         }
     }
 }
