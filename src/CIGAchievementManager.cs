@@ -1,0 +1,18 @@
+using LanvoRix;
+using UnityEngine;
+
+public class CIGAchievementManager : MonoBehaviour
+{
+	/// <summary>A level of an achievement that the player has reached.</summary>
+	public class UnlockedAchievement
+	{
+		public AchievementDefinition Definition;
+		public int Level;
+
+		public UnlockedAchievement(AchievementDefinition definition, int level)
+		{
+			Definition = definition;
+			Level = level;
+		}
+	}
+}

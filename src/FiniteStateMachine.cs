@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Holds the screen states under it. Start initializes each of them and enters the first (the HUD);
+/// from then on exactly one state is current.
+/// </summary>
+public class FiniteStateMachine : MonoBehaviour
+{
+	public delegate void InitializedHandler();
+
+	/// <summary>
+	/// Raised once the states are initialized. Handlers added later are kept and run the next time
+	/// it is raised, so the event is cleared after raising.
+	/// </summary>
+	public event InitializedHandler InitializedEvent;
+
+	private readonly List<State> _states = new List<State>();
+
+	public State CurrentState { get; private set; }
+
+	public bool IsInitialized { get; private set; }
+
+	private void Start()
+	{
+		_states.AddRange(GetComponentsInChildren<State>(true));
+		foreach (State state in _states)
+		{
+			state.fsm = this;
+			state.Init();
+		}
+		IsInitialized = true;
+		if (_states.Count > 0)
+		{
+			SwitchState(_states[0]);
+		}
+
+		InitializedHandler handler = InitializedEvent;
+		InitializedEvent = null;
+		if (handler != null)
+		{
+			handler();
+		}
+	}
+
+	public T GetState<T>() where T : State
+	{
+		return GetComponentInChildren<T>(true);
+	}
+
+	public T SwitchState<T>() where T : State
+	{
+		T state = GetState<T>();
+		SwitchState(state);
+		return state;
+	}
+
+	/// <summary>
+	/// Leaves the current state and enters the given one; switching to the current state does nothing.
+	/// </summary>
+	public void SwitchState(State state)
+	{
+		if (state == null || state == CurrentState)
+		{
+			return;
+		}
+		State oldState = CurrentState;
+		CurrentState = state;
+		if (oldState != null)
+		{
+			oldState.Leave(state);
+		}
+		state.Enter(oldState);
+	}
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A titled list of ShopItem cells; cells are added as copies of the first when the list is longer.
+/// </summary>
+[RequireComponent(typeof(ShopItems))]
+public class ShopItemsPopupView : PopupBaseView
+{
+	public UILabel TitleLabel;
+
+	public void Fill(string title, List<object> items, Action<ShopItem> clickCallback)
+	{
+		SetTitle(title);
+		ShopItems cells = GetComponent<ShopItems>();
+		var all = new List<ShopItem>(cells.items);
+		while (all.Count < items.Count)
+		{
+			GameObject copy = Instantiate(all[0].gameObject, all[0].transform.parent);
+			copy.name = "Item" + all.Count;
+			all.Add(copy.GetComponent<ShopItem>());
+		}
+		cells.items = all.ToArray();
+		for (int i = 0; i < all.Count; i++)
+		{
+			all[i].Init(i < items.Count ? items[i] : null, clickCallback);
+		}
+	}
+
+	public void SetTitle(string title)
+	{
+		TitleLabel.text = title;
+	}
+}
