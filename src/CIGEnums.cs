@@ -5,6 +5,30 @@ public class CIGEnums
 {
     public enum CurrenciesSpentReason
     {
-        Speedup
+        Speedup,
+        Exchange
+    }
+
+    public enum ShopType
+    {
+        residential,
+        commercial,
+        decorations,
+        cash,
+        gold,
+        custom_list
+    }
+
+    public enum StoreProductCategory
+    {
+        Unknown,
+        Shop,
+        ShopSale,
+        Packs
+    }
+
+    public enum ELanguage
+    {
+        English
     }
 }

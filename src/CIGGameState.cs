@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using IXBERO.Storage;
 using LanvoRix;
+using IXBERO.Core;
 
 /// <summary>
 /// The island's persistent state: currency balance, level and minutes played, kept in Storage.
@@ -64,15 +65,27 @@ public class CIGGameState : AbstractState<CIGGameState>
 
     /// <summary>
     /// Pays cost from the balance when it covers it and tells callback (true, cost); otherwise
-    /// nothing is paid and callback gets (false, null).
+    /// nothing is paid now, the missing amount goes to the "you need more" popup (when there is one)
+    /// and callback gets the outcome: (true, what was paid) or (false, null).
     /// </summary>
     public bool SpendCurrencies(Currencies cost, bool enableGoldAsAlternativeForCash, CIGEnums.CurrenciesSpentReason reason, Action<bool, Currencies> callback)
     {
         Currencies missing = Balance.MissingCurrencies(cost);
         if (!missing.IsEmpty())
         {
-            // Hand-off: the popup issue offers the missing amount here through PopupManager.OpenYouNeedMore.
-            if (callback != null)
+            // The "you need more" popup offers the missing amount; gold paid there replaces the missing cash.
+            PopupManager popups = SingletonMonobehaviour<PopupManager>.InstanceIfAvailable;
+            if (popups != null)
+            {
+                popups.OpenYouNeedMore(missing, enableGoldAsAlternativeForCash, reason, (paid, gold) =>
+                {
+                    if (paid)
+                        SpendCurrencies(cost - missing + gold, false, reason, callback);
+                    else if (callback != null)
+                        callback(false, null);
+                });
+            }
+            else if (callback != null)
             {
                 callback(false, null);
             }

@@ -10,14 +10,14 @@ public static class CIGUtilities
 	public static Rect ScaleSprite(Rect area, Sprite sprite)
 	{
 		Rect size = sprite.rect;
-		float scale = Mathf.Min(area.width / size.width, area.height / size.height);
+		float scale = System.Math.Min(area.width / size.width, area.height / size.height);
 		return new Rect(area.x, area.y, size.width * scale, size.height * scale);
 	}
 
 	/// <summary>rect shrunk, aspect ratio kept, until it fits bounds; a rect that fits is kept as it is.</summary>
 	public static Rect KeepRectInsideBoundsWhileKeepingAspectRatio(Rect bounds, Rect rect)
 	{
-		float scale = Mathf.Min(1f, Mathf.Min(bounds.width / rect.width, bounds.height / rect.height));
+		float scale = System.Math.Min(1f, System.Math.Min(bounds.width / rect.width, bounds.height / rect.height));
 		return new Rect(rect.x, rect.y, rect.width * scale, rect.height * scale);
 	}
 

@@ -45,7 +45,8 @@ public class FiniteStateMachine : MonoBehaviour
 
 	public T GetState<T>() where T : State
 	{
-		return GetComponentInChildren<T>(true);
+		T[] states = GetComponentsInChildren<T>(true);
+		return states.Length > 0 ? states[0] : null;
 	}
 
 	public T SwitchState<T>() where T : State

@@ -2,7 +2,6 @@ using IXBERO.Core;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using IXBERO.Localization;
 using LanvoRix.Tracking;
 using LanvoRix;
 

@@ -1,3 +1,4 @@
+using LanvoRix;
 using UnityEngine;
 
 /// <summary>
@@ -35,7 +36,7 @@ public class RoadSelectionPopupState : PopupBaseState
 	{
 		ClosePopup(() =>
 		{
-			Builder builder = IsometricIsland.Current(this).builder;
+			Builder builder = IsometricIsland.Current(this).GetComponent<Builder>();
 			builder.BeginRoad(prefab);
 			HUDConfirmState confirm = _fsm.SwitchState<HUDConfirmState>();
 			confirm.OKEvent += () =>

@@ -15,7 +15,8 @@ namespace LanvoRix
         public float pixelsPerUnit = 1f;
 
         /// <summary>
-        /// The island on the component's object or above it; null when there is none.
+        /// The island on the component's object or above it, else the scene's island (the UI is beside
+        /// it); null when there is none.
         /// </summary>
         public static IsometricIsland Current(Component component)
         {
@@ -27,7 +28,7 @@ namespace LanvoRix
                     return island;
                 }
             }
-            return null;
+            return FindObjectOfType<IsometricIsland>();
         }
 
         /// <summary>

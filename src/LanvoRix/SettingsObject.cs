@@ -15,7 +15,7 @@ namespace LanvoRix
 			{
 				if (_instance == null)
 				{
-					TextAsset asset = Resources.Load<TextAsset>(typeof(T).Name);
+					TextAsset asset = (TextAsset)Resources.Load(typeof(T).Name);
 					_instance = JsonUtility.FromJson<T>(asset.text);
 				}
 				return _instance;

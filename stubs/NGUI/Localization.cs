@@ -27,7 +27,7 @@ public static class Localization
 	private static void Load()
 	{
 		_strings = new Dictionary<string, string>();
-		TextAsset asset = Resources.Load<TextAsset>("Localization");
+		TextAsset asset = Resources.Load("Localization") as TextAsset;
 		if (asset == null)
 			return;
 		foreach (string line in asset.text.Split('\n'))

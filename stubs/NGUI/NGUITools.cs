@@ -21,27 +21,20 @@ public static class NGUIMath
 	/// <summary>Bounds, in root's space, of the enabled widgets on active objects at and under root; zero when there are none.</summary>
 	public static Bounds CalculateRelativeWidgetBounds(Transform root)
 	{
-		bool any = false;
-		Bounds bounds = new Bounds(Vector3.zero, Vector3.zero);
+		float xMin = float.MaxValue, yMin = float.MaxValue, xMax = float.MinValue, yMax = float.MinValue;
 		foreach (UIWidget w in root.GetComponentsInChildren<UIWidget>())
 		{
 			if (!w.enabled)
 				continue;
 			Rect r = w.WorldRect;
-			Vector3 origin = root.position;
-			Vector3 min = new Vector3(r.xMin - origin.x, r.yMin - origin.y, 0f);
-			Vector3 max = new Vector3(r.xMax - origin.x, r.yMax - origin.y, 0f);
-			if (!any)
-			{
-				bounds = new Bounds((min + max) * 0.5f, max - min);
-				any = true;
-			}
-			else
-			{
-				bounds.Encapsulate(min);
-				bounds.Encapsulate(max);
-			}
+			xMin = System.Math.Min(xMin, r.xMin);
+			yMin = System.Math.Min(yMin, r.yMin);
+			xMax = Mathf.Max(xMax, r.xMax);
+			yMax = Mathf.Max(yMax, r.yMax);
 		}
-		return bounds;
+		if (xMin > xMax)
+			return new Bounds(Vector3.zero, Vector3.zero);
+		Vector3 origin = root.position;
+		return new Bounds(new Vector3((xMin + xMax) / 2f - origin.x, (yMin + yMax) / 2f - origin.y, 0f), new Vector3(xMax - xMin, yMax - yMin, 0f));
 	}
 }

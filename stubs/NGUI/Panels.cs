@@ -34,7 +34,7 @@ public class UIAnchor : MonoBehaviour
 	{
 		UIWidget w = container != null ? container.GetComponent<UIWidget>() : null;
 		Rect frame = w != null ? w.WorldRect : new Rect(-Screen.width / 2f, -Screen.height / 2f, Screen.width, Screen.height);
-		Vector2 point = side == Side.TopRight ? new Vector2(frame.xMax, frame.yMax) : frame.center;
+		Vector2 point = side == Side.TopRight ? new Vector2(frame.xMax, frame.yMax) : new Vector2(frame.x + frame.width / 2f, frame.y + frame.height / 2f);
 		transform.position = new Vector3(point.x + pixelOffset.x, point.y + pixelOffset.y, transform.position.z);
 	}
 }

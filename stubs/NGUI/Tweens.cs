@@ -49,7 +49,7 @@ public abstract class UITweener : MonoBehaviour
 			delta = -_delayLeft;
 			_delayLeft = 0f;
 		}
-		_factor = duration > 0f ? Mathf.Clamp01(_factor + _direction * delta / duration) : (_direction > 0f ? 1f : 0f);
+		_factor = duration > 0f ? Mathf.Clamp(_factor + _direction * delta / duration, 0f, 1f) : (_direction > 0f ? 1f : 0f);
 		bool finished = _direction > 0f ? _factor >= 1f : _factor <= 0f;
 		OnUpdate(_factor, finished);
 		if (finished)

@@ -66,5 +66,5 @@ public class UI2DSprite : UIWidget
 
 public class UITexture : UIWidget
 {
-	public Texture mainTexture;
+	public Texture2D mainTexture;
 }

@@ -5,11 +5,13 @@ namespace UnityEngine {
     /// <summary>An image area; its bounds are in world units around the pivot.</summary>
     public class Sprite : Object {
         public Bounds bounds { get; private set; }
+        /// <summary>The image area in pixels.</summary>
+        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) {
             Vector3 size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f);
             Vector3 center = new Vector3((0.5f - pivot.x) * size.x, (0.5f - pivot.y) * size.y, 0f);
-            return new Sprite { bounds = new Bounds(center, size) };
+            return new Sprite { bounds = new Bounds(center, size), rect = rect };
         }
     }
 
