@@ -388,4 +388,48 @@ public class IslandTests {
         Assert.Equal(1f, music.volume);
         Assert.True(music.isPlaying);
     }
+
+    [Fact]
+    public void FootprintsPastTheLowEdgeAreRefusedAndThePreviewIsClamped() {
+        Island();
+        Assert.False(_builder.BuildAt(Prefab("House"), new GridIndex(0, 3), false, true));
+        Assert.Null(At(0, 3));
+        _builder.BeginBuild(Prefab("House"), new GridIndex(8, 1));
+        _builder.UpdateBuild(new GridIndex(0, 0));
+        Assert.Equal(new GridIndex(1, 1), _builder.currentTile.index);
+        Assert.Equal(0f, _builder.currentTile.GetComponent<SpriteRenderer>().color.g);
+        Assert.Null(_builder.FinishBuild());
+        Assert.Null(At(1, 1));
+    }
+
+    [Fact]
+    public void RoadsLeaveBuildingsTheSameRoadTypeAndTheWrongGroundAlone() {
+        Island();
+        GridTile house = At(4, 4), road = At(2, 2);
+        _builder.BeginRoad(Prefab("Road"));
+        _builder.UpdateRoad(new GridIndex(4, 4));
+        _builder.UpdateRoad(new GridIndex(2, 2));
+        _builder.UpdateRoad(new GridIndex(0, 3));
+        _builder.UpdateRoad(new GridIndex(12, 3));
+        _builder.FinishRoad();
+        EngineLoop.Frame(0.01f);
+        Assert.Same(house, At(4, 4));
+        Assert.Same(road, At(2, 2));
+        Assert.Null(At(0, 3));
+    }
+
+    [Fact]
+    public void VehiclesTurnBackAtDeadEndsAndAreStuckWithoutAWay() {
+        Island();
+        IslandScene.Road(_builder, "Road", 10, 1, 10, 2);
+        IslandScene.Road(_builder, "Road", 10, 5, 10, 5);
+        Vehicle car = UnityEngine.Object.Instantiate(IslandVehicle("Car"), _grid.transform).GetComponent<Vehicle>();
+        car.SpawnAt(new GridIndex(10, 1), IslandScene.RoadType);
+        Assert.Equal(Direction.South, car.CurrentDirection);
+        Seconds(1.5f);
+        Assert.Equal(Direction.North, car.CurrentDirection);
+        Assert.False(car.IsStuck);
+        car.SpawnAt(new GridIndex(10, 5), IslandScene.RoadType);
+        Assert.True(car.IsStuck);
+    }
 }
