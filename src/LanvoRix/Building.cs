@@ -49,11 +49,11 @@ namespace LanvoRix
         }
 
         /// <summary>
-        /// Before it is built, the time left is the whole duration.
+        /// A preview holds the whole duration in end; afterwards end is a time on the game clock.
         /// </summary>
         protected double TimeLeft(double end)
         {
-            return (status == Status.Created) ? System.Math.Max(0.0, end - Timing.time) : end;
+            return (status == Status.Preview) ? end : System.Math.Max(0.0, end - Timing.time);
         }
 
         protected virtual void Awake()
