@@ -7,8 +7,8 @@ using LanvoRix;
 using UnityEngine;
 
 public static class IslandScene {
-    public const int Water = 0;
-    public const int Land = 1;
+    public const int Water = 1;
+    public const int Land = 0;
     public const int RoadType = 1, WalkwayType = 2, RiverType = 4, RailType = 8;
 
     /// <summary>A blank placeholder sprite of the given pixel size, pivot at the bottom centre.</summary>

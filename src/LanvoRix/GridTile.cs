@@ -18,7 +18,7 @@ namespace LanvoRix
 
         public GridSize size = new GridSize(1, 1);
         public bool canMirror = true;
-        public int requiredGridType = 1;
+        public int requiredGridType;
 
         private GridIndex _index = GridIndex.invalid;
         private bool _mirrored;
