@@ -54,6 +54,8 @@ public class IslandTests {
         Assert.Equal(GridTile.Status.Preview, preview.status);
         Assert.Equal((1f, 0.5f), (look.color.g, look.color.a));
         Assert.Null(At(6, 3));
+        Seconds(0.3f);
+        Assert.Equal(preview.transform.position.x, IsometricIsland.Current(_builder).islandCamera.transform.position.x, 3);
 
         _builder.UpdateBuild(new GridIndex(7, 3));
         Assert.Equal((0f, 0.5f), (look.color.g, look.color.a));
