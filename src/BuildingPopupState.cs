@@ -125,7 +125,7 @@ public class BuildingPopupState : PopupBaseState
 						{
 							building.StartDemolishing();
 						}
-					});
+					}, null, null);
 				}
 			});
 		}

@@ -15,4 +15,17 @@ public class CIGAchievementManager : MonoBehaviour
 			Level = level;
 		}
 	}
+
+	/// <summary>A count the game feeds, such as the expansions bought.</summary>
+	public class Counter
+	{
+		public int Value { get; private set; }
+
+		public void Add(int amount)
+		{
+			Value += amount;
+		}
+	}
+
+	public readonly Counter Expansions = new Counter();
 }

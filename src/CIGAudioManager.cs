@@ -12,4 +12,9 @@ public class CIGAudioManager : AudioManager<CIGAudioManager>
     {
         PlayClipAtPoint(applause, this);
     }
+
+    public void PlayPling(Pling pling)
+    {
+        PlayClip(pling.PlingSound);
+    }
 }

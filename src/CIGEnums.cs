@@ -6,7 +6,20 @@ public class CIGEnums
     public enum CurrenciesSpentReason
     {
         Speedup,
-        Exchange
+        Exchange,
+        Expansion,
+        Building
+    }
+
+    public enum PlingType
+    {
+        XP,
+        Cash
+    }
+
+    public enum SpeechBaloonType
+    {
+        Cash
     }
 
     public enum ShopType

@@ -68,6 +68,12 @@ public class ShopItemsPopupState : PopupBaseState
 		{
 			info.Action();
 		}
+		var building = cell.Item as CIGBuilding;
+		if (building != null && building.IsUnlocked)
+		{
+			BuyBuildingPopupState.BuildingToBuy = building;
+			_fsm.SwitchState<BuyBuildingPopupState>();
+		}
 	}
 
 	private void Exchange(CIGCurrencyExchangeOffice.ExchangeDeal deal)

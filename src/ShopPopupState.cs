@@ -39,8 +39,7 @@ public class ShopPopupState : PopupBaseState
 	public void AskToWatchVideo()
 	{
 		// The popup closes before the boost manager shows its video prompt.
-		ClosePopup();
-		IXBERO.Core.SingletonMonobehaviour<CIGTimeBoostManager>.Instance.AskPlayerToWatchVideo();
+		ClosePopup(() => IXBERO.Core.SingletonMonobehaviour<CIGTimeBoostManager>.Instance.AskPlayerToWatchVideo());
 	}
 
 	private void OnTimewarpStart()
