@@ -117,7 +117,7 @@ public class BuildingScreensTests {
     }
 
     [Fact]
-    public void DemolishAsksFirstThenDemolishes() {
+    public void DemolishAsksFirstThenDemolishesAndSpeedsUpTheDemolition() {
         Scene();
         OpenShopPopup();
         Click(Popups + "BuildingPopup/DestroyBuildingButton");
@@ -125,7 +125,14 @@ public class BuildingScreensTests {
         Assert.Equal(Localization.Get("destroy_building_confirm"), Text(Popups + "GenericPopup/Body"));
         Assert.Equal(BuildingState.Constructing, Shop.state);
         Click(Popups + "GenericPopup/GreenButton");
-        Assert.Equal(BuildingState.Demolishing, Shop.state);
+        CIGBuilding shop = Shop;
+        Assert.Equal(BuildingState.Demolishing, shop.state);
+        int tracked = Tracked("Speedup destroy");
+        OpenShopPopup();
+        Click(Popups + "BuildingPopup/SpeedupGoldButton");
+        Assert.False(shop);
+        Assert.Null(_grid[6, 4].Tile);
+        Assert.Equal(tracked + 1, Tracked("Speedup destroy"));
     }
 
     [Fact]
