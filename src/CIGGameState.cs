@@ -73,9 +73,10 @@ public class CIGGameState : AbstractState<CIGGameState>
         Currencies missing = Balance.MissingCurrencies(cost);
         if (!missing.IsEmpty())
         {
-            // The "you need more" popup offers the missing amount; gold paid there replaces the missing cash.
+            // Once the screens are up, the "you need more" popup offers the missing amount; gold paid
+            // there replaces the missing cash.
             PopupManager popups = SingletonMonobehaviour<PopupManager>.InstanceIfAvailable;
-            if (popups != null)
+            if (popups != null && popups.Fsm.IsInitialized)
             {
                 popups.OpenYouNeedMore(missing, enableGoldAsAlternativeForCash, reason, (paid, gold) =>
                 {

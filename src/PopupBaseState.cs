@@ -57,6 +57,15 @@ public class PopupBaseState : State
 		}
 	}
 
+	/// <summary>An open popup that goes with its scene no longer counts.</summary>
+	private void OnDestroy()
+	{
+		if (_viewOpen)
+		{
+			PopupBaseView.PopupCount--;
+		}
+	}
+
 	public void ClosePopup()
 	{
 		ClosePopup(null);
@@ -70,20 +79,21 @@ public class PopupBaseState : State
 	/// <summary>
 	/// Animates the view out over its longest tween (at once when synchronous or not animated), goes
 	/// back to the state this popup was opened from and then runs the callback. While an animated close
-	/// is under way, another close only joins its callback, or finishes it at once when synchronous.
+	/// is under way another close is ignored, or finishes the first at once when synchronous.
 	/// </summary>
 	public virtual void ClosePopup(Action callback, bool animate, bool synchronous)
 	{
-		_pendingCallback = (Action)Delegate.Combine(_pendingCallback, callback);
 		if (_closeRoutine != null)
 		{
-			if (!synchronous)
+			if (synchronous)
 			{
-				return;
+				StopCoroutine(_closeRoutine);
+				_closeRoutine = null;
+				FinishClose();
 			}
-			StopCoroutine(_closeRoutine);
-			_closeRoutine = null;
+			return;
 		}
+		_pendingCallback = callback;
 
 		PopupBaseView view = (PopupBaseView)View;
 		if (animate)

@@ -122,11 +122,13 @@ public static class IslandScene {
         Bridges(river, RoadType, roadBridge, WalkwayType, walkwayBridge, RailType, railBridge);
 
         GameObject house = Sprited("House", Placeholder("house", 400, 300));
-        Building houseBuilding = house.AddComponent<Building>();
+        CIGBuilding houseBuilding = house.AddComponent<CIGBuilding>();
+        houseBuilding.PurchasePrice = new Currencies("Cash", 1000m);
         houseBuilding.size = new GridSize(2, 2);
         Timings(houseBuilding);
         GameObject shop = Sprited("Shop", Placeholder("shop", 200, 200));
-        UpgradableBuilding shopBuilding = shop.AddComponent<UpgradableBuilding>();
+        CIGBuilding shopBuilding = shop.AddComponent<CIGBuilding>();
+        shopBuilding.PurchasePrice = new Currencies("Gold", 10m);
         Timings(shopBuilding);
         shopBuilding.maxLevel = 3;
         shopBuilding.upgradeTime = 5f;
@@ -143,7 +145,9 @@ public static class IslandScene {
         nudge.maxScale = new Vector3(1.2f, 1.2f, 1f);
         nudge.randomizeScaleZ = false;
         GameObject pier = Sprited("Pier", Placeholder("pier"));
-        Building pierBuilding = pier.AddComponent<Building>();
+        CIGBuilding pierBuilding = pier.AddComponent<CIGBuilding>();
+        pierBuilding.unlockLevel = 2;
+        pierBuilding.PurchasePrice = new Currencies("Cash", 500m);
         pierBuilding.requiredGridType = Water;
         return new[] { road, walkway, river, rail, roadBridge, walkwayBridge, railBridge, house, shop, tree, pier };
     }

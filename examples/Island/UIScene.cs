@@ -22,6 +22,7 @@ public static class UIScene {
             _atlas.spriteList.Add(new UISpriteData { name = s, width = s.StartsWith("icon") ? 80 : 120, height = s.StartsWith("cash") ? 90 : 80 });
         }
 
+        CIGAudioManager.Instance.applause = AudioClip.Create("applause", 88200, 1, 44100, false);
         GameObject popups = Scenes.Child(ui, "Popups");
         PopupManager manager = popups.AddComponent<PopupManager>();
         FiniteStateMachine fsm = popups.AddComponent<FiniteStateMachine>();
@@ -119,8 +120,8 @@ public static class UIScene {
         scroll.AddComponent<UIScrollView>();
         List<ShopItem> cells = new List<ShopItem>();
         for (int i = 0; i < 3; i++) cells.Add(Cell(scroll, "Item" + i));
-        shop.gameObject.AddComponent<ShopItems>().items = cells.ToArray();
-        Set(shop.State, "_lists", new[] { List(CIGEnums.ShopType.residential, "House"), List(CIGEnums.ShopType.commercial, "Shop"), List(CIGEnums.ShopType.decorations, "Tree", "Pier") });
+        shop.GetComponent<ShopItems>().items = cells.ToArray();
+        Set(shop.State, "_lists", new[] { List(CIGEnums.ShopType.residential, "House"), List(CIGEnums.ShopType.commercial, "Shop"), List(CIGEnums.ShopType.decorations, "Pier") });
         Set(shop.State, "_cashDeals", Deals);
         Button(shop.gameObject, "CloseButton", shop, "OnCloseClicked");
 
