@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -15,24 +14,22 @@ public class FiniteStateMachine : MonoBehaviour
 	/// </summary>
 	public event InitializedHandler InitializedEvent;
 
-	private readonly List<State> _states = new List<State>();
-
 	public State CurrentState { get; private set; }
 
 	public bool IsInitialized { get; private set; }
 
 	private void Start()
 	{
-		_states.AddRange(GetComponentsInChildren<State>(true));
-		foreach (State state in _states)
+		State[] states = GetComponentsInChildren<State>(true);
+		foreach (State state in states)
 		{
 			state.fsm = this;
 			state.Init();
 		}
 		IsInitialized = true;
-		if (_states.Count > 0)
+		if (states.Length > 0)
 		{
-			SwitchState(_states[0]);
+			SwitchState(states[0]);
 		}
 
 		InitializedHandler handler = InitializedEvent;

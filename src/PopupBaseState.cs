@@ -123,6 +123,7 @@ public class PopupBaseState : State
 		State back = _returnState != null ? _returnState : _fsm.GetState<HUDState>();
 		_returnState = null;
 		_fsm.SwitchState(back);
+		_closing = false;
 		if (callback != null)
 		{
 			callback();

@@ -133,12 +133,15 @@ public class PopupTests {
         Assert.Null(GameObject.Find("/UI/Popups/AdInfoPopup/CloseButton"));
         Seconds(3.05f);
         Assert.Equal("5", Text("/UI/Popups/AdInfoPopup/Seconds"));
-        Input.ReportKeyDown(KeyCode.Escape);
+        UICamera device = GameObject.Find("/UI/Camera").GetComponent<UICamera>();
+        device.Key("Escape");
         Seconds(0.5f);
         Assert.IsType<AdInfoPopupState>(Current);
         Seconds(5f);
         Assert.False(GameObject.Find("/UI/Popups/AdInfoPopup/Seconds").GetComponent<UILabel>().enabled);
-        Click("/UI/Popups/AdInfoPopup/CloseButton");
+        Assert.NotNull(GameObject.Find("/UI/Popups/AdInfoPopup/CloseButton"));
+        device.Key("Escape");
+        Seconds(0.5f);
         Assert.IsType<HUDState>(Current);
     }
 
@@ -326,7 +329,7 @@ public class PopupTests {
         Assert.True(InputManager.Instance.IsGameInput);
         Seconds(0.05f);
         Assert.False(InputManager.Instance.IsGameInput);
-        Input.ReportAxis("Mouse ScrollWheel", 0.5f);
+        camera.Scroll("0.5");
         EngineLoop.Frame(0.02f);
         Assert.True(InputManager.Instance.IsGameInput);
 

@@ -11,6 +11,7 @@ namespace LanvoRix
 	public class StoreProduct : IComparable<StoreProduct>
 	{
 		private Dictionary<string, object> _properties;
+		private decimal _price;
 
 		public StoreProduct(StoreProduct product)
 		{
@@ -24,7 +25,6 @@ namespace LanvoRix
 
 		public string Identifier { get; private set; }
 		public string FormattedPrice { get; private set; }
-		public decimal Price { get; private set; }
 		public Dictionary<string, string> CustomProperties { get; private set; }
 
 		public virtual void Update(Dictionary<string, object> props)
@@ -42,7 +42,7 @@ namespace LanvoRix
 		/// <summary>Cheapest first.</summary>
 		public int CompareTo(StoreProduct other)
 		{
-			return Price.CompareTo(other.Price);
+			return _price.CompareTo(other._price);
 		}
 
 		private void Apply(Dictionary<string, object> properties)
@@ -50,7 +50,7 @@ namespace LanvoRix
 			_properties = new Dictionary<string, object>(properties);
 			Identifier = GetValue("identifier") as string;
 			FormattedPrice = GetValue("formatted_price") as string;
-			Price = Convert.ToDecimal(GetValue("price") ?? 0m, CultureInfo.InvariantCulture);
+			_price = Convert.ToDecimal(GetValue("price") ?? 0m, CultureInfo.InvariantCulture);
 			CustomProperties = new Dictionary<string, string>();
 			var custom = GetValue("custom_properties") as IDictionary<string, object>;
 			if (custom != null)

@@ -1,5 +1,5 @@
-// Stands in for the device's native bindings (analytics, rating, spinner): keeps each call it is given, logs
-// it in Calls (oldest first).
+// Stands in for the device's native bindings (analytics, rating, spinner): keeps each call it is given in
+// Calls (oldest first) and logs it.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 // Stands in for NGUI's input side: UIButton (runs its On Click list when enabled), EventDelegate (a method
 // picked on a component, as the inspector wires it), UIInput (a text field's value) and UICamera, which hands
-// a press that hits no widget to UICamera.fallThrough.
+// a press that hits no widget to UICamera.fallThrough; the host hands it the device's presses, keys and wheel.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -63,6 +63,18 @@ public class UICamera : MonoBehaviour
 	public void Release(string path)
 	{
 		Notify(path, false);
+	}
+
+	/// <summary>A key of the device going down, e.g. Escape (Android's back key).</summary>
+	public void Key(string keyName)
+	{
+		Input.ReportKeyDown((KeyCode)System.Enum.Parse(typeof(KeyCode), keyName));
+	}
+
+	/// <summary>The mouse wheel or a pinch, as the "Mouse ScrollWheel" axis.</summary>
+	public void Scroll(string amount)
+	{
+		Input.ReportAxis("Mouse ScrollWheel", float.Parse(amount, System.Globalization.CultureInfo.InvariantCulture));
 	}
 
 	private static void Notify(string path, bool isDown)

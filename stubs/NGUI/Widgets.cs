@@ -6,8 +6,8 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
-	/// <summary>Pixels per character and per line of the stand-in's fixed-width font.</summary>
-	public int fontSize = 20;
+	/// <summary>Pixels per line of the stand-in's fixed-width font; a character is half as wide.</summary>
+	private const int fontSize = 20;
 	private string _text = string.Empty;
 
 	public string text
