@@ -122,7 +122,22 @@ public class PopupBaseState : State
 		_closing = true;
 		State back = _returnState != null ? _returnState : _fsm.GetState<HUDState>();
 		_returnState = null;
-		_fsm.SwitchState(back);
+		if (_fsm.CurrentState == this)
+		{
+			_fsm.SwitchState(back);
+		}
+		else
+		{
+			// Another popup opened over this one while it was closing: that one goes back in its place.
+			foreach (PopupBaseState above in _fsm.GetComponentsInChildren<PopupBaseState>(true))
+			{
+				if (above._returnState == this)
+				{
+					above._returnState = back;
+				}
+			}
+			Leave(null);
+		}
 		_closing = false;
 		if (callback != null)
 		{

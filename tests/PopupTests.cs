@@ -340,7 +340,7 @@ public class PopupTests {
     }
 
     [Fact]
-    public void ClosingTwiceDuringTheAnimationRunsTheCallbackOnceAndStackedPopupsReturnOpen() {
+    public void ClosingDuringTheAnimationRunsTheCallbackOnceAndStackedPopupsGoBackInOrder() {
         Scene();
         int closed = 0;
         _popups.ShowOkPopup("", "T", "B", () => closed++);
@@ -354,6 +354,16 @@ public class PopupTests {
         _popups.CloseRecursive(true);
         Seconds(0.5f);
         Assert.Equal(1, closed);
+        Assert.Equal(0, PopupBaseView.PopupCount);
+
+        _popups.ShowReceiveRewardPopup(new Currencies("Gold", 1m));
+        GameObject.Find("/UI/Popups/ReceiveRewardPopup/CollectButton").SendMessage("OnClick");
+        _popups.OpenExchangeOffice(UIScene.Deals);
+        Seconds(1f);
+        Assert.IsType<CurrencyExchangeOfficePopupState>(Current);
+        Assert.Null(GameObject.Find("/UI/Popups/ReceiveRewardPopup"));
+        Click("/UI/Popups/CurrencyExchangeOfficePopup/CloseButton");
+        Assert.IsType<HUDState>(Current);
         Assert.Equal(0, PopupBaseView.PopupCount);
     }
 

@@ -202,6 +202,7 @@ public static class UIScene {
         Show.Printers[typeof(UIPanel)] = c => "depth " + ((UIPanel)c).depth;
         Show.Printers[typeof(UIInput)] = c => "\"" + ((UIInput)c).value + "\"";
         Show.Printers[typeof(UITweener)] = c => ((UITweener)c).tweenFactor.ToString("0.00");
+        Show.Printers[typeof(InputManager)] = c => ((InputManager)c).IsGameInput ? "game input" : "no game input";
         Show.Printers[typeof(FiniteStateMachine)] = c => "current " + ((FiniteStateMachine)c).CurrentState.GetType().Name;
     }
 
