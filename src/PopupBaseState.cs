@@ -57,6 +57,15 @@ public class PopupBaseState : State
 		}
 	}
 
+	/// <summary>An open popup that goes with its scene no longer counts.</summary>
+	private void OnDestroy()
+	{
+		if (_viewOpen)
+		{
+			PopupBaseView.PopupCount--;
+		}
+	}
+
 	public void ClosePopup()
 	{
 		ClosePopup(null);
@@ -70,20 +79,21 @@ public class PopupBaseState : State
 	/// <summary>
 	/// Animates the view out over its longest tween (at once when synchronous or not animated), goes
 	/// back to the state this popup was opened from and then runs the callback. While an animated close
-	/// is under way, another close only joins its callback, or finishes it at once when synchronous.
+	/// is under way another close is ignored, or finishes the first at once when synchronous.
 	/// </summary>
 	public virtual void ClosePopup(Action callback, bool animate, bool synchronous)
 	{
-		_pendingCallback = (Action)Delegate.Combine(_pendingCallback, callback);
 		if (_closeRoutine != null)
 		{
-			if (!synchronous)
+			if (synchronous)
 			{
-				return;
+				StopCoroutine(_closeRoutine);
+				_closeRoutine = null;
+				FinishClose();
 			}
-			StopCoroutine(_closeRoutine);
-			_closeRoutine = null;
+			return;
 		}
+		_pendingCallback = callback;
 
 		PopupBaseView view = (PopupBaseView)View;
 		if (animate)
@@ -112,7 +122,23 @@ public class PopupBaseState : State
 		_closing = true;
 		State back = _returnState != null ? _returnState : _fsm.GetState<HUDState>();
 		_returnState = null;
-		_fsm.SwitchState(back);
+		if (_fsm.CurrentState == this)
+		{
+			_fsm.SwitchState(back);
+		}
+		else
+		{
+			// Another popup opened over this one while it was closing: that one goes back in its place.
+			foreach (PopupBaseState above in _fsm.GetComponentsInChildren<PopupBaseState>(true))
+			{
+				if (above._returnState == this)
+				{
+					above._returnState = back;
+				}
+			}
+			Leave(null);
+		}
+		_closing = false;
 		if (callback != null)
 		{
 			callback();

@@ -186,7 +186,8 @@ public class BuildingScreensTests {
         Click("/UI/HUDConfirm/OKButton");
         Assert.Same(preview, _grid[8, 4].Tile);
         Assert.Equal(BuildingState.Constructing, preview.GetComponent<Building>().state);
-        Assert.Equal(5000m - preview.GetComponent<CIGBuilding>().PurchasePrice.GetValue("Cash"), Cash);
+        Currencies price = preview.GetComponent<CIGBuilding>().PurchasePrice;
+        Assert.Equal((5000m - price.GetValue("Cash"), 20m - price.GetValue("Gold")), (Cash, Gold));
         Assert.IsType<HUDState>(Current);
     }
 

@@ -39,7 +39,7 @@ public static class BuildingScreensScene {
     }
 
     private static void Icons(GameObject island) {
-        UIAtlas atlas = UIScene.Atlas;
+        UIAtlas atlas = GameObject.Find("/UI/Atlas").GetComponent<UIAtlas>();
         atlas.spriteList.Add(new UISpriteData { name = "pling_cash", width = 60, height = 60 });
         atlas.spriteList.Add(new UISpriteData { name = "pling_xp", width = 50, height = 40 });
 
