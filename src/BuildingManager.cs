@@ -7,6 +7,10 @@ using IXBERO.Core;
 public class BuildingManager : SingletonMonobehaviour<BuildingManager>
 {
     public GameObject[] buildings = new GameObject[0];
+    /// <summary>
+    /// Played when the player takes a building from the shop.
+    /// </summary>
+    public AudioClip takeItemSound;
 
     /// <summary>
     /// The prefab with that name, or null.
@@ -22,5 +26,14 @@ public class BuildingManager : SingletonMonobehaviour<BuildingManager>
         }
         Debug.LogWarning("No building named " + name);
         return null;
+    }
+
+    public GameObject GetBuilding(string name, bool playFxTakeItem)
+    {
+        if (playFxTakeItem && CIGAudioManager.InstanceIfAvailable != null)
+        {
+            CIGAudioManager.Instance.PlayClip(takeItemSound);
+        }
+        return GetBuilding(name);
     }
 }

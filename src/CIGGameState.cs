@@ -101,6 +101,22 @@ public class CIGGameState : AbstractState<CIGGameState>
     }
 
     /// <summary>
+    /// What the island's finished buildings earn together in an hour.
+    /// </summary>
+    public Currencies CalculateProfitPerHour()
+    {
+        Currencies profit = new Currencies();
+        foreach (CIGBuilding building in IsometricIsland.Current(this).grid.GetComponentsInChildren<CIGBuilding>())
+        {
+            if ((building.status == GridTile.Status.Created) && (building.state == BuildingState.Normal))
+            {
+                profit += building.profitPerHour;
+            }
+        }
+        return profit;
+    }
+
+    /// <summary>
     /// Adds currencies the player is given (gifts, purchases).
     /// </summary>
     public void GiveCurrencies(Currencies currencies)

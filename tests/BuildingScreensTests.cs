@@ -89,15 +89,19 @@ public class BuildingScreensTests {
     }
 
     [Fact]
-    public void SpeedupWithCashCostsAtLeast750AndFinishesTheUpgrade() {
+    public void SpeedupWithCashCostsAtLeast750ElseATenthOfTheProfitOverTheTimeLeft() {
         Scene();
-        Shop.FinishConstruction();
+        OpenShopPopup();
+        Click(Popups + "BuildingPopup/SpeedupCashButton");
+        Assert.Equal(BuildingState.Normal, Shop.state);
+        Assert.Equal(4250m, Cash);
+        Shop.profitPerHour = new Currencies("Cash", 20000m);
+        Shop.upgradeTime = 3600f;
         Assert.True(Shop.StartUpgrade());
         OpenShopPopup();
         Click(Popups + "BuildingPopup/SpeedupCashButton");
-        Assert.False(Shop.IsUpgrading);
-        Assert.Equal(2, ((UpgradableBuilding)Shop).level);
-        Assert.Equal(4250m, Cash);
+        Assert.Equal(2, Shop.level);
+        Assert.InRange(Cash, 2250m, 2251m);
     }
 
     [Fact]
@@ -239,12 +243,18 @@ public class BuildingScreensTests {
         Click(Popups + "ShopPopup/AskToWatchVideoButton");
         Assert.IsType<GenericPopupState>(Current);
         Click(Popups + "GenericPopup/GreenButton");
+        CIGTimeBoostManager.Instance.boostSeconds = 0.2f;
         VideoAdNetwork.Finish(true, "speedup");
         CityIsland island = _game.GetComponent<CityIsland>();
         Assert.True(island.IsTimeSpeedupActive);
+        Assert.Equal(2.0, IXBERO.Scheduling.Timing.scale);
         PopupManager.Instance.RequestPopup<ShopPopupState>(null);
         Frames(10);
         Assert.Null(GameObject.Find(Popups + "ShopPopup/AskToWatchVideoButton"));
+        System.Threading.Thread.Sleep(250);
+        Frames(1);
+        Assert.Equal((false, 1.0), (island.IsTimeSpeedupActive, IXBERO.Scheduling.Timing.scale));
+        Assert.NotNull(GameObject.Find(Popups + "ShopPopup/AskToWatchVideoButton"));
     }
 
     /// <summary>Runs the island until the feedback manager gives a vehicle a mission (every 5 to 10 seconds).</summary>

@@ -10,8 +10,10 @@ public static class BuildingScreensScene {
     public static void Build() {
         AddPrinters();
         GameObject island = GameObject.Find("/Island");
-        if (island.GetComponent<CityIsland>() == null) island.AddComponent<CityIsland>(); // TMP
+        island.AddComponent<CityIsland>();
         island.AddComponent<CIGVariables>();
+        BuildingManager.Instance.takeItemSound = AudioClip.Create("take_item", 22050, 1, 44100, false);
+        GameObject.Find("/Island/Grid/Shop").GetComponent<CIGBuilding>().profitPerHour = new Currencies("Cash", 1200m);
         island.AddComponent<CIGTimeBoostManager>();
         if (island.GetComponent<CIGAchievementManager>() == null) island.AddComponent<CIGAchievementManager>();
         Expansions(island);
