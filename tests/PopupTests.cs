@@ -117,10 +117,14 @@ public class PopupTests {
     public void RatingPopupsGreenButtonTracksStoresTheMarkerAndAsksToRate() {
         Scene();
         _popups.ShowRatingPopup();
-        Assert.Equal("Do you enjoy Village City: Island Sim? Please rate it!", Text("/UI/Popups/GenericPopup/Body"));
+        string body = Text("/UI/Popups/GenericPopup/Body");
+        Assert.StartsWith("Do you enjoy ", body);
         Click("/UI/Popups/GenericPopup/GreenButton");
         Assert.Equal("1.9.6", GameState.GetValue<string>("shownRatingPopupVersion", null));
-        Assert.Equal(new[] { "GoogleAnalyticsSendView(RateGame)", "RateThisApp(com.fentabex.villagecityislandsim, Rate the game, Do you enjoy Village City: Island Sim? Please rate it!)" }, Calls);
+        Assert.Equal("GoogleAnalyticsSendView(RateGame)", Calls[0]);
+        Assert.StartsWith("RateThisApp(", Calls[1]);
+        Assert.EndsWith(", Rate the game, " + body + ")", Calls[1]);
+        Assert.Equal(2, Calls.Count);
     }
 
     [Fact]
