@@ -1,7 +1,6 @@
 using CIG;
 using System;
 using UnityEngine;
-using UnityEngine.iOS;
 
 namespace CIG
 {

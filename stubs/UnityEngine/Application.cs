@@ -24,6 +24,9 @@ namespace UnityEngine {
         public static bool isPlaying {
             get { return true; }
         }
+
+        /// <summary>Kept only: the host's loop paces the frames.</summary>
+        public static int targetFrameRate = -1;
     }
 
     /// <summary>Kept in memory, read from and written (Save) to PlayerPrefs.json in persistentDataPath.</summary>

@@ -1,0 +1,7 @@
+/// <summary>
+/// A platform's social plug-in calls (SocialAndroidBindings, SocialEditorBindings).
+/// </summary>
+public interface ISocialBindings
+{
+    void SomethingCompletelyDifferent(string code);
+}
