@@ -24,6 +24,11 @@ namespace UnityEngine {
         public static bool isPlaying {
             get { return true; }
         }
+
+        /// <summary>The device opens the address in its browser; here it is logged.</summary>
+        public static void OpenURL(string url) {
+            Debug.Log("OpenURL " + url);
+        }
     }
 
     /// <summary>Kept in memory, read from and written (Save) to PlayerPrefs.json in persistentDataPath.</summary>

@@ -3,6 +3,15 @@ using System;
 
 namespace UnityEngine {
     public static class Debug {
+        /// <summary>True in a development (here: Debug configuration) build.</summary>
+        public static bool isDebugBuild {
+#if DEBUG
+            get { return true; }
+#else
+            get { return false; }
+#endif
+        }
+
         public static void Log(object message) {
             Console.WriteLine(message);
         }

@@ -181,7 +181,7 @@ namespace UnityEngine {
             if (o != null && !_toDestroy.Contains(o)) _toDestroy.Add(o);
         }
 
-        private static void DestroyNow(Object o) {
+        internal static void DestroyNow(Object o) {
             if (ReferenceEquals(o, null) || o._destroyed) return;
             GameObject go = o as GameObject;
             Component component = o as Component;
