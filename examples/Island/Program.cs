@@ -27,7 +27,9 @@ public static class Program {
     };
 
     public static void Main() {
-        Scenes.BuildMain();
+        Scenes.Register();
+        StoreScene.StartHost();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScreen");
         string line;
         while ((line = Console.ReadLine()) != null) {
             line = line.Trim();

@@ -68,7 +68,7 @@ namespace UnityEngine {
         /// <summary>Sends OnApplicationPause(paused) to the scene, as the device does on leaving and coming back.</summary>
         public static void Pause(bool paused) {
             foreach (MonoBehaviour b in Behaviours()) {
-                Call(b, "OnApplicationPause", paused);
+                if (!b._destroyed) Call(b, "OnApplicationPause", paused);
             }
         }
 

@@ -1,0 +1,98 @@
+// The store area's part of the scenes: the game server stand-in and the store plug-in's catalogue, the web service,
+// store, purchase verification and session restart managers, the island's tutorial and sale manager, the loading screen.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+//using CIG;
+using LanvoRix;
+using UnityEngine;
+
+public static class StoreScene {
+    private static GameServer.Server _server;
+
+    /// <summary>The game server stand-in, started once per process with the example's catalogue.</summary>
+    public static GameServer.Server Server {
+        get {
+            if (_server == null) {
+                _server = new GameServer.Server();
+                Product("cash_pack_1", 1.99m, "€ 1,99", "shop", "cash_value", "1000000");
+                Product("cash_pack_2", 4.99m, "€ 4,99", "shop", "cash_value", "3000000");
+                Product("cash_pack_2_sale", 4.99m, "€ 4,99", "shopSale", "cash_value", "6000000");
+                Product("gold_pack_1", 1.99m, "€ 1,99", "shop", "diamonds_value", "40");
+                Product("gold_pack_2", 9.99m, "€ 9,99", "shop", "diamonds_value", "200");
+                Product("gold_pack_2_sale", 9.99m, "€ 9,99", "shopSale", "diamonds_value", "400");
+                Product("starter_pack", 2.99m, "€ 2,99", "pack", "cash_value", "2000000", "diamonds_value", "50", "experience_value", "100");
+            }
+            return _server;
+        }
+    }
+
+    // A product on the server's list and in the store plug-in's console.
+    private static void Product(string id, decimal price, string formattedPrice, string category, params string[] values) {
+        Dictionary<string, string> custom = new Dictionary<string, string> { { "category", category } };
+        for (int i = 0; i < values.Length; i += 2) custom[values[i]] = values[i + 1];
+        _server.AddProduct(id, price, custom);
+        IAP.AddProduct(id, formattedPrice);
+    }
+
+    /// <summary>
+    /// The host's own setup: the island is a save with the tutorial finished, the server runs a gift code and a
+    /// gold sale; `pause S` leaves the game for S seconds, as the player switching apps.
+    /// </summary>
+    public static void StartHost() {
+        CIGTutorialManager.State[CIGTutorialManager.FinishedKey] = true;
+        Server.AddGiftCode("WELCOME", "Gold:10,Cash:5000", DateTime.UtcNow.AddDays(30));
+        Server.SetSale("gold", DateTime.UtcNow.AddHours(2));
+        Program.Commands["pause"] = a => {
+            EngineLoop.Pause(true);
+            Thread.Sleep(TimeSpan.FromSeconds(double.Parse(a, System.Globalization.CultureInfo.InvariantCulture)));
+            EngineLoop.Pause(false);
+            Program.Frames(1);
+        };
+    }
+
+    public static void AddManagers(GameObject managers) {
+        AddPrinters();
+        Set(Scenes.Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
+/*POPUP
+        GameObject store = Scenes.Child(managers, "Store");
+        PurchaseHandler handler = store.AddComponent<PurchaseHandler>();
+        Set(handler, "_androidPublicKey", "example-public-key");
+        Set(store.AddComponent<CIGStoreManager>(), "_purchaseHandler", handler);
+        GameObject verification = Scenes.Child(managers, "PurchaseVerification");
+        Serializing serializing = verification.AddComponent<Serializing>();
+        serializing.StorageKey = "PurchaseVerification";
+        verification.AddComponent<CIGPurchaseVerificationManager>().serializing = serializing;
+POPUP*/
+        Scenes.Child(managers, "SessionRestarter").AddComponent<CIGSessionRestarter>();
+    }
+
+    public static void AddToIsland(GameObject island) {
+        island.AddComponent<CIGTutorialManager>();
+        Scenes.Child(island, "SaleManager").AddComponent<CIGSaleManager>();
+    }
+
+    /// <summary>The "LoadingScreen" scene: the Bootstrap and the loading screen, which then loads "Island".</summary>
+    public static void BuildLoadingScreen() {
+        Scenes.Bootstrap();
+        Scenes.Inactive("LoadingScreen").AddComponent<CIGLoadingScreen>().gameObject.SetActive(true);
+    }
+
+    /// <summary>Sets a serialized field, as the scene file holds it.</summary>
+    public static void Set(object target, string field, object value) {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+
+    private static void AddPrinters() {
+        Show.Printers[typeof(CIGWebService)] = c => string.Format("key {0}, sale '{1}'", ((CIGWebService)c).UserKey ?? "(none)", ((CIGWebService)c).Sale);
+        Show.Printers[typeof(CIGSaleManager)] = c => ((CIGSaleManager)c).CurrentSale.ToString();
+/*POPUP
+        Show.Printers[typeof(CIGStoreManager)] = c => {
+            IAPStore<VCISStoreProduct> s = ((CIGStoreManager)c).Store;
+            return s == null ? "no store" : string.Join(", ", s.Products.Select(p => p.Identifier + " " + (p.FormattedPrice ?? "(no price)")));
+        };
+POPUP*/
+    }
+}
