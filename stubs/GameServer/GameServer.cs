@@ -1,5 +1,6 @@
 // Stand-in for the game's server: an HttpListener on 127.0.0.1 (a free port) answering the requests of the game's
-// web-service client (pull, newsletter, redeem, verify, products). It holds what the host or a test puts in it.
+// web-service client (pull, newsletter, redeem, verify, products) and the cross-promotion list (games, icons).
+// It holds what the host or a test puts in it.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -29,6 +30,7 @@ namespace GameServer {
         private readonly HashSet<string> _usedFriendCode = new HashSet<string>();
         private readonly HashSet<string> _verifiedOrders = new HashSet<string>();
         private readonly List<Dictionary<string, object>> _products = new List<Dictionary<string, object>>();
+        private readonly List<Tuple<string, string, byte[]>> _games = new List<Tuple<string, string, byte[]>>();
         private string _sale = string.Empty;
         private DateTime _saleExpiry = DateTime.MinValue;
 
@@ -84,6 +86,13 @@ namespace GameServer {
             }
         }
 
+        /// <summary>A game of the cross-promotion list (store id, name) with its icon file.</summary>
+        public void AddGame(string appId, string name, byte[] icon) {
+            lock (_lock) {
+                _games.Add(Tuple.Create(appId, name, icon));
+            }
+        }
+
         /// <summary>The user key the server gave this device, or null.</summary>
         public string KeyOf(string device) {
             lock (_lock) {
@@ -102,6 +111,7 @@ namespace GameServer {
             }
             NameValueCollection query = HttpUtility.ParseQueryString(context.Request.Url.Query);
             string reply;
+            byte[] icon = null;
             int status = 200;
             lock (_lock) {
                 switch (context.Request.Url.AbsolutePath.Trim('/')) {
@@ -110,10 +120,15 @@ namespace GameServer {
                     case "redeem": reply = Redeem(query["device"], (query["code"] ?? string.Empty).Trim().ToUpperInvariant()); break;
                     case "verify": reply = _verifiedOrders.Remove(query["orderId"] ?? string.Empty) ? "OK" : "ERROR"; break;
                     case "products": reply = Products(); break;
-                    default: reply = "Not found"; status = 404; break;
+                    case "games": reply = Games(query["game"]); break;
+                    default:
+                        icon = _games.Where(g => "icons/" + g.Item1 == context.Request.Url.AbsolutePath.Trim('/')).Select(g => g.Item3).FirstOrDefault();
+                        reply = "Not found";
+                        status = icon != null ? 200 : 404;
+                        break;
                 }
             }
-            byte[] bytes = Encoding.UTF8.GetBytes(reply);
+            byte[] bytes = icon ?? Encoding.UTF8.GetBytes(reply);
             context.Response.StatusCode = status;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
@@ -166,6 +181,13 @@ namespace GameServer {
             _friendCodeUses[code] = uses + 1;
             _usedFriendCode.Add(key);
             return FriendReward;
+        }
+
+        // The promoted games other than the asking one, each with the address of its icon.
+        private string Games(string game) {
+            return JsonSerializer.Serialize(_games.Where(g => g.Item1 != game).Select(g => new Dictionary<string, string> {
+                { "name", g.Item2 }, { "icon", Url + "icons/" + g.Item1 }, { "appId", g.Item1 },
+            }));
         }
 
         // Packs always; a shop product or its sale variant ("shopSale"), as a sale of its currency runs or not.

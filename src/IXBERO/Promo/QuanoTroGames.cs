@@ -51,7 +51,7 @@ namespace IXBERO.Promo
 
         private IEnumerator LoadList(bool useCache, Action<QuanoTroGame[]> loaded, bool downloadIcons)
         {
-            string url = serverUrl + "/games?game=" + Uri.EscapeDataString(_gameId);
+            string url = serverUrl.TrimEnd('/') + "/games?game=" + Uri.EscapeDataString(_gameId);
             WWWCache cache = WWWCache.Get(CacheName);
             WWW www = useCache ? cache.LoadFromCache(url) : null;
             if (www == null)
