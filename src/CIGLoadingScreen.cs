@@ -13,6 +13,8 @@ public class CIGLoadingScreen : MonoBehaviour
 
     [SerializeField] private string _gameSceneName = "Island";
     [SerializeField] private float _minimumSeconds = 2f;
+    [SerializeField] private IXBERO.Promo.SingleItemLoadingScreenController _otherGame;
+    [SerializeField] private string _quanotroGameId;
 
     /// <summary>
     /// Tells the next loading screen that the game came back to it rather than starting.
@@ -36,6 +38,7 @@ public class CIGLoadingScreen : MonoBehaviour
             restarter.RegisterCriticalProcess(this);
         }
 
+        StartCoroutine(PromoteOtherGame());
         yield return new WaitForSeconds(_minimumSeconds);
 
         if (restarter != null)
@@ -43,5 +46,16 @@ public class CIGLoadingScreen : MonoBehaviour
             restarter.UnregisterCriticalProcess(this);
         }
         SceneManager.LoadScene(_gameSceneName);
+    }
+
+    /// <summary>
+    /// Another game is promoted while the screen shows, once its icon has arrived. The panel hides itself in its
+    /// Start, so it is asked a frame later.
+    /// </summary>
+    private IEnumerator PromoteOtherGame()
+    {
+        yield return null;
+        _otherGame.Initialise(_quanotroGameId, Localization.Get("more_games"));
+        _otherGame.Show();
     }
 }

@@ -1,8 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using IXBERO.Core;
+using LanvoRix;
 using CIG;
 using Device;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
@@ -114,5 +121,87 @@ public class DeviceTests {
         Assert.Contains("[AndroidNotifier] Failed to cancel scheduled notifications", text);
         Assert.True(ConsentRequester.HasConsent);
         Assert.Empty(NotificationScheduler.Notifications);
+    }
+
+    private static NativeBindings Device(params string[] installed) {
+        NativeBindings device = MultiplatformManager.Instance.NativeBindings;
+        device.InstalledApps.Clear();
+        device.InstalledApps.UnionWith(installed);
+        return device;
+    }
+
+    private static string LastCall(NativeBindings device) {
+        return device.Calls[device.Calls.Count - 1];
+    }
+
+    /// <summary>The loading screen scene as the game starts, its promotion panel asking serverUrl when given.</summary>
+    private static GameObject LoadingScreenPanel(string serverUrl = null) {
+        Scenes.Register();
+        SceneManager.LoadScene("LoadingScreen");
+        if (serverUrl != null) UIScene.Set(GameObject.Find("/LoadingScreen/OtherGame").GetComponent<IXBERO.Promo.QuanoTroGames>(), "serverUrl", serverUrl);
+        Run.Frames(1, 0.01f);
+        Assert.Null(GameObject.Find("/LoadingScreen/OtherGame/Panel"));
+        // Game time runs slower than the real time the downloads take, so the loading screen stays up meanwhile.
+        for (DateTime end = DateTime.UtcNow.AddSeconds(10); GameObject.Find("/LoadingScreen/OtherGame/Panel") == null; Thread.Sleep(5)) {
+            Assert.True(DateTime.UtcNow < end, "timed out");
+            EngineLoop.Frame(0.001f);
+        }
+        return GameObject.Find("/LoadingScreen/OtherGame/Panel");
+    }
+
+    [Fact]
+    public void OtherGame_TheFirstGameNotInstalledIsPromotedOnTheLoadingScreen_AndATapOpensItsStorePage() {
+        Engine.Reset();
+        NativeBindings device = Device("com.example.farm");
+        GameObject panel = LoadingScreenPanel();
+        Assert.Equal("More games", panel.GetComponentInChildren<Text>().text);
+        RawImage icon = panel.GetComponentInChildren<RawImage>();
+        Assert.NotNull(icon.texture);
+        Assert.Equal(Color.white, icon.color);
+        Assert.Equal("badge_get", panel.GetComponentInChildren<Image>().sprite.name);
+        icon.SendMessage("OnIconClicked");
+        Assert.Equal("OpenAppInStore(com.example.castle)", LastCall(device));
+    }
+
+    [Fact]
+    public void OtherGamesPopup_ListsEveryOtherGame_TapOpensTheStore_AndLiftsTheFrameLimitWhileOpen() {
+        Engine.Reset();
+        NativeBindings device = Device();
+        Scenes.BuildMain();
+        Run.Frames(1, 0.1f);
+        Assert.Equal(30, Application.targetFrameRate);
+        PopupManager.Instance.RequestPopup<OtherGamesPopupState>(null);
+        Run.Until(() => GameObject.Find("/UI/Popups/OtherGamesPopup/Scroll").GetComponentsInChildren<OtherGameItem>().Length == 3);
+        Assert.Equal(60, Application.targetFrameRate);
+        GameObject scroll = GameObject.Find("/UI/Popups/OtherGamesPopup/Scroll");
+        Assert.Equal(new[] { "Farm Valley", "Castle Builder", "Harbor Town" }, Array.ConvertAll(scroll.GetComponentsInChildren<UILabel>(), l => l.text).Where(t => t != "Get"));
+        Assert.All(scroll.GetComponentsInChildren<UITexture>(), t => Assert.NotNull(t.mainTexture));
+        scroll.GetComponentsInChildren<UIButton>()[1].SendMessage("OnClick");
+        Assert.Equal("OpenAppInStore(com.example.castle)", LastCall(device));
+
+        GameObject.Find("/UI/Popups/OtherGamesPopup/CloseButton").SendMessage("OnClick");
+        Run.Frames(2);
+        Assert.Equal(30, Application.targetFrameRate);
+    }
+
+    [Fact]
+    public void OtherGame_AllInstalled_TheFirstIsGreyedWithTheInstalledBadge_FromTheDeviceCopyOnceTheServerIsGone() {
+        Engine.Reset();
+        NativeBindings device = Device("com.example.farm", "com.example.castle");
+        string url;
+        using (GameServer.Server server = new GameServer.Server()) {
+            url = server.Url;
+            server.AddGame("com.example.farm", "Farm Valley", Encoding.UTF8.GetBytes("farm"));
+            server.AddGame("com.example.castle", "Castle Builder", Encoding.UTF8.GetBytes("castle"));
+            LoadingScreenPanel(url);
+        }
+        Engine.Restart();
+        GameObject panel = LoadingScreenPanel(url);
+        RawImage icon = panel.GetComponentInChildren<RawImage>();
+        Assert.NotNull(icon.texture);
+        Assert.Equal(Color.gray, icon.color);
+        Assert.Equal("badge_installed", panel.GetComponentInChildren<Image>().sprite.name);
+        icon.SendMessage("OnIconClicked");
+        Assert.Equal("OpenAppInStore(com.example.farm)", LastCall(device));
     }
 }

@@ -29,6 +29,7 @@ public static class Program {
     public static void Main() {
         Scenes.Register();
         StoreScene.StartHost();
+        DeviceScene.StartHost();
         UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScreen");
         string line;
         while ((line = Console.ReadLine()) != null) {

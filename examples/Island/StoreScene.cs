@@ -77,7 +77,7 @@ POPUP*/
     /// <summary>The "LoadingScreen" scene: the Bootstrap and the loading screen, which then loads "Island".</summary>
     public static void BuildLoadingScreen() {
         Scenes.Bootstrap();
-        Scenes.Inactive("LoadingScreen").AddComponent<CIGLoadingScreen>().gameObject.SetActive(true);
+        DeviceScene.AddOtherGamePanel(Scenes.Inactive("LoadingScreen").AddComponent<CIGLoadingScreen>()).gameObject.SetActive(true);
     }
 
     /// <summary>Sets a serialized field, as the scene file holds it.</summary>

@@ -132,6 +132,7 @@ public static class UIScene {
         more.ButtonCurrencyToggle = Toggle(more.ButtonLabel.transform.parent.gameObject, "Currency", "gold", "gold");
         Button(more.gameObject, "CloseButton", more, "OnCloseClicked");
 
+        DeviceScene.AddToUI(states, popups);
         ui.SetActive(true);
         Program.Commands["open"] = Open;
         Program.Commands["type"] = Type;
@@ -174,6 +175,9 @@ public static class UIScene {
             case "MoreCashGoldPopupState":
                 IsometricIsland.Current(popups).gameState.SpendCurrencies(new Currencies("Cash", decimal.Parse(arg)), true, CIGEnums.CurrenciesSpentReason.Speedup,
                     (paid, spent) => Debug.Log("Spent: " + paid + " " + spent));
+                break;
+            case "OtherGamesPopupState":
+                popups.RequestPopup<OtherGamesPopupState>(null);
                 break;
             default:
                 Console.WriteLine("open: no screen " + words[0]);
@@ -218,7 +222,7 @@ public static class UIScene {
     }
 
     /// <summary>A popup view (panel, window fading in, overlay tap catcher) and its state.</summary>
-    private static V Popup<S, V>(GameObject states, GameObject popups, string name) where S : PopupBaseState where V : PopupBaseView {
+    public static V Popup<S, V>(GameObject states, GameObject popups, string name) where S : PopupBaseState where V : PopupBaseView {
         GameObject go = Scenes.Child(popups, name);
         go.AddComponent<UIPanel>().depth = 10;
         V view = go.AddComponent<V>();
@@ -247,7 +251,7 @@ public static class UIScene {
     }
 
     /// <summary>A button whose On Click calls method on target; its label when text is given.</summary>
-    private static UILabel Button(GameObject parent, string name, MonoBehaviour target, string method, string text = null) {
+    public static UILabel Button(GameObject parent, string name, MonoBehaviour target, string method, string text = null) {
         UIButton button = Sprite(parent, name, 120, 50).gameObject.AddComponent<UIButton>();
         button.onClick.Add(new EventDelegate(target, method));
         return text != null ? Label(button.gameObject, "Label", text) : null;

@@ -1,5 +1,5 @@
-// Stands in for the device's native bindings (analytics, rating, spinner): keeps each call it is given in
-// Calls (oldest first) and logs it.
+// Stands in for the device's native bindings (analytics, rating, spinner, installed apps, store pages): keeps each
+// call it is given in Calls (oldest first) and logs it; the installed apps are those put in InstalledApps.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,6 +40,19 @@ public class NativeBindings
 	public void GoogleAnalyticsSendPurchase(string orderId, string productId, string name, string category, double euros)
 	{
 		Keep("GoogleAnalyticsSendPurchase", orderId, productId, name, category, euros);
+	}
+
+	/// <summary>The ids of the apps installed on the device; the test or the host installs them.</summary>
+	public readonly HashSet<string> InstalledApps = new HashSet<string>();
+
+	public bool IsAppInstalled(string appId)
+	{
+		return InstalledApps.Contains(appId);
+	}
+
+	public void OpenAppInStore(string appId)
+	{
+		Keep("OpenAppInStore", appId);
 	}
 
 	private void Keep(string call, params object[] args)

@@ -187,7 +187,8 @@ namespace UnityEngine {
                 foreach (object item in (IList)value) copy.Add(CopyValue(item, map, deep, depth));
                 return copy;
             }
-            if (!deep || depth >= 10) return value;
+            // A stand-in's own serialized classes (e.g. NGUI's EventDelegate) are copied too, their references remapped.
+            if ((!deep && t.Assembly != typeof(Object).Assembly) || depth >= 10) return value;
             object result = RuntimeHelpers.GetUninitializedObject(t);
             CopyFields(value, result, map, true, depth + 1);
             return result;
