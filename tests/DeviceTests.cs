@@ -182,6 +182,9 @@ public class DeviceTests {
         GameObject.Find("/UI/Popups/OtherGamesPopup/CloseButton").SendMessage("OnClick");
         Run.Frames(2);
         Assert.Equal(30, Application.targetFrameRate);
+        PopupManager.Instance.RequestPopup<OtherGamesPopupState>(null);
+        Run.Frames(2);
+        Assert.Equal(3, scroll.GetComponentsInChildren<OtherGameItem>().Length);
     }
 
     [Fact]
