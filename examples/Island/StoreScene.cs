@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-//using CIG;
+using CIG;
 using LanvoRix;
 using UnityEngine;
 
@@ -56,7 +56,6 @@ public static class StoreScene {
     public static void AddManagers(GameObject managers) {
         AddPrinters();
         Set(Scenes.Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
-/*POPUP
         GameObject store = Scenes.Child(managers, "Store");
         PurchaseHandler handler = store.AddComponent<PurchaseHandler>();
         Set(handler, "_androidPublicKey", "example-public-key");
@@ -65,7 +64,6 @@ public static class StoreScene {
         Serializing serializing = verification.AddComponent<Serializing>();
         serializing.StorageKey = "PurchaseVerification";
         verification.AddComponent<CIGPurchaseVerificationManager>().serializing = serializing;
-POPUP*/
         Scenes.Child(managers, "SessionRestarter").AddComponent<CIGSessionRestarter>();
     }
 
@@ -88,11 +86,9 @@ POPUP*/
     private static void AddPrinters() {
         Show.Printers[typeof(CIGWebService)] = c => string.Format("key {0}, sale '{1}'", ((CIGWebService)c).UserKey ?? "(none)", ((CIGWebService)c).Sale);
         Show.Printers[typeof(CIGSaleManager)] = c => ((CIGSaleManager)c).CurrentSale.ToString();
-/*POPUP
         Show.Printers[typeof(CIGStoreManager)] = c => {
             IAPStore<VCISStoreProduct> s = ((CIGStoreManager)c).Store;
             return s == null ? "no store" : string.Join(", ", s.Products.Select(p => p.Identifier + " " + (p.FormattedPrice ?? "(no price)")));
         };
-POPUP*/
     }
 }

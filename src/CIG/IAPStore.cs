@@ -55,11 +55,12 @@ public class IAPStore<T> where T : StoreProduct
             yield break;
         }
         _loading = true;
+        List<Dictionary<string, object>> list;
         while (true)
         {
             WWW www = _webService.RequestProducts();
             yield return www;
-            List<Dictionary<string, object>> list = null;
+            list = null;
             if (!string.IsNullOrEmpty(www.error))
             {
                 LoadingError = IAPStoreError.ConnectionError;
