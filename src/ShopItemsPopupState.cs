@@ -53,7 +53,21 @@ public class ShopItemsPopupState : PopupBaseState
 				items.Add(SingletonMonobehaviour<BuildingManager>.Instance.GetBuilding(name).GetComponent<CIGBuilding>());
 			}
 		}
+		if (type == CIGEnums.ShopType.cash || type == CIGEnums.ShopType.gold)
+		{
+			string currency = type == CIGEnums.ShopType.cash ? "Cash" : "Gold";
+			items.InsertRange(0, StoreProducts(p => p.IsShopProduct && p.Currencies.ContainsApproximate(currency)));
+			var pack = StoreProducts(p => p.Category == CIGEnums.StoreProductCategory.Packs);
+			((ShopItemsPopupView)View).StarterPackage.Init(pack.Count > 0 ? pack[0] : null, currency);
+		}
 		((ShopItemsPopupView)View).Fill(Localization.Get("shop_" + type), items, OnItemClicked);
+	}
+
+	/// <summary>The store's products that match, none while the store has not loaded.</summary>
+	private static List<CIG.VCISStoreProduct> StoreProducts(Predicate<CIG.VCISStoreProduct> match)
+	{
+		var store = SingletonMonobehaviour<CIGStoreManager>.IsAvailable ? SingletonMonobehaviour<CIGStoreManager>.Instance.Store : null;
+		return store != null ? store.Products.FindAll(match) : new List<CIG.VCISStoreProduct>();
 	}
 
 	public void SetCustomTitle(string titleKey)
@@ -63,6 +77,11 @@ public class ShopItemsPopupState : PopupBaseState
 
 	private void OnItemClicked(ShopItem cell)
 	{
+		var product = cell.Item as CIG.VCISStoreProduct;
+		if (product != null)
+		{
+			SingletonMonobehaviour<CIGStoreManager>.Instance.PurchaseHandler.BuyProduct(product);
+		}
 		var info = cell.Item as ShopItem.ShopItemInfo;
 		if (info != null && info.Action != null)
 		{

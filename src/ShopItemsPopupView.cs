@@ -10,6 +10,9 @@ public class ShopItemsPopupView : PopupBaseView
 {
 	public UILabel TitleLabel;
 
+	/// <summary>The starter package offer, shown in the cash and gold lists.</summary>
+	public StarterPackageButton StarterPackage;
+
 	public void Fill(string title, List<object> items, Action<ShopItem> clickCallback)
 	{
 		SetTitle(title);

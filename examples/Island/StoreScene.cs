@@ -21,6 +21,7 @@ public static class StoreScene {
                 Product("cash_pack_2", 4.99m, "€ 4,99", "shop", "cash_value", "3000000");
                 Product("cash_pack_2_sale", 4.99m, "€ 4,99", "shopSale", "cash_value", "6000000");
                 Product("gold_pack_1", 1.99m, "€ 1,99", "shop", "diamonds_value", "40");
+                Product("gold_pack_1_sale", 1.99m, "€ 1,99", "shopSale", "diamonds_value", "80");
                 Product("gold_pack_2", 9.99m, "€ 9,99", "shop", "diamonds_value", "200");
                 Product("gold_pack_2_sale", 9.99m, "€ 9,99", "shopSale", "diamonds_value", "400");
                 Product("starter_pack", 2.99m, "€ 2,99", "pack", "cash_value", "2000000", "diamonds_value", "50", "experience_value", "100");
@@ -76,6 +77,46 @@ public static class StoreScene {
     public static void BuildLoadingScreen() {
         Scenes.Bootstrap();
         Scenes.Inactive("LoadingScreen").AddComponent<CIGLoadingScreen>().gameObject.SetActive(true);
+    }
+
+    /// <summary>The newsletter and social popups, and the starter package offer in the shop list.</summary>
+    public static void AddPopups(GameObject states, GameObject popups, ShopItemsPopupView shop) {
+        NewsletterPopupView newsletter = UIScene.Popup<NewsletterPopupState, NewsletterPopupView>(states, popups, "NewsletterPopup");
+        Set(newsletter, "_newsletterDescription", UIScene.Label(newsletter.gameObject, "Description"));
+        Set(newsletter, "_nameInputbox", Input(newsletter.gameObject, "Name"));
+        Set(newsletter, "_emailaddressInputbox", Input(newsletter.gameObject, "Email"));
+        Set(newsletter, "_submitButton", UIScene.Button(newsletter.gameObject, "SubmitButton", newsletter, "OnSubmitClicked", "Submit").transform.parent.GetComponent<UIButton>());
+        UIScene.Button(newsletter.gameObject, "CloseButton", newsletter, "OnCloseClicked");
+
+        SocialPopupView social = UIScene.Popup<SocialPopupState, SocialPopupView>(states, popups, "SocialPopup");
+        Set(social, "_friendCodeLabel", UIScene.Label(social.gameObject, "FriendCode"));
+        Set(social, "_redeemInputbox", Input(social.gameObject, "Code"));
+        Set(social, "_redeemButton", UIScene.Button(social.gameObject, "RedeemButton", social, "OnRedeemClicked", "Redeem").transform.parent.GetComponent<UIButton>());
+        UIScene.Button(social.gameObject, "FacebookButton", social.State, "OpenFacebook", "Facebook");
+        UIScene.Button(social.gameObject, "TwitterButton", social.State, "OpenTwitter", "Twitter");
+        UIScene.Button(social.gameObject, "CloseButton", social, "OnCloseClicked");
+
+        GameObject pack = Scenes.Child(shop.gameObject, "StarterPackage");
+        shop.StarterPackage = pack.AddComponent<StarterPackageButton>();
+        Set(shop.StarterPackage, "_priceLabel", UIScene.Label(pack, "Price"));
+        Set(shop.StarterPackage, "_valueLabel", UIScene.Label(pack, "Value"));
+        Set(shop.StarterPackage, "_xpLabel", UIScene.Label(pack, "XP"));
+    }
+
+    private static UIInput Input(GameObject parent, string name) {
+        return Scenes.Child(parent, name).AddComponent<UIInput>();
+    }
+
+    /// <summary>open NewsletterPopupState / SocialPopupState: no route in the game opens them.</summary>
+    public static bool Open(PopupManager popups, string state) {
+        if (state == "NewsletterPopupState") {
+            popups.RequestPopup<NewsletterPopupState>(s => ((NewsletterPopupState)s).SetCallbacks(() => Debug.Log("Newsletter: registered"), () => Debug.Log("Newsletter: closed")));
+        } else if (state == "SocialPopupState") {
+            popups.RequestPopup<SocialPopupState>(null);
+        } else {
+            return false;
+        }
+        return true;
     }
 
     /// <summary>Sets a serialized field, as the scene file holds it.</summary>

@@ -131,6 +131,7 @@ public static class UIScene {
         more.ButtonLabel = Button(more.gameObject, "GreenButton", more.State, "BuyClicked", "");
         more.ButtonCurrencyToggle = Toggle(more.ButtonLabel.transform.parent.gameObject, "Currency", "gold", "gold");
         Button(more.gameObject, "CloseButton", more, "OnCloseClicked");
+        StoreScene.AddPopups(states, popups, shop);
 
         ui.SetActive(true);
         Program.Commands["open"] = Open;
@@ -176,7 +177,7 @@ public static class UIScene {
                     (paid, spent) => Debug.Log("Spent: " + paid + " " + spent));
                 break;
             default:
-                Console.WriteLine("open: no screen " + words[0]);
+                if (!StoreScene.Open(popups, words[0])) Console.WriteLine("open: no screen " + words[0]);
                 break;
         }
     }
@@ -218,7 +219,7 @@ public static class UIScene {
     }
 
     /// <summary>A popup view (panel, window fading in, overlay tap catcher) and its state.</summary>
-    private static V Popup<S, V>(GameObject states, GameObject popups, string name) where S : PopupBaseState where V : PopupBaseView {
+    public static V Popup<S, V>(GameObject states, GameObject popups, string name) where S : PopupBaseState where V : PopupBaseView {
         GameObject go = Scenes.Child(popups, name);
         go.AddComponent<UIPanel>().depth = 10;
         V view = go.AddComponent<V>();
@@ -231,7 +232,7 @@ public static class UIScene {
         return view;
     }
 
-    private static UILabel Label(GameObject parent, string name, string text = "") {
+    public static UILabel Label(GameObject parent, string name, string text = "") {
         UILabel label = Scenes.Child(parent, name).AddComponent<UILabel>();
         label.text = text;
         return label;
@@ -247,7 +248,7 @@ public static class UIScene {
     }
 
     /// <summary>A button whose On Click calls method on target; its label when text is given.</summary>
-    private static UILabel Button(GameObject parent, string name, MonoBehaviour target, string method, string text = null) {
+    public static UILabel Button(GameObject parent, string name, MonoBehaviour target, string method, string text = null) {
         UIButton button = Sprite(parent, name, 120, 50).gameObject.AddComponent<UIButton>();
         button.onClick.Add(new EventDelegate(target, method));
         return text != null ? Label(button.gameObject, "Label", text) : null;
