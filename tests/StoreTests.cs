@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading;
+using CIG;
 using IXBERO.Storage;
 using UnityEngine;
 using Xunit;
@@ -117,5 +119,226 @@ public class StoreTests {
         Seconds(3);
         Assert.Null(GameObject.Find("/LoadingScreen"));
         Assert.NotNull(GameObject.Find("/Island"));
+    }
+
+    private static IAPStore<VCISStoreProduct> Store {
+        get { return CIGStoreManager.Instance.Store; }
+    }
+
+    private static State Current {
+        get { return PopupManager.Instance.Fsm.CurrentState; }
+    }
+
+    private static void Loaded() {
+        Until(() => Store.IsInitialized && Store.Products.TrueForAll(p => p.FormattedPrice != null));
+    }
+
+    private static void Click(string path) {
+        GameObject.Find(path).SendMessage("OnClick");
+    }
+
+    private static string Text(string path) {
+        return GameObject.Find(path).GetComponent<UILabel>().text;
+    }
+
+    private static void Type(string path, string text) {
+        GameObject.Find(path).GetComponent<UIInput>().value = text;
+    }
+
+    /// <summary>Closes the generic popup with its green button and gives its body text.</summary>
+    private static string GenericBody() {
+        Until(() => Current is GenericPopupState);
+        string body = Text("/UI/Popups/GenericPopup/Body");
+        Click("/UI/Popups/GenericPopup/GreenButton");
+        Until(() => !(Current is GenericPopupState));
+        return body;
+    }
+
+    private static CIGPurchaseData[] Queue() {
+        object queue;
+        Storage.Get(StorageLifecycle.Game).GetDictionary("PurchaseVerification").TryGetValue("UnverifiedPurchases", out queue);
+        return queue as CIGPurchaseData[] ?? new CIGPurchaseData[0];
+    }
+
+    /// <summary>The address of a server that has gone: requests to it fail.</summary>
+    private static string DeadServer() {
+        var server = new GameServer.Server();
+        server.Dispose();
+        return server.Url;
+    }
+
+    [Fact]
+    public void StoreLoadsTheServersProductsWithStorePricesRefreshesAfter900SecondsAndTheShopShowsThePacks() {
+        Build();
+        Loaded();
+        Assert.Equal(new[] { "cash_pack_1", "gold_pack_1", "starter_pack", "cash_pack_2", "gold_pack_2" }, Store.Products.ConvertAll(p => p.Identifier));
+        Assert.Equal("€ 4,99", Store.Products[3].FormattedPrice);
+
+        Server.SetSale("gold", DateTime.UtcNow.AddHours(1));
+        Seconds(899);
+        Assert.DoesNotContain(Store.Products, p => p.IsSale);
+        Seconds(2);
+        Until(() => Store.Products.Exists(p => p.IsSale));
+        Loaded();
+
+        PopupManager.Instance.OpenShopMenu(CIGEnums.ShopType.gold);
+        EngineLoop.Frame(0.1f);
+        ShopItem cell = GameObject.Find("/UI/Popups/ShopItemsPopup/Scroll/Item0").GetComponent<ShopItem>();
+        Assert.Equal("gold_pack1", cell.Icon.spriteName);
+        Assert.Equal("€ 1,99", cell._iapPrice.text);
+        Assert.True(cell.SaleBanner.enabled);
+        Assert.Equal("€ 2,99", Text("/UI/Popups/ShopItemsPopup/StarterPackage/Price"));
+    }
+
+    [Fact]
+    public void StoreRetriesAfterAFailedLoad() {
+        Engine.Reset();
+        Scenes.BuildMain();
+        string url = CIGWebService.Instance.GetType().GetField("_serverUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CIGWebService.Instance) as string;
+        StoreScene.Set(CIGWebService.Instance, "_serverUrl", DeadServer());
+        EngineLoop.Frame(0.1f);
+        Until(() => Store.LoadingError == IAPStoreError.ConnectionError);
+        StoreScene.Set(CIGWebService.Instance, "_serverUrl", url);
+        Seconds(59);
+        Assert.False(Store.IsInitialized);
+        Seconds(2);
+        Loaded();
+        Assert.Equal(IAPStoreError.None, Store.LoadingError);
+    }
+
+    [Fact]
+    public void BuyingInTheShopGivesNothingUnpaidAndOncePaidQueuesVerifiesConsumesAndTellsListeners() {
+        Build();
+        Loaded();
+        var consumed = new List<VCISStoreProduct>();
+        CIGStoreManager.Instance.IAPShopProductConsumer.ProductConsumedEvent += consumed.Add;
+        decimal cash = CIGGameState.Instance.Balance.GetValue("Cash");
+        PopupManager.Instance.OpenShopMenu(CIGEnums.ShopType.cash);
+        EngineLoop.Frame(0.1f);
+        Click("/UI/Popups/ShopItemsPopup/Scroll/Item0/Button");
+        Assert.Equal(cash, CIGGameState.Instance.Balance.GetValue("Cash"));
+        Assert.Empty(consumed);
+        Assert.Empty(Queue());
+
+        IAP.AcceptNextPayment();
+        Click("/UI/Popups/ShopItemsPopup/Scroll/Item0/Button");
+        Assert.Equal(cash + 1000000m, CIGGameState.Instance.Balance.GetValue("Cash"));
+        Assert.Equal("cash_pack_1", Assert.Single(consumed).Identifier);
+        Assert.Equal("cash_pack_1", Assert.Single(Queue()).sku);
+    }
+
+    [Fact]
+    public void VerificationKeepsQueuedPurchasesOverARestartDropsThemOnOkOrErrorAndRetriesWithoutAnAnswer() {
+        Build();
+        Loaded();
+        foreach (string id in new[] { "cash_pack_1", "gold_pack_1" }) {
+            IAP.AcceptNextPayment();
+            CIGStoreManager.Instance.PurchaseHandler.BuyProduct(Store.Products.Find(p => p.Identifier == id));
+        }
+        Restart();
+        CIGPurchaseData[] queue = Queue();
+        Assert.Equal(2, queue.Length);
+        Server.ConfirmOrder(queue[0].orderId);
+        var results = new List<string>();
+        CIGPurchaseVerificationManager.Instance.purchaseVerifiedEvent += (purchase, verified) => results.Add(purchase.sku + " " + verified);
+        Seconds(31);
+        Until(() => results.Count == 2);
+        Assert.Equal(new[] { "cash_pack_1 True", "gold_pack_1 False" }, results);
+        Assert.Empty(Queue());
+        Assert.True(LanvoRix.Singleton<LanvoRix.Ads.SharedAdState>.Instance.IsPayingUser);
+
+        Loaded();
+        string url = (string)typeof(CIGWebService).GetField("_serverUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CIGWebService.Instance);
+        StoreScene.Set(CIGWebService.Instance, "_serverUrl", DeadServer());
+        IAP.AcceptNextPayment();
+        CIGStoreManager.Instance.PurchaseHandler.BuyProduct(Store.Products[0]);
+        Seconds(21);
+        for (DateTime end = DateTime.UtcNow.AddSeconds(1); DateTime.UtcNow < end; Thread.Sleep(10)) EngineLoop.Frame(0.05f);
+        Assert.Single(Queue());
+        StoreScene.Set(CIGWebService.Instance, "_serverUrl", url);
+        Server.ConfirmOrder(Queue()[0].orderId);
+        Seconds(600);
+        Until(() => results.Count == 3);
+        Assert.Empty(Queue());
+    }
+
+    [Fact]
+    public void NewsletterChecksNameAndAddressShowsTheServersAnswerAndCannotCloseWhileBusy() {
+        Build();
+        int registered = 0;
+        PopupManager.Instance.RequestPopup<NewsletterPopupState>(s => ((NewsletterPopupState)s).SetCallbacks(() => registered++, null));
+        EngineLoop.Frame(0.1f);
+        const string popup = "/UI/Popups/NewsletterPopup/";
+        Click(popup + "SubmitButton");
+        Assert.Equal(Localization.Get("register_enter_name"), GenericBody());
+        Type(popup + "Name", "Ann");
+        Type(popup + "Email", "ann.example.org");
+        Click(popup + "SubmitButton");
+        Assert.Equal(Localization.Get("register_enter_emailaddress"), GenericBody());
+
+        Type(popup + "Email", "ann@example");
+        Click(popup + "SubmitButton");
+        Click(popup + "CloseButton");
+        Assert.False(GameObject.Find(popup + "SubmitButton").GetComponent<UIButton>().isEnabled);
+        Assert.Equal(Localization.Get("SSP_ERROR"), GenericBody());
+        Assert.IsType<NewsletterPopupState>(Current);
+
+        Type(popup + "Email", "ann@example.org");
+        Click(popup + "SubmitButton");
+        Assert.Equal(string.Format(Localization.Get("register_success_confirmation"), "ann@example.org"), GenericBody());
+        Until(() => Current is HUDState);
+        Assert.Contains("ann@example.org", Server.Newsletter);
+        Assert.True(registered > 0);
+    }
+
+    /// <summary>Redeems code in the social popup; gives the info popup's text, "reward" or "open" (still open).</summary>
+    private static string Redeem(string code) {
+        if (!(Current is SocialPopupState)) PopupManager.Instance.RequestPopup<SocialPopupState>(null);
+        EngineLoop.Frame(0.1f);
+        Type("/UI/Popups/SocialPopup/Code", code);
+        Click("/UI/Popups/SocialPopup/RedeemButton");
+        UIButton button = GameObject.Find("/UI/Popups/SocialPopup/RedeemButton").GetComponent<UIButton>();
+        Until(() => button.enabled || !(Current is SocialPopupState));
+        for (int i = 0; i < 10; i++) EngineLoop.Frame(0.05f); // a closing popup animates out
+        if (Current is SocialPopupState) return "open";
+        if (!(Current is ReceiveRewardPopupState)) return GenericBody();
+        Click("/UI/Popups/ReceiveRewardPopup/CollectButton");
+        Until(() => Current is HUDState);
+        return "reward";
+    }
+
+    private static string FriendCode(string device) {
+        using (var client = new HttpClient()) client.GetStringAsync(Server.Url + "pull?device=" + device).Wait();
+        return Server.KeyOf(device);
+    }
+
+    [Fact]
+    public void SocialShowsTheFriendCodeAfterThePullAndAnswersEveryRedeemOutcome() {
+        Build();
+        PopupManager.Instance.RequestPopup<SocialPopupState>(null);
+        Assert.Equal(Localization.Get("social_loading"), Text("/UI/Popups/SocialPopup/FriendCode"));
+        Until(() => CIGWebService.Instance.UserKey != null);
+        Assert.Equal(CIGWebService.Instance.UserKey, Text("/UI/Popups/SocialPopup/FriendCode"));
+
+        Server.AddGiftCode("old", "Gold:1", DateTime.UtcNow.AddDays(-1));
+        Server.AddGiftCode("gift", "Gold:7,Cash:300", DateTime.UtcNow.AddDays(1));
+        Server.AddGiftCode("nothing", "", DateTime.UtcNow.AddDays(1));
+        Server.FriendCodeLimit = 1;
+        string popular = FriendCode("friend-a"), friend = FriendCode("friend-b"), other = FriendCode("friend-c");
+        using (var client = new HttpClient()) client.GetStringAsync(Server.Url + "redeem?device=friend-c&code=" + popular).Wait();
+        decimal gold = CIGGameState.Instance.Balance.GetValue("Gold");
+
+        Assert.Equal(Localization.Get("social_code_unknown", true), Redeem("NO-SUCH-CODE"));
+        Assert.Equal(Localization.Get("social_code_expired", true), Redeem("old"));
+        Assert.Equal("reward", Redeem("gift"));
+        Assert.Equal(gold + 7m, CIGGameState.Instance.Balance.GetValue("Gold"));
+        Assert.Equal(Localization.Get("social_code_already_used_giftcode", true), Redeem("gift"));
+        Assert.Equal(Localization.Get("social_code_maximum_reached", true), Redeem(popular));
+        Assert.Equal("reward", Redeem(friend));
+        Assert.Equal(Localization.Get("social_code_already_used_friendcode", true), Redeem(other));
+        Assert.Equal("open", Redeem("nothing"));
+        StoreScene.Set(CIGWebService.Instance, "_serverUrl", DeadServer());
+        Assert.Equal(Localization.Get("social_code_error", true), Redeem("gift"));
+        Server.FriendCodeLimit = 5;
     }
 }
