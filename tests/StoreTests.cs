@@ -81,7 +81,8 @@ public class StoreTests {
     [Fact]
     public void ServerSaleComesWithThePullSurvivesARestartAndEndsAtItsExpiry() {
         Build();
-        Server.SetSale("cash,expansions", DateTime.UtcNow.AddSeconds(3));
+        Until(() => CIGWebService.Instance.UserKey != null);
+        Server.SetSale("cash,expansions", DateTime.UtcNow.AddSeconds(4));
         CIGWebService.Instance.ForcePullRequest();
         Until(() => CIGSaleManager.Instance.CurrentSale.HasSale);
         Assert.True(CIGSaleManager.Instance.CurrentSale.Cash && CIGSaleManager.Instance.CurrentSale.Expansions);
