@@ -133,12 +133,15 @@ public class PopupTests {
         Assert.Null(GameObject.Find("/UI/Popups/AdInfoPopup/CloseButton"));
         Seconds(3.05f);
         Assert.Equal("5", Text("/UI/Popups/AdInfoPopup/Seconds"));
-        Input.ReportKeyDown(KeyCode.Escape);
+        UICamera device = GameObject.Find("/UI/Camera").GetComponent<UICamera>();
+        device.Key("Escape");
         Seconds(0.5f);
         Assert.IsType<AdInfoPopupState>(Current);
         Seconds(5f);
         Assert.False(GameObject.Find("/UI/Popups/AdInfoPopup/Seconds").GetComponent<UILabel>().enabled);
-        Click("/UI/Popups/AdInfoPopup/CloseButton");
+        Assert.NotNull(GameObject.Find("/UI/Popups/AdInfoPopup/CloseButton"));
+        device.Key("Escape");
+        Seconds(0.5f);
         Assert.IsType<HUDState>(Current);
     }
 
@@ -326,7 +329,7 @@ public class PopupTests {
         Assert.True(InputManager.Instance.IsGameInput);
         Seconds(0.05f);
         Assert.False(InputManager.Instance.IsGameInput);
-        Input.ReportAxis("Mouse ScrollWheel", 0.5f);
+        camera.Scroll("0.5");
         EngineLoop.Frame(0.02f);
         Assert.True(InputManager.Instance.IsGameInput);
 
@@ -337,7 +340,7 @@ public class PopupTests {
     }
 
     [Fact]
-    public void ClosingTwiceDuringTheAnimationRunsTheCallbackOnceAndStackedPopupsReturnOpen() {
+    public void ClosingDuringTheAnimationRunsTheCallbackOnceAndStackedPopupsGoBackInOrder() {
         Scene();
         int closed = 0;
         _popups.ShowOkPopup("", "T", "B", () => closed++);
@@ -351,6 +354,16 @@ public class PopupTests {
         _popups.CloseRecursive(true);
         Seconds(0.5f);
         Assert.Equal(1, closed);
+        Assert.Equal(0, PopupBaseView.PopupCount);
+
+        _popups.ShowReceiveRewardPopup(new Currencies("Gold", 1m));
+        GameObject.Find("/UI/Popups/ReceiveRewardPopup/CollectButton").SendMessage("OnClick");
+        _popups.OpenExchangeOffice(UIScene.Deals);
+        Seconds(1f);
+        Assert.IsType<CurrencyExchangeOfficePopupState>(Current);
+        Assert.Null(GameObject.Find("/UI/Popups/ReceiveRewardPopup"));
+        Click("/UI/Popups/CurrencyExchangeOfficePopup/CloseButton");
+        Assert.IsType<HUDState>(Current);
         Assert.Equal(0, PopupBaseView.PopupCount);
     }
 
