@@ -131,6 +131,7 @@ public static class UIScene {
         more.ButtonLabel = Button(more.gameObject, "GreenButton", more.State, "BuyClicked", "");
         more.ButtonCurrencyToggle = Toggle(more.ButtonLabel.transform.parent.gameObject, "Currency", "gold", "gold");
         Button(more.gameObject, "CloseButton", more, "OnCloseClicked");
+        StoreScene.AddPopups(states, popups, shop);
 
         DeviceScene.AddToUI(states, popups);
         ui.SetActive(true);
@@ -180,7 +181,7 @@ public static class UIScene {
                 popups.RequestPopup<OtherGamesPopupState>(null);
                 break;
             default:
-                Console.WriteLine("open: no screen " + words[0]);
+                if (!StoreScene.Open(popups, words[0])) Console.WriteLine("open: no screen " + words[0]);
                 break;
         }
     }
@@ -206,6 +207,7 @@ public static class UIScene {
         Show.Printers[typeof(UIPanel)] = c => "depth " + ((UIPanel)c).depth;
         Show.Printers[typeof(UIInput)] = c => "\"" + ((UIInput)c).value + "\"";
         Show.Printers[typeof(UITweener)] = c => ((UITweener)c).tweenFactor.ToString("0.00");
+        Show.Printers[typeof(InputManager)] = c => ((InputManager)c).IsGameInput ? "game input" : "no game input";
         Show.Printers[typeof(FiniteStateMachine)] = c => "current " + ((FiniteStateMachine)c).CurrentState.GetType().Name;
     }
 
@@ -235,7 +237,7 @@ public static class UIScene {
         return view;
     }
 
-    private static UILabel Label(GameObject parent, string name, string text = "") {
+    public static UILabel Label(GameObject parent, string name, string text = "") {
         UILabel label = Scenes.Child(parent, name).AddComponent<UILabel>();
         label.text = text;
         return label;
