@@ -19,8 +19,8 @@ public static class Engine {
     /// </summary>
     public static string Reset() {
         EngineLoop.Reset();
-        DropGameState();
         Application.temporaryCachePath = Path.Combine(RunFolder, "cache");
+        DropGameState();
         Application.persistentDataPath = Path.Combine(RunFolder, Guid.NewGuid().ToString("N"));
         return Application.persistentDataPath;
     }
