@@ -1,4 +1,5 @@
 using UnityEngine;
+using CIG;
 
 /// <summary>
 /// Notification metadata
