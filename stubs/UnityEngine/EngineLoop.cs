@@ -68,7 +68,7 @@ namespace UnityEngine {
         /// <summary>Sends OnApplicationPause(paused) to the scene, as the device does on leaving and coming back.</summary>
         public static void Pause(bool paused) {
             foreach (MonoBehaviour b in Behaviours()) {
-                Call(b, "OnApplicationPause", paused);
+                if (!b._destroyed) Call(b, "OnApplicationPause", paused);
             }
         }
 
@@ -181,7 +181,7 @@ namespace UnityEngine {
             if (o != null && !_toDestroy.Contains(o)) _toDestroy.Add(o);
         }
 
-        private static void DestroyNow(Object o) {
+        internal static void DestroyNow(Object o) {
             if (ReferenceEquals(o, null) || o._destroyed) return;
             GameObject go = o as GameObject;
             Component component = o as Component;
