@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 public static class DeviceScene {
     /// <summary>This game's id on the cross-promotion server (its store id).</summary>
-    public const string GameId = "com.fentabex.villagecityislandsim";
+    public const string GameId = "com.example.island";
 
     private static bool _gamesListed;
 
