@@ -77,7 +77,7 @@ public class BuildingScreensTests {
     }
 
     [Fact]
-    public void SpeedupWithGoldFinishesConstructionAndTracksTheGold() {
+    public void SpeedupWithGoldCostsByTheMinutesLeftAndTracksTheGold() {
         Scene();
         int tracked = Tracked("Speedup construction");
         OpenShopPopup();
@@ -86,6 +86,13 @@ public class BuildingScreensTests {
         Assert.Equal(19m, Gold);
         Assert.Equal(tracked + 1, Tracked("Speedup construction"));
         Assert.IsType<HUDState>(Current);
+        Shop.upgradeTime = 3600f;
+        Assert.True(Shop.StartUpgrade());
+        tracked = Tracked("Speedup upgrade");
+        OpenShopPopup();
+        Click(Popups + "BuildingPopup/SpeedupGoldButton");
+        Assert.Equal(17m, Gold);
+        Assert.Equal(tracked + 1, Tracked("Speedup upgrade"));
     }
 
     [Fact]
@@ -186,6 +193,8 @@ public class BuildingScreensTests {
         Scene();
         BuyShopFromTheList();
         GridTile preview = Builder.currentTile;
+        Click("/UI/HUDConfirm/FlipButton");
+        Assert.True(preview.mirrored);
         GameObject.Find("/Island").SendMessage("Place", "8,4");
         Click("/UI/HUDConfirm/OKButton");
         Assert.Same(preview, _grid[8, 4].Tile);
