@@ -10,7 +10,7 @@ using UnityEngine;
 public static class Program {
     public const float FrameTime = 1f / 30f;
 
-    private static readonly Stopwatch Clock = Stopwatch.StartNew();
+    internal static readonly Stopwatch Clock = Stopwatch.StartNew();
     private static double _frameClock;
 
     /// <summary>

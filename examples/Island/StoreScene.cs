@@ -48,7 +48,9 @@ public static class StoreScene {
         Server.SetSale("gold", DateTime.UtcNow.AddHours(2));
         Program.Commands["pause"] = a => {
             EngineLoop.Pause(true);
+            Program.Clock.Stop(); // no frames while the game is away
             Thread.Sleep(TimeSpan.FromSeconds(double.Parse(a, System.Globalization.CultureInfo.InvariantCulture)));
+            Program.Clock.Start();
             EngineLoop.Pause(false);
             Program.Frames(1);
         };
