@@ -161,6 +161,12 @@ public class StoreTests {
         return queue as CIGPurchaseData[] ?? new CIGPurchaseData[0];
     }
 
+    /// <summary>The web service's serialized server address.</summary>
+    private static string ServerUrl {
+        get { return (string)typeof(CIGWebService).GetField("_serverUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CIGWebService.Instance); }
+        set { UIScene.Set(CIGWebService.Instance, "_serverUrl", value); }
+    }
+
     /// <summary>The address of a server that has gone: requests to it fail.</summary>
     private static string DeadServer() {
         var server = new GameServer.Server();
@@ -195,11 +201,11 @@ public class StoreTests {
     public void StoreRetriesAfterAFailedLoad() {
         Engine.Reset();
         Scenes.BuildMain();
-        string url = CIGWebService.Instance.GetType().GetField("_serverUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CIGWebService.Instance) as string;
-        StoreScene.Set(CIGWebService.Instance, "_serverUrl", DeadServer());
+        string url = ServerUrl;
+        ServerUrl = DeadServer();
         EngineLoop.Frame(0.1f);
         Until(() => Store.LoadingError == IAPStoreError.ConnectionError);
-        StoreScene.Set(CIGWebService.Instance, "_serverUrl", url);
+        ServerUrl = url;
         Seconds(59);
         Assert.False(Store.IsInitialized);
         Seconds(2);
@@ -249,14 +255,14 @@ public class StoreTests {
         Assert.True(LanvoRix.Singleton<LanvoRix.Ads.SharedAdState>.Instance.IsPayingUser);
 
         Loaded();
-        string url = (string)typeof(CIGWebService).GetField("_serverUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CIGWebService.Instance);
-        StoreScene.Set(CIGWebService.Instance, "_serverUrl", DeadServer());
+        string url = ServerUrl;
+        ServerUrl = DeadServer();
         IAP.AcceptNextPayment();
         CIGStoreManager.Instance.PurchaseHandler.BuyProduct(Store.Products[0]);
         Seconds(21);
         for (DateTime end = DateTime.UtcNow.AddSeconds(1); DateTime.UtcNow < end; Thread.Sleep(10)) EngineLoop.Frame(0.05f);
         Assert.Single(Queue());
-        StoreScene.Set(CIGWebService.Instance, "_serverUrl", url);
+        ServerUrl = url;
         Server.ConfirmOrder(Queue()[0].orderId);
         Seconds(600);
         Until(() => results.Count == 3);
@@ -338,7 +344,7 @@ public class StoreTests {
         Assert.Equal("reward", Redeem(friend));
         Assert.Equal(Localization.Get("social_code_already_used_friendcode", true), Redeem(other));
         Assert.Equal("open", Redeem("nothing"));
-        StoreScene.Set(CIGWebService.Instance, "_serverUrl", DeadServer());
+        ServerUrl = DeadServer();
         Assert.Equal(Localization.Get("social_code_error", true), Redeem("gift"));
         Server.FriendCodeLimit = 5;
     }

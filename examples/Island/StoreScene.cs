@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using CIG;
 using LanvoRix;
@@ -58,11 +57,11 @@ public static class StoreScene {
 
     public static void AddManagers(GameObject managers) {
         AddPrinters();
-        Set(Scenes.Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
+        UIScene.Set(Scenes.Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
         GameObject store = Scenes.Child(managers, "Store");
         PurchaseHandler handler = store.AddComponent<PurchaseHandler>();
-        Set(handler, "_androidPublicKey", "example-public-key");
-        Set(store.AddComponent<CIGStoreManager>(), "_purchaseHandler", handler);
+        UIScene.Set(handler, "_androidPublicKey", "example-public-key");
+        UIScene.Set(store.AddComponent<CIGStoreManager>(), "_purchaseHandler", handler);
         GameObject verification = Scenes.Child(managers, "PurchaseVerification");
         Serializing serializing = verification.AddComponent<Serializing>();
         serializing.StorageKey = "PurchaseVerification";
@@ -84,25 +83,25 @@ public static class StoreScene {
     /// <summary>The newsletter and social popups, and the starter package offer in the shop list.</summary>
     public static void AddPopups(GameObject states, GameObject popups, ShopItemsPopupView shop) {
         NewsletterPopupView newsletter = UIScene.Popup<NewsletterPopupState, NewsletterPopupView>(states, popups, "NewsletterPopup");
-        Set(newsletter, "_newsletterDescription", UIScene.Label(newsletter.gameObject, "Description"));
-        Set(newsletter, "_nameInputbox", Input(newsletter.gameObject, "Name"));
-        Set(newsletter, "_emailaddressInputbox", Input(newsletter.gameObject, "Email"));
-        Set(newsletter, "_submitButton", UIScene.Button(newsletter.gameObject, "SubmitButton", newsletter, "OnSubmitClicked", "Submit").transform.parent.GetComponent<UIButton>());
+        UIScene.Set(newsletter, "_newsletterDescription", UIScene.Label(newsletter.gameObject, "Description"));
+        UIScene.Set(newsletter, "_nameInputbox", Input(newsletter.gameObject, "Name"));
+        UIScene.Set(newsletter, "_emailaddressInputbox", Input(newsletter.gameObject, "Email"));
+        UIScene.Set(newsletter, "_submitButton", UIScene.Button(newsletter.gameObject, "SubmitButton", newsletter, "OnSubmitClicked", "Submit").transform.parent.GetComponent<UIButton>());
         UIScene.Button(newsletter.gameObject, "CloseButton", newsletter, "OnCloseClicked");
 
         SocialPopupView social = UIScene.Popup<SocialPopupState, SocialPopupView>(states, popups, "SocialPopup");
-        Set(social, "_friendCodeLabel", UIScene.Label(social.gameObject, "FriendCode"));
-        Set(social, "_redeemInputbox", Input(social.gameObject, "Code"));
-        Set(social, "_redeemButton", UIScene.Button(social.gameObject, "RedeemButton", social, "OnRedeemClicked", "Redeem").transform.parent.GetComponent<UIButton>());
+        UIScene.Set(social, "_friendCodeLabel", UIScene.Label(social.gameObject, "FriendCode"));
+        UIScene.Set(social, "_redeemInputbox", Input(social.gameObject, "Code"));
+        UIScene.Set(social, "_redeemButton", UIScene.Button(social.gameObject, "RedeemButton", social, "OnRedeemClicked", "Redeem").transform.parent.GetComponent<UIButton>());
         UIScene.Button(social.gameObject, "FacebookButton", social.State, "OpenFacebook", "Facebook");
         UIScene.Button(social.gameObject, "TwitterButton", social.State, "OpenTwitter", "Twitter");
         UIScene.Button(social.gameObject, "CloseButton", social, "OnCloseClicked");
 
         GameObject pack = Scenes.Child(shop.gameObject, "StarterPackage");
         shop.StarterPackage = pack.AddComponent<StarterPackageButton>();
-        Set(shop.StarterPackage, "_priceLabel", UIScene.Label(pack, "Price"));
-        Set(shop.StarterPackage, "_valueLabel", UIScene.Label(pack, "Value"));
-        Set(shop.StarterPackage, "_xpLabel", UIScene.Label(pack, "XP"));
+        UIScene.Set(shop.StarterPackage, "_priceLabel", UIScene.Label(pack, "Price"));
+        UIScene.Set(shop.StarterPackage, "_valueLabel", UIScene.Label(pack, "Value"));
+        UIScene.Set(shop.StarterPackage, "_xpLabel", UIScene.Label(pack, "XP"));
     }
 
     private static UIInput Input(GameObject parent, string name) {
@@ -121,10 +120,6 @@ public static class StoreScene {
         return true;
     }
 
-    /// <summary>Sets a serialized field, as the scene file holds it.</summary>
-    public static void Set(object target, string field, object value) {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-    }
 
     private static void AddPrinters() {
         Show.Printers[typeof(CIGWebService)] = c => string.Format("key {0}, sale '{1}'", ((CIGWebService)c).UserKey ?? "(none)", ((CIGWebService)c).Sale);

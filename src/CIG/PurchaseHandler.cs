@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using IXBERO.Core;
 using LanvoRix;
 using UnityEngine;
