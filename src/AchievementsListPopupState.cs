@@ -2,7 +2,6 @@ using IXBERO.Core;
 using System;
 using System.Collections.Generic;
 using LanvoRix;
-using IXBERO.NGUIExtensions;
 using CIG;
 using UnityEngine;
 

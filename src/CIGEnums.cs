@@ -31,4 +31,11 @@ public class CIGEnums
     {
         English
     }
+
+    /// <summary>The keys of CIGAchievementManager.AchievementsByKey.</summary>
+    public enum AchievementType
+    {
+        Expansions,
+        Buildings
+    }
 }

@@ -6,6 +6,12 @@ namespace LanvoRix
     public class AchievementLevel
     {
         public float TargetScale = 1f;
-        public Currencies Reward = Currencies.Zero;
+        public decimal Cash;
+        public decimal Gold;
+
+        public Currencies Reward
+        {
+            get { return new Currencies("Cash", Cash, "Gold", Gold); }
+        }
     }
 }
