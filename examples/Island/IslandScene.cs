@@ -51,6 +51,7 @@ public static class IslandScene {
         iso.gameState = island.AddComponent<CIGGameState>();
         iso.gameState.startBalance = new Currencies("Cash", 5000m, "Gold", 20m);
         Builder builder = island.AddComponent<Builder>();
+        island.AddComponent<CIGAchievementManager>().completedSound = Clip("achievement_completed", 2f);
         island.AddComponent<IslandControls>();
         BuildingManager buildings = Scenes.Child(island, "Buildings").AddComponent<BuildingManager>();
         buildings.buildings = Prefabs();

@@ -217,7 +217,7 @@ public static class UIScene {
     }
 
     /// <summary>A popup view (panel, window fading in, overlay tap catcher) and its state.</summary>
-    private static V Popup<S, V>(GameObject states, GameObject popups, string name) where S : PopupBaseState where V : PopupBaseView {
+    public static V Popup<S, V>(GameObject states, GameObject popups, string name) where S : PopupBaseState where V : PopupBaseView {
         GameObject go = Scenes.Child(popups, name);
         go.AddComponent<UIPanel>().depth = 10;
         V view = go.AddComponent<V>();
@@ -230,13 +230,13 @@ public static class UIScene {
         return view;
     }
 
-    private static UILabel Label(GameObject parent, string name, string text = "") {
+    public static UILabel Label(GameObject parent, string name, string text = "") {
         UILabel label = Scenes.Child(parent, name).AddComponent<UILabel>();
         label.text = text;
         return label;
     }
 
-    private static UISprite Sprite(GameObject parent, string name, int width = 100, int height = 100) {
+    public static UISprite Sprite(GameObject parent, string name, int width = 100, int height = 100) {
         UISprite sprite = Scenes.Child(parent, name).AddComponent<UISprite>();
         sprite.atlas = _atlas;
         sprite.spriteName = name.ToLowerInvariant();
@@ -246,13 +246,13 @@ public static class UIScene {
     }
 
     /// <summary>A button whose On Click calls method on target; its label when text is given.</summary>
-    private static UILabel Button(GameObject parent, string name, MonoBehaviour target, string method, string text = null) {
+    public static UILabel Button(GameObject parent, string name, MonoBehaviour target, string method, string text = null) {
         UIButton button = Sprite(parent, name, 120, 50).gameObject.AddComponent<UIButton>();
         button.onClick.Add(new EventDelegate(target, method));
         return text != null ? Label(button.gameObject, "Label", text) : null;
     }
 
-    private static UIToggleImages Toggle(GameObject parent, string name, string normal, string toggled) {
+    public static UIToggleImages Toggle(GameObject parent, string name, string normal, string toggled) {
         UIToggleImages toggle = Sprite(parent, name, 40, 40).gameObject.AddComponent<UIToggleImages>();
         toggle.target = toggle.GetComponent<UISprite>();
         toggle.normalSprite = toggle.target.spriteName = normal;
