@@ -45,7 +45,8 @@ public class PopupBaseState : State
 	{
 		// A popup stays open under another popup, unless it is closing.
 		bool close = _closing || !(newState is PopupBaseState);
-		base.Leave(newState, close);
+		// Through the virtual two-argument Leave, so states that override it (AchievementsListPopupState) run.
+		Leave(newState, close);
 		if (close && _viewOpen)
 		{
 			_viewOpen = false;

@@ -21,8 +21,9 @@ namespace UnityEngine {
             _playing = false;
         }
 
-        /// <summary>Mixes the clip over the source's sound; nothing to track without a device.</summary>
+        /// <summary>Mixes the clip over the source's sound: a voice of its own, as PlayClipAtPoint plays it.</summary>
         public void PlayOneShot(AudioClip clip) {
+            PlayClipAtPoint(clip, transform.position, volume);
         }
 
         /// <summary>Plays the clip from a temporary "One shot audio" object that goes when the clip ends.</summary>

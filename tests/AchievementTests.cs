@@ -1,0 +1,148 @@
+using System.Collections.Generic;
+using System.Linq;
+using IXBERO.Storage;
+using LanvoRix;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The example's achievements (see AchievementScene): Expansions (targets 1, 3, 6) and Buildings (1, 3, 10).</summary>
+[Collection("Engine")]
+public class AchievementTests {
+    private const string Reward = "/UI/Popups/ReceiveRewardPopup/";
+    private PopupManager _popups;
+    private CIGAchievementManager _achievements;
+
+    private void Scene() {
+        Scenes.BuildMain();
+        _popups = PopupManager.Instance;
+        _achievements = GameObject.Find("/Island").GetComponent<CIGAchievementManager>();
+        Seconds(0.1f);
+    }
+
+    private static void Seconds(float seconds) {
+        for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Frame(1f / 30f);
+    }
+
+    private State Current { get { return _popups.Fsm.CurrentState; } }
+
+    private CIGGameState GameState { get { return IsometricIsland.Current(_popups).gameState; } }
+
+    private static string Text(string path) {
+        return GameObject.Find(path).GetComponent<UILabel>().text;
+    }
+
+    private void Build(string prefab, int u, int v) {
+        Builder builder = _achievements.GetComponent<Builder>();
+        builder.BeginBuild(BuildingManager.Instance.GetBuilding(prefab), new GridIndex(u, v));
+        builder.FinishBuild();
+    }
+
+    /// <summary>Title and progress of each row of the list, top down.</summary>
+    private static string Rows(AchievementsListPopupView list) {
+        return string.Join("; ", list.GetComponentsInChildren<AchievementItem>(true).Select(i => i.TitleLabel.text + " " + i.ProgressLabel.text));
+    }
+
+    [Fact]
+    public void BuildingABuildingUnlocksTheFirstLevelPaysPlaysTheSoundAndShowsTheRewardPopup() {
+        Engine.Reset();
+        Scene();
+        CIGAudioManager.Instance.EnableSFX(true);
+        Build("Shop", 8, 4);
+
+        Assert.Equal(1, _achievements.Buildings.Value);
+        Assert.Equal(new Currencies("Cash", 5250m, "Gold", 20m), GameState.Balance);
+        Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.clip == _achievements.completedSound && a.isPlaying);
+        Seconds(0.1f);
+        ReceiveRewardPopupState reward = Assert.IsType<ReceiveRewardPopupState>(Current);
+        Assert.Same(_achievements.AchievementsByKey["Buildings"], reward.Achievement.Definition);
+        Assert.Equal("Build 1 building", Text(Reward + "Title"));
+        Assert.Equal("250", Text(Reward + "RewardRow/Reward1"));
+    }
+
+    [Fact]
+    public void AchievementPopupShowsTheAchievementMarksItShownAndFailsOnAnUnknownKey() {
+        Engine.Reset();
+        Scene();
+        _achievements.Expansions.Add(1);
+        AchievementDefinition expansions = _achievements.AchievementsByKey["Expansions"];
+        Assert.False(expansions.Shown);
+
+        _popups.RequestFirstPopup<AchievementPopupState>(s => ((AchievementPopupState)s).Achievement = CIGEnums.AchievementType.Expansions);
+        Assert.True(expansions.Shown);
+        AchievementItem item = Current.View.GetComponent<AchievementItem>();
+        Assert.Equal(("Buy 3 expansions", "1/3", "5", "gold"), (item.TitleLabel.text, item.ProgressLabel.text, item.RewardLabel.text, item.CurrencyToggle.target.spriteName));
+        AchievementPopupState popup = (AchievementPopupState)Current;
+        Assert.Throws<KeyNotFoundException>(() => popup.Achievement = (CIGEnums.AchievementType)99);
+    }
+
+    [Fact]
+    public void ListIsBuiltOnceRefreshedOnEnterAndOnOrderOrActiveChangesOnlyWhileOpen() {
+        Engine.Reset();
+        Scene();
+        _popups.RequestPopup<AchievementsListPopupState>(null);
+        AchievementsListPopupView list = (AchievementsListPopupView)Current.View;
+        Assert.Equal("Buy 1 expansion 0/1; Build 1 building 0/1", Rows(list));
+
+        _achievements.Buildings.Add(1);
+        Assert.Equal("Build 3 buildings 1/3; Buy 1 expansion 0/1", Rows(list));
+        _achievements.Buildings.Add(1);
+        Assert.Equal("Build 3 buildings 1/3; Buy 1 expansion 0/1", Rows(list));
+        _achievements.Buildings.Add(8);
+        Assert.Equal("Buy 1 expansion 0/1; Build 10 buildings Completed!", Rows(list));
+        Seconds(0.2f);
+        Assert.IsType<AchievementsListPopupState>(Current);
+
+        _popups.CloseRecursive(false);
+        _achievements.Expansions.Add(6);
+        Assert.Equal("Buy 1 expansion 0/1; Build 10 buildings Completed!", Rows(list));
+        _popups.RequestPopup<AchievementsListPopupState>(null);
+        Assert.Equal("Buy 6 expansions Completed!; Build 10 buildings Completed!", Rows(list));
+    }
+
+    [Fact]
+    public void LevelsReachedTogetherArePaidAndShownInTurnAndTheLastEndsTheAchievement() {
+        Engine.Reset();
+        Scene();
+        List<string> ended = new List<string>();
+        _achievements.AchievementsActiveChanged += changed => ended.AddRange(changed.Select(d => d.Key));
+
+        _achievements.Expansions.Add(3);
+        Assert.Equal(new Currencies("Cash", 5500m, "Gold", 25m), GameState.Balance);
+        Assert.Empty(ended);
+        _achievements.Expansions.Add(3);
+        _achievements.Expansions.Add(10);
+        Assert.Equal(new[] { "Expansions" }, ended);
+        Assert.Equal(new Currencies("Cash", 5500m, "Gold", 35m), GameState.Balance);
+        Assert.Equal("Expansions", _achievements.SortedAchievements.Last().Key);
+
+        foreach (string title in new[] { "Buy 1 expansion", "Buy 3 expansions", "Buy 6 expansions" }) {
+            Seconds(0.1f);
+            Assert.Equal(title, Text(Reward + "Title"));
+            _popups.CloseRecursive(false);
+        }
+        Seconds(0.1f);
+        Assert.IsType<HUDState>(Current);
+    }
+
+    [Fact]
+    public void ProgressPersistsAndNeitherTheScenesNorMovedBuildingsCount() {
+        Engine.Reset();
+        Scene();
+        Builder builder = _achievements.GetComponent<Builder>();
+        builder.BeginMove(GameObject.Find("/Island/Grid/Shop"));
+        builder.UpdateBuild(new GridIndex(8, 3));
+        builder.FinishBuild();
+        Assert.Equal(0, _achievements.Buildings.Value);
+        Build("Shop", 8, 4);
+        _achievements.Expansions.Add(2);
+        Storage.SaveAll();
+
+        Engine.Restart();
+        Scene();
+        Assert.Equal((1, 2), (_achievements.Buildings.Value, _achievements.Expansions.Value));
+        AchievementDefinition expansions = _achievements.AchievementsByKey["Expansions"];
+        Assert.Equal((1, 2), (expansions.Level, expansions.Count));
+        _achievements.Expansions.Add(1);
+        Assert.Equal((2, new Currencies("Cash", 5750m, "Gold", 25m)), (expansions.Level, GameState.Balance));
+    }
+}
