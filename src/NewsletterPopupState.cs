@@ -35,11 +35,11 @@ public class NewsletterPopupState : PopupBaseState
 				return;
 			}
 
-			SingletonMonobehaviour<PopupManager>.Instance.ShowOrUpdateGenericPopup(string.Empty, Localization.Get("oops_something_went_wrong"), Localization.Get("register_enter_emailaddress"), Localization.Get("ok"));
+			SingletonMonobehaviour<PopupManager>.Instance.ShowOrUpdateGenericPopup(string.Empty, Localization.Get("oops_something_went_wrong"), Localization.Get("register_enter_emailaddress"), Localization.Get("ok"), null, null, null, null);
 			return;
 		}
 
-		SingletonMonobehaviour<PopupManager>.Instance.ShowOrUpdateGenericPopup(string.Empty, Localization.Get("oops_something_went_wrong"), Localization.Get("register_enter_name"), Localization.Get("ok"));
+		SingletonMonobehaviour<PopupManager>.Instance.ShowOrUpdateGenericPopup(string.Empty, Localization.Get("oops_something_went_wrong"), Localization.Get("register_enter_name"), Localization.Get("ok"), null, null, null, null);
 	}
 
 	public override void ClosePopup(Action callback, bool animate, bool synchronous)
@@ -91,7 +91,7 @@ public class NewsletterPopupState : PopupBaseState
 		}
 		else
 		{
-			SingletonMonobehaviour<PopupManager>.Instance.ShowOrUpdateGenericPopup(string.Empty, Localization.Get("oops_something_went_wrong"), Localization.Get("SSP_ERROR"), Localization.Get("ok"));
+			SingletonMonobehaviour<PopupManager>.Instance.ShowOrUpdateGenericPopup(string.Empty, Localization.Get("oops_something_went_wrong"), Localization.Get("SSP_ERROR"), Localization.Get("ok"), null, null, null, null);
 			Debug.LogError(www.text);
 		}
 	}

@@ -1,7 +1,5 @@
-using IXBERO.Localization;
 using LanvoRix;
 using UnityEngine;
-using NGUIExtensions;
 using CIG;
 
 /// <summary>
