@@ -43,20 +43,22 @@ public class AchievementTests {
     }
 
     [Fact]
-    public void BuildingABuildingUnlocksTheFirstLevelPaysPlaysTheSoundAndShowsTheRewardPopup() {
+    public void BuyingAnExpansionUnlocksTheFirstLevelPaysPlaysTheSoundAndShowsTheRewardPopup() {
         Engine.Reset();
         Scene();
         CIGAudioManager.Instance.EnableSFX(true);
-        Build("Shop", 8, 4);
-
-        Assert.Equal(1, _achievements.Buildings.Value);
-        Assert.Equal(new Currencies("Cash", 5250m, "Gold", 20m), GameState.Balance);
-        Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.clip == _achievements.completedSound && a.isPlaying);
+        GameObject.Find("/Island/Expansions/Block0").SendMessage("OnClick", null);
         Seconds(0.1f);
+        GameObject.Find("/UI/Popups/BuyExpansionPopup/Cash").SendMessage("OnClick", null);
+
+        Assert.Equal(1, _achievements.Expansions.Value);
+        Assert.Equal(new Currencies("Cash", 4500m, "Gold", 20m), GameState.Balance);
+        Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.clip == _achievements.completedSound && a.isPlaying);
+        Seconds(0.5f);
         ReceiveRewardPopupState reward = Assert.IsType<ReceiveRewardPopupState>(Current);
-        Assert.Same(_achievements.AchievementsByKey["Buildings"], reward.Achievement.Definition);
-        Assert.Equal("Build 1 building", Text(Reward + "Title"));
-        Assert.Equal("250", Text(Reward + "RewardRow/Reward1"));
+        Assert.Same(_achievements.AchievementsByKey["Expansions"], reward.Achievement.Definition);
+        Assert.Equal("Buy 1 expansion", Text(Reward + "Title"));
+        Assert.Equal("500", Text(Reward + "RewardRow/Reward1"));
     }
 
     [Fact]

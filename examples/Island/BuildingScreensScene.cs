@@ -15,7 +15,6 @@ public static class BuildingScreensScene {
         BuildingManager.Instance.takeItemSound = AudioClip.Create("take_item", 22050, 1, 44100, false);
         GameObject.Find("/Island/Grid/Shop").GetComponent<CIGBuilding>().profitPerHour = new Currencies("Cash", 1200m);
         island.AddComponent<CIGTimeBoostManager>();
-        if (island.GetComponent<CIGAchievementManager>() == null) island.AddComponent<CIGAchievementManager>();
         Expansions(island);
         Icons(island);
         Popups(island.GetComponent<CityIsland>());
@@ -164,7 +163,6 @@ public static class BuildingScreensScene {
             string blocks = string.Join(", ", Array.ConvertAll(e.blocks, b => b.origin + (b.unlocked ? " bought" : " locked")));
             return blocks + "; next price " + e.blocks[0].CalculatePrice();
         };
-        Show.Printers[typeof(CIGAchievementManager)] = c => "expansions " + ((CIGAchievementManager)c).Expansions.Value;
         Show.Printers[typeof(Pling)] = c => string.Format(CultureInfo.InvariantCulture, "at ({0:0},{1:0})", c.transform.position.x, c.transform.position.y);
         Show.Printers[typeof(CityIsland)] = c => ((CityIsland)c).IsTimeSpeedupActive ? "time boost" : "normal time";
     }
