@@ -6,7 +6,20 @@ public class CIGEnums
     public enum CurrenciesSpentReason
     {
         Speedup,
-        Exchange
+        Exchange,
+        Expansion,
+        Building
+    }
+
+    public enum PlingType
+    {
+        XP,
+        Cash
+    }
+
+    public enum SpeechBaloonType
+    {
+        Cash
     }
 
     public enum ShopType
@@ -30,5 +43,12 @@ public class CIGEnums
     public enum ELanguage
     {
         English
+    }
+
+    /// <summary>The keys of CIGAchievementManager.AchievementsByKey.</summary>
+    public enum AchievementType
+    {
+        Expansions,
+        Buildings
     }
 }
