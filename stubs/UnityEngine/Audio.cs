@@ -21,8 +21,9 @@ namespace UnityEngine {
             _playing = false;
         }
 
-        /// <summary>Mixes the clip over the source's sound; nothing to track without a device.</summary>
+        /// <summary>Mixes the clip over the source's sound; without a device it is logged.</summary>
         public void PlayOneShot(AudioClip clip) {
+            if (clip != null) Debug.Log("Sound: " + clip.name);
         }
 
         /// <summary>Plays the clip from a temporary "One shot audio" object that goes when the clip ends.</summary>

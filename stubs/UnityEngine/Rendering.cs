@@ -36,6 +36,12 @@ namespace UnityEngine {
     public class Camera : Behaviour {
         public float orthographicSize = 5f;
         public float aspect = 16f / 9f;
+
+        /// <summary>Orthographic: (0,0) is the view's lower left corner, (1,1) its upper right; z is the depth.</summary>
+        public Vector3 ViewportToWorldPoint(Vector3 position) {
+            Vector3 eye = transform.position;
+            return new Vector3(eye.x + (position.x - 0.5f) * 2f * orthographicSize * aspect, eye.y + (position.y - 0.5f) * 2f * orthographicSize, eye.z + position.z);
+        }
     }
 
     /// <summary>Keeps the parameters it is given.</summary>

@@ -1,0 +1,112 @@
+// The timed event's part of the main scene, as Unity would load it: the event assets (Christmas, and an event whose
+// dates hold the run's date, since today lies outside Christmas), the settings, TimedEventManager, and on /Island the
+// collectable item manager and the moving object manager with the sleigh prefab and its snowflake items.
+using System;
+using System.Globalization;
+using System.Reflection;
+using LanvoRix;
+using UnityEngine;
+
+public static class TimedEventScene {
+    public const string RunEventName = "WinterFestival";
+
+    public static void Build(GameObject island) {
+        AddPrinters();
+        GameObject settings = Scenes.Inactive("Settings");
+        settings.AddComponent<CIGSettings>();
+        settings.SetActive(true);
+
+        TimedEventMovingObject sleigh = Sleigh();
+        GameObject events = Scenes.Inactive("TimedEvents");
+        Set(events.AddComponent<TimedEventManager>(), "_timedEvents", new[] {
+            Event(new ChristmasEvent(), "ChristmasEvent", sleigh, null, null),
+            Event(new TimedEvent(), RunEventName, sleigh, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(14)),
+        });
+        events.SetActive(true);
+
+        GameObject onIsland = Scenes.Inactive("TimedEvent", island);
+        TimedEventCollectableItemManager items = onIsland.AddComponent<TimedEventCollectableItemManager>();
+        Set(items, "_currencyRewardClicks", new[] { 5, 10 });
+        Set(items, "_currencyRewardValues", new[] { 500, 1000 });
+        Set(items, "_buildingRewardClicks", 15);
+        Set(onIsland.AddComponent<TimedEventMovingObjectManager>(), "_island", island.GetComponent<IsometricIsland>());
+        onIsland.SetActive(true);
+    }
+
+    /// <summary>The event asset; null dates leave them to the event's class (ChristmasEvent's own window).</summary>
+    private static TimedEvent Event(TimedEvent e, string name, TimedEventMovingObject sleigh, DateTime? start, DateTime? end) {
+        e.name = name;
+        if (start.HasValue) Set(e, "_startDate", start.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        if (end.HasValue) Set(e, "_endDate", end.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        Set(e, "_eventName", "Winter Festival");
+        Set(e, "_collectableName", "snowflakes");
+        Set(e, "_movingObject", sleigh);
+        Set(e, "_movingObjectMinSpawnTimeSeconds", 20f);
+        Set(e, "_movingObjectMaxSpawnTimeSeconds", 30f);
+        Set(e, "_movingObjectMaxLevelReachedMinSpawnTimeInSeconds", 60f);
+        Set(e, "_movingObjectMaxLevelReachedMaxSpawnTimeInSeconds", 90f);
+        Set(e, "_rewardsBuilding", "House");
+        Set(e, "_giftIconSprite", "gift");
+        return e;
+    }
+
+    /// <summary>The flying sleigh: sprite, shadow, item spawn point, trail, looping bells, click and announcement clips.</summary>
+    private static TimedEventMovingObject Sleigh() {
+        GameObject prefab = EngineLoop.CreatePrefab("Sleigh");
+        TimedEventMovingObject sleigh = prefab.AddComponent<TimedEventMovingObject>();
+        Set(sleigh, "_animatedObjectSpriteRenderer", Renderer(prefab, "Sprite", 200, 100));
+        Set(sleigh, "_shadowSpriteRenderer", Renderer(prefab, "Shadow", 200, 30));
+        Set(sleigh, "_collectableItemsSpawnPoint", Scenes.Child(prefab, "SpawnPoint").transform);
+        Set(sleigh, "_trailingParticles", Scenes.Child(prefab, "Trail").AddComponent<ParticleSystem>());
+        AudioSource bells = prefab.AddComponent<AudioSource>();
+        bells.clip = Clip("sleigh_bells", 4f);
+        bells.loop = true;
+        bells.volume = 0f;
+        Set(sleigh, "_objectAudioSource", bells);
+        Set(sleigh, "_randomAudioClips", new[] { Clip("ho_ho_ho", 2f), Clip("jingle", 2f) });
+        Set(sleigh, "_clickSound", Clip("sleigh_click", 1f));
+        Set(sleigh, "_clickHandler", prefab.AddComponent<Clickable>());
+
+        GameObject item = EngineLoop.CreatePrefab("Snowflake");
+        item.SetActive(false);
+        item.AddComponent<SpriteRenderer>().sprite = IslandScene.Placeholder("snowflake", 30, 30);
+        Set(sleigh, "_collectableItemPrefab", item.AddComponent<TimedEventCollectableItem>());
+        return sleigh;
+    }
+
+    private static SpriteRenderer Renderer(GameObject parent, string name, int width, int height) {
+        SpriteRenderer renderer = Scenes.Child(parent, name).AddComponent<SpriteRenderer>();
+        renderer.sprite = IslandScene.Placeholder(name.ToLowerInvariant(), width, height);
+        return renderer;
+    }
+
+    private static AudioClip Clip(string name, float seconds) {
+        return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
+    }
+
+    /// <summary>Sets a serialized field (public or [SerializeField] private), as the scene file would.</summary>
+    public static void Set(object target, string field, object value) {
+        for (Type t = target.GetType(); t != null; t = t.BaseType) {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) {
+                f.SetValue(target, value);
+                return;
+            }
+        }
+        throw new ArgumentException(target.GetType().Name + " has no field " + field);
+    }
+
+    private static void AddPrinters() {
+        Show.Printers[typeof(ParticleSystem)] = c => ((ParticleSystem)c).isPlaying ? "playing" : "stopped";
+        Show.Printers[typeof(TimedEventCollectableItemManager)] = c => {
+            TimedEventCollectableItemManager m = (TimedEventCollectableItemManager)c;
+            string line = "collected " + m.TotalCollected + (m.ProgressMaximumLevelReached ? ", max level" : "");
+            foreach (TimedEventCurrencyCollectableReward r in m.CurrencyCollectableRewards) line += Reward(r, r.RewardValue + " cash");
+            return m.BuildingCollectableReward == null ? line : line + Reward(m.BuildingCollectableReward, "building");
+        };
+    }
+
+    private static string Reward(TimedEventCollectableReward r, string what) {
+        return "; " + what + " at " + r.Clicks + (r.Collected ? " collected" : r.Unlocked ? " unlocked" : "");
+    }
+}
