@@ -19,8 +19,8 @@ public static class TimedEventScene {
         TimedEventMovingObject sleigh = Sleigh();
         GameObject events = Scenes.Inactive("TimedEvents");
         Set(events.AddComponent<TimedEventManager>(), "_timedEvents", new[] {
-            Event(new ChristmasEvent(), "ChristmasEvent", sleigh, null, null),
             Event(new TimedEvent(), RunEventName, sleigh, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(14)),
+            Event(new ChristmasEvent(), "ChristmasEvent", sleigh, null, null),
         });
         events.SetActive(true);
 

@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using IXBERO.Storage;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The example's timed event (see TimedEventScene): the WinterFestival event, its sleigh and snowflakes.</summary>
+[Collection("Engine")]
+public class TimedEventTests {
+    private const float Frame = 1f / 30f;
+
+    private static TimedEventCollectableItemManager Items {
+        get { return TimedEventCollectableItemManager.Instance; }
+    }
+
+    /// <summary>The example scene after two frames (the sleigh comes in Start); stored progress of the event first when given.</summary>
+    private static TimedEventMovingObject Scene(int totalCollected = 0) {
+        Engine.Reset();
+        UnityEngine.Random.InitState(3);
+        if (totalCollected > 0) Progress()["TotalCollected"] = totalCollected;
+        Scenes.BuildMain();
+        EngineLoop.Frame(Frame);
+        EngineLoop.Frame(Frame);
+        return UnityEngine.Object.FindObjectOfType<TimedEventMovingObject>();
+    }
+
+    private static System.Collections.Generic.Dictionary<string, object> Progress() {
+        return Storage.Get(StorageLifecycle.Game).GetDictionary("TimedEvent." + TimedEventScene.RunEventName);
+    }
+
+    private static bool Visible(TimedEventMovingObject sleigh) {
+        return sleigh.GetComponentsInChildren<SpriteRenderer>()[0].enabled;
+    }
+
+    private static TimedEventCollectableItem[] Falling() {
+        return UnityEngine.Object.FindObjectsOfType<TimedEventCollectableItem>();
+    }
+
+    /// <summary>Runs frames until the condition holds (at most limit seconds); returns the real time then.</summary>
+    private static float Until(Func<bool> condition, float limit = 200f) {
+        float end = Time.realtimeSinceStartup + limit;
+        while (!condition()) {
+            Assert.True(Time.realtimeSinceStartup < end, "timed out");
+            EngineLoop.Frame(Frame);
+        }
+        return Time.realtimeSinceStartup;
+    }
+
+    /// <summary>Runs the action with what the game logs (Debug.Log, the sounds played) kept; returns the log.</summary>
+    private static string Logged(Action<StringWriter> action) {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try {
+            action(log);
+        } finally {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
+
+    [Fact]
+    public void SleighIsAnnouncedCrossesFromASideDropsItemsFadesAndComesBack() {
+        TimedEventMovingObject sleigh = Scene();
+        AudioSource bells = sleigh.GetComponent<AudioSource>();
+        LanvoRix.IsometricIsland island = LanvoRix.IsometricIsland.Current(sleigh);
+        Camera camera = island.islandCamera;
+        float announced = 0f, appeared = 0f;
+        string log = Logged(sounds => {
+            announced = Until(() => sounds.ToString().Contains("Sound: "));
+            Assert.Empty(Falling());
+            appeared = Until(() => Visible(sleigh));
+        });
+        Assert.Matches("Sound: (ho_ho_ho|jingle)", log);
+        Assert.InRange(announced, 17f, 27.1f);
+        Assert.InRange(appeared - announced, 2.9f, 3.1f);
+        bool fromLeft = sleigh.transform.localScale.x < 0f;
+        float x = sleigh.transform.position.x;
+        Assert.True(fromLeft ? x < camera.ViewportToWorldPoint(Vector3.zero).x : x > camera.ViewportToWorldPoint(Vector3.one).x);
+        Assert.True(sleigh.GetComponentInChildren<ParticleSystem>().isPlaying);
+
+        int dropped = 0;
+        float left = Until(() => {
+            dropped = Math.Max(dropped, Falling().Length);
+            return !Visible(sleigh);
+        });
+        Assert.True(dropped >= 2);
+        x = sleigh.transform.position.x;
+        Assert.True(fromLeft ? x > island.islandWorldBounds.max.x : x < island.islandWorldBounds.min.x);
+        Assert.False(sleigh.GetComponentInChildren<ParticleSystem>().isPlaying);
+        Assert.True(bells.isPlaying && bells.volume > 0f);
+        Until(() => !bells.isPlaying);
+        Assert.InRange(Until(() => Visible(sleigh)) - left, 20f, 30.1f);
+    }
+
+    [Fact]
+    public void OnceTheBuildingRewardIsUnlockedTheSleighComesLessOftenAndDropsNothing() {
+        TimedEventMovingObject sleigh = Scene(15);
+        Assert.True(Items.ProgressMaximumLevelReached);
+        Assert.InRange(Until(() => Visible(sleigh)), 60f, 90.1f);
+        Until(() => Falling().Length > 0 || !Visible(sleigh));
+        Assert.Empty(Falling());
+    }
+
+    private static void TapUntil(int total) {
+        Until(() => {
+            foreach (TimedEventCollectableItem item in Falling()) item.SendMessage("OnClick");
+            return Items.TotalCollected >= total;
+        });
+    }
+
+    [Fact]
+    public void TappedItemsCountUnlockTheStepsAndAStepPaysOnceAcrossARestart() {
+        Scene();
+        TapUntil(5);
+        TimedEventCurrencyCollectableReward first = Items.CurrencyCollectableRewards[0], second = Items.CurrencyCollectableRewards[1];
+        Assert.True(first.Unlocked && !second.Unlocked);
+        decimal cash = CIGGameState.Instance.Balance.GetValue("Cash");
+        second.Collect();
+        first.Collect();
+        first.Collect();
+        Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
+        Assert.True(first.Collected && !second.Collected);
+
+        Storage.SaveAll();
+        Engine.Restart();
+        Scenes.BuildMain();
+        EngineLoop.Frame(Frame);
+        Assert.Equal(5, Items.TotalCollected);
+        Assert.True(Items.CurrencyCollectableRewards[0].Collected);
+        Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
+    }
+}
