@@ -7,6 +7,19 @@ using IXBERO.Core;
 public class BuildingManager : SingletonMonobehaviour<BuildingManager>
 {
     public GameObject[] buildings = new GameObject[0];
+    public AudioClip takeItemSound;
+
+    /// <summary>
+    /// The prefab with that name, or null; playFxTakeItem plays the sound of taking it from the shop.
+    /// </summary>
+    public GameObject GetBuilding(string name, bool playFxTakeItem)
+    {
+        if (playFxTakeItem)
+        {
+            CIGAudioManager.Instance.PlayClip(takeItemSound);
+        }
+        return GetBuilding(name);
+    }
 
     /// <summary>
     /// The prefab with that name, or null.

@@ -27,12 +27,12 @@ public class PopupBaseState : State
 		// Coming back from a popup stacked on this one: the view is still open.
 		if (_viewOpen)
 		{
-			base.Enter(oldState, false);
+			Enter(oldState, false);
 			return;
 		}
 
 		_returnState = oldState;
-		base.Enter(oldState, true);
+		Enter(oldState, true);
 		_viewOpen = true;
 		((PopupBaseView)View).AnimateIn();
 		if (++PopupBaseView.PopupCount == 1 && SingletonMonobehaviour<PopupManager>.IsAvailable)
@@ -45,7 +45,7 @@ public class PopupBaseState : State
 	{
 		// A popup stays open under another popup, unless it is closing.
 		bool close = _closing || !(newState is PopupBaseState);
-		base.Leave(newState, close);
+		Leave(newState, close);
 		if (close && _viewOpen)
 		{
 			_viewOpen = false;

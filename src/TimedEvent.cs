@@ -42,7 +42,8 @@ public class TimedEvent : ScriptableObject
     [SerializeField]
     private string _rewardsBuilding;
 
-    // PENDING(popup) [SerializeField] private UIAtlas _uiAtlas;
+    [SerializeField]
+    private UIAtlas _uiAtlas;
 
     [SerializeField]
     private string _giftIconSprite;
@@ -110,7 +111,10 @@ public class TimedEvent : ScriptableObject
         get { return _rewardsBuilding; }
     }
 
-    // PENDING(popup) public UIAtlas UIAtlas { get { return _uiAtlas; } }
+    public UIAtlas UIAtlas
+    {
+        get { return _uiAtlas; }
+    }
 
     public string GiftIconSprite
     {

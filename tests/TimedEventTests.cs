@@ -20,9 +20,36 @@ public class TimedEventTests {
         UnityEngine.Random.InitState(3);
         if (totalCollected > 0) Progress()["TotalCollected"] = totalCollected;
         Scenes.BuildMain();
+        TemporaryUi();
         EngineLoop.Frame(Frame);
         EngineLoop.Frame(Frame);
         return UnityEngine.Object.FindObjectOfType<TimedEventMovingObject>();
+    }
+
+    // TEMP until the popup area's UI root is in the example scene.
+    private static void TemporaryUi() {
+        GameObject ui = Scenes.Inactive("UI", GameObject.Find("/Island"));
+        GameObject states = Scenes.Child(ui, "States");
+        FiniteStateMachine fsm = states.AddComponent<FiniteStateMachine>();
+        HUDState hud = Scenes.Child(states, "HUDState").AddComponent<HUDState>();
+        hud.View = Scenes.Child(ui, "HUD").AddComponent<GUIView>();
+        hud.View.State = hud;
+        PopupManager manager = ui.AddComponent<PopupManager>();
+        TimedEventScene.Set(manager, "_fsm", fsm);
+        TimedEventScene.Set(manager, "_overlay", Scenes.Child(ui, "Overlay"));
+        TimedEventScene.BuildPopup(states, ui);
+        ui.SetActive(true);
+        BuildingManager.Instance.GetBuilding("House").AddComponent<CIGBuilding>();
+    }
+
+    private static TimedEventProgressPopupView OpenPopup() {
+        PopupManager.Instance.RequestPopup<TimedEventProgressPopupState>(null);
+        EngineLoop.Frame(Frame);
+        return UnityEngine.Object.FindObjectOfType<TimedEventProgressPopupView>();
+    }
+
+    private static T Part<T>(string path) {
+        return GameObject.Find("/Island/UI/TimedEventProgressPopup/Background/" + path).GetComponent<T>();
     }
 
     private static System.Collections.Generic.Dictionary<string, object> Progress() {
@@ -130,5 +157,28 @@ public class TimedEventTests {
         Assert.Equal(5, Items.TotalCollected);
         Assert.True(Items.CurrencyCollectableRewards[0].Collected);
         Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
+    }
+
+    [Fact]
+    public void ProgressPopupCountsDownFillsTheBarPlacesTheStepsAndPaysAStepOnce() {
+        Scene(7);
+        TimedEventProgressPopupView view = OpenPopup();
+        Assert.Matches(@"^Ends in 1[34]d \d+h$", Part<UILabel>("TimeLeft").text);
+        Assert.Equal("Winter Festival", Part<UILabel>("Title").text);
+        Assert.Equal("Collect snowflakes to win the House!", Part<UILabel>("Description").text);
+        Assert.Equal(186, Part<UISprite>("Progress/Fill").width);
+        TimedEventRewardStep[] steps = view.GetComponentsInChildren<TimedEventRewardStep>();
+        Assert.Equal(new[] { 133, 267 }, steps.Select(s => Mathf.RoundToInt(s.transform.localPosition.x)));
+        Assert.Equal(new[] { true, false }, steps.Select(s => s.GetComponentInChildren<UIButton>().isEnabled));
+        Assert.False(Part<UIButton>("SpecialBuilding/Claim").isEnabled);
+        Assert.False(GameObject.Find("/Island/UI/TimedEventProgressPopup/Background/SpecialBuilding/Collected"));
+
+        decimal cash = CIGGameState.Instance.Balance.GetValue("Cash");
+        steps[0].GetComponentInChildren<UIButton>().SendMessage("OnClick");
+        steps[0].GetComponentInChildren<UIButton>().SendMessage("OnClick");
+        Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
+        Assert.False(steps[0].GetComponentInChildren<UIButton>().isEnabled);
+        Assert.False(steps[0].GetComponentInChildren<UILabel>().enabled);
+        Assert.True(steps[0].GetComponentsInChildren<UISprite>(true)[0].gameObject.activeSelf);
     }
 }

@@ -10,8 +10,12 @@ using UnityEngine;
 public static class TimedEventScene {
     public const string RunEventName = "WinterFestival";
 
+    private static UIAtlas _atlas;
+
     public static void Build(GameObject island) {
         AddPrinters();
+        _atlas = EngineLoop.CreatePrefab("EventAtlas").AddComponent<UIAtlas>();
+        _atlas.spriteList.Add(new UISpriteData { name = "gift", width = 40, height = 40 });
         GameObject settings = Scenes.Inactive("Settings");
         settings.AddComponent<CIGSettings>();
         settings.SetActive(true);
@@ -47,6 +51,7 @@ public static class TimedEventScene {
         Set(e, "_movingObjectMaxLevelReachedMaxSpawnTimeInSeconds", 90f);
         Set(e, "_rewardsBuilding", "House");
         Set(e, "_giftIconSprite", "gift");
+        Set(e, "_uiAtlas", _atlas);
         return e;
     }
 
@@ -72,6 +77,69 @@ public static class TimedEventScene {
         item.AddComponent<SpriteRenderer>().sprite = IslandScene.Placeholder("snowflake", 30, 30);
         Set(sleigh, "_collectableItemPrefab", item.AddComponent<TimedEventCollectableItem>());
         return sleigh;
+    }
+
+    /// <summary>
+    /// The progress popup: its state under the FSM, its view under the UI root (title, countdown, description,
+    /// progress bar with the gift icon and the reward steps, the special building with its claim button and
+    /// collected mark, the build button, close), and the reward step prefab.
+    /// </summary>
+    public static void BuildPopup(GameObject fsm, GameObject uiRoot) {
+        TimedEventProgressPopupState state = Scenes.Child(fsm, "TimedEventProgressPopupState").AddComponent<TimedEventProgressPopupState>();
+        GameObject popup = Scenes.Child(uiRoot, "TimedEventProgressPopup");
+        TimedEventProgressPopupView view = popup.AddComponent<TimedEventProgressPopupView>();
+        state.View = view;
+        view.State = state;
+        view.Tweens = new UITweener[0];
+        Set(state, "_movingObjectManager", GameObject.Find("/Island/TimedEvent").GetComponent<TimedEventMovingObjectManager>());
+        GameObject background = Scenes.Child(popup, "Background");
+        Set(view, "_popupBackgroundObject", background);
+        Set(view, "_titleLabel", Widget<UILabel>(background, "Title", 0));
+        Set(view, "_timeLeftLabel", Widget<UILabel>(background, "TimeLeft", 0));
+        Set(view, "_descriptionLabel", Widget<UILabel>(background, "Description", 0));
+        GameObject progress = Scenes.Child(background, "Progress");
+        Set(view, "_progressContainerObject", progress);
+        Set(view, "_progressBarBackground", Widget<UISprite>(progress, "Bar", 400));
+        Set(view, "_progressBarForeground", Widget<UISprite>(progress, "Fill", 0));
+        Set(view, "_giftIcon", Widget<UISprite>(progress, "Gift", 40));
+        Set(view, "_rewardStep", RewardStep());
+        UI2DSprite building = Widget<UI2DSprite>(background, "SpecialBuilding", 160);
+        Set(view, "_specialBuildingIcon2d", building);
+        Set(view, "_specialBuildingSpriteAnchor", building.gameObject.AddComponent<UIAnchor>());
+        GameObject claim = Scenes.Child(building.gameObject, "Claim");
+        Set(view, "_collectSpecialBuildingButton", Button(claim, view, "OnSpecialBuildingClicked"));
+        Set(view, "_collectSpecialBuildingTweener", claim.AddComponent<Tweening.Tweener>());
+        Set(view, "_specialBuildingCollectedSprite", Widget<UISprite>(building.gameObject, "Collected", 40).gameObject);
+        GameObject build = Scenes.Child(background, "Build");
+        Button(build, view, "OnBuildSpecialBuildingClicked");
+        Set(view, "_buildSpecialBuildingButtonObject", build);
+        Button(Scenes.Child(background, "Close"), view, "OnCloseClicked");
+    }
+
+    /// <summary>A step along the bar: its cash label, collect button with its highlight tween, collected mark.</summary>
+    private static TimedEventRewardStep RewardStep() {
+        GameObject prefab = EngineLoop.CreatePrefab("RewardStep");
+        TimedEventRewardStep step = prefab.AddComponent<TimedEventRewardStep>();
+        Set(step, "_rewardText", Widget<UILabel>(prefab, "Label", 0));
+        GameObject collect = Scenes.Child(prefab, "Collect");
+        Set(step, "_collectButton", Button(collect, step, "OnCollectCurrencyClicked"));
+        Set(step, "_tweener", collect.AddComponent<Tweening.Tweener>());
+        Set(step, "_rewardCollectedSprite", Widget<UISprite>(prefab, "Collected", 30).gameObject);
+        return step;
+    }
+
+    private static T Widget<T>(GameObject parent, string name, int width) where T : UIWidget {
+        T widget = Scenes.Child(parent, name).AddComponent<T>();
+        UISprite sprite = widget as UISprite;
+        if (sprite != null) sprite.spriteName = name.ToLowerInvariant();
+        if (width > 0) widget.width = width;
+        return widget;
+    }
+
+    private static UIButton Button(GameObject go, MonoBehaviour target, string method) {
+        UIButton button = go.AddComponent<UIButton>();
+        button.onClick.Add(new EventDelegate(target, method));
+        return button;
     }
 
     private static SpriteRenderer Renderer(GameObject parent, string name, int width, int height) {

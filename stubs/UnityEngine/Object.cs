@@ -187,7 +187,7 @@ namespace UnityEngine {
                 foreach (object item in (IList)value) copy.Add(CopyValue(item, map, deep, depth));
                 return copy;
             }
-            if (!deep || depth >= 10) return value;
+            if ((!deep && !t.IsDefined(typeof(SerializableAttribute), false)) || depth >= 10) return value;
             object result = RuntimeHelpers.GetUninitializedObject(t);
             CopyFields(value, result, map, true, depth + 1);
             return result;
