@@ -181,4 +181,54 @@ public class TimedEventTests {
         Assert.False(steps[0].GetComponentInChildren<UILabel>().enabled);
         Assert.True(steps[0].GetComponentsInChildren<UISprite>(true)[0].gameObject.activeSelf);
     }
+
+    [Fact]
+    public void StepsAreBuiltWhenTheRewardsArriveAfterThePopupsInit() {
+        Engine.Reset();
+        Scenes.BuildMain();
+        TemporaryUi();
+        Items.enabled = false;
+        EngineLoop.Frame(Frame);
+        Assert.Empty(Items.CurrencyCollectableRewards);
+        Items.enabled = true;
+        EngineLoop.Frame(Frame);
+        Assert.Equal(2, OpenPopup().GetComponentsInChildren<TimedEventRewardStep>().Length);
+    }
+
+    [Fact]
+    public void TheCountdownStopsAtZeroOnceTheEventsEndHasPassed() {
+        Scene();
+        OpenPopup();
+        TimedEventScene.Set(TimedEventManager.Instance.ActiveEvent, "_endDate", DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm"));
+        EngineLoop.Frame(Frame);
+        Assert.True(TimedEventManager.Instance.EventIsActive);
+        Assert.False(TimedEventManager.Instance.EventIsActiveAtThisMoment);
+        Assert.Equal("Ends in 0s", Part<UILabel>("TimeLeft").text);
+    }
+
+    [Fact]
+    public void WithoutAnEventHoldingTodayNothingFliesAndNoRewardsAreMade() {
+        Engine.Reset();
+        Scenes.BuildMain();
+        TimedEvent ended = new TimedEvent();
+        TimedEventScene.Set(ended, "_startDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
+        TimedEventScene.Set(ended, "_endDate", DateTime.Today.ToString("yyyy-MM-dd"));
+        TimedEventScene.Set(UnityEngine.Object.FindObjectOfType<TimedEventManager>(), "_timedEvents", new[] { ended });
+        TemporaryUi();
+        Until(() => Time.realtimeSinceStartup > 100f);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<TimedEventMovingObject>());
+        Assert.Empty(Items.CurrencyCollectableRewards);
+        Assert.Null(Items.BuildingCollectableReward);
+    }
+
+    [Fact]
+    public void ChristmasRunsFromTheEighteenthOfDecemberUntilNewYear() {
+        ChristmasEvent christmas = new ChristmasEvent();
+        int year = DateTime.Now.Year;
+        Assert.False(christmas.ActiveAtDateTime(new DateTime(year, 12, 17, 23, 59, 59)));
+        Assert.True(christmas.ActiveAtDateTime(new DateTime(year, 12, 18)));
+        Assert.True(christmas.ActiveAtDateTime(new DateTime(year, 12, 31, 23, 59, 59)));
+        Assert.False(christmas.ActiveAtDateTime(new DateTime(year + 1, 1, 1)));
+        Assert.False(christmas.ActiveAtDateTime(new DateTime(year, 1, 1)));
+    }
 }
