@@ -20,36 +20,20 @@ public class TimedEventTests {
         UnityEngine.Random.InitState(3);
         if (totalCollected > 0) Progress()["TotalCollected"] = totalCollected;
         Scenes.BuildMain();
-        TemporaryUi();
         EngineLoop.Frame(Frame);
         EngineLoop.Frame(Frame);
         return UnityEngine.Object.FindObjectOfType<TimedEventMovingObject>();
     }
 
-    // TEMP until the popup area's UI root is in the example scene.
-    private static void TemporaryUi() {
-        GameObject ui = Scenes.Inactive("UI", GameObject.Find("/Island"));
-        GameObject states = Scenes.Child(ui, "States");
-        FiniteStateMachine fsm = states.AddComponent<FiniteStateMachine>();
-        HUDState hud = Scenes.Child(states, "HUDState").AddComponent<HUDState>();
-        hud.View = Scenes.Child(ui, "HUD").AddComponent<GUIView>();
-        hud.View.State = hud;
-        PopupManager manager = ui.AddComponent<PopupManager>();
-        TimedEventScene.Set(manager, "_fsm", fsm);
-        TimedEventScene.Set(manager, "_overlay", Scenes.Child(ui, "Overlay"));
-        TimedEventScene.BuildPopup(states, ui);
-        ui.SetActive(true);
-        BuildingManager.Instance.GetBuilding("House").AddComponent<CIGBuilding>();
-    }
-
     private static TimedEventProgressPopupView OpenPopup() {
+        if (BuildingManager.Instance.GetBuilding("House").GetComponent<CIGBuilding>() == null) BuildingManager.Instance.GetBuilding("House").AddComponent<CIGBuilding>(); // TEMP until island's CIGBuilding
         PopupManager.Instance.RequestPopup<TimedEventProgressPopupState>(null);
         EngineLoop.Frame(Frame);
         return UnityEngine.Object.FindObjectOfType<TimedEventProgressPopupView>();
     }
 
     private static T Part<T>(string path) {
-        return GameObject.Find("/Island/UI/TimedEventProgressPopup/Background/" + path).GetComponent<T>();
+        return GameObject.Find("/UI/Popups/TimedEventProgressPopup/Window/" + path).GetComponent<T>();
     }
 
     private static System.Collections.Generic.Dictionary<string, object> Progress() {
@@ -171,7 +155,7 @@ public class TimedEventTests {
         Assert.Equal(new[] { 133, 267 }, steps.Select(s => Mathf.RoundToInt(s.transform.localPosition.x)));
         Assert.Equal(new[] { true, false }, steps.Select(s => s.GetComponentInChildren<UIButton>().isEnabled));
         Assert.False(Part<UIButton>("SpecialBuilding/Claim").isEnabled);
-        Assert.False(GameObject.Find("/Island/UI/TimedEventProgressPopup/Background/SpecialBuilding/Collected"));
+        Assert.False(GameObject.Find("/UI/Popups/TimedEventProgressPopup/Window/SpecialBuilding/Collected"));
 
         decimal cash = CIGGameState.Instance.Balance.GetValue("Cash");
         steps[0].GetComponentInChildren<UIButton>().SendMessage("OnClick");
@@ -179,14 +163,13 @@ public class TimedEventTests {
         Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
         Assert.False(steps[0].GetComponentInChildren<UIButton>().isEnabled);
         Assert.False(steps[0].GetComponentInChildren<UILabel>().enabled);
-        Assert.True(steps[0].GetComponentsInChildren<UISprite>(true)[0].gameObject.activeSelf);
+        Assert.NotNull(GameObject.Find("/UI/Popups/TimedEventProgressPopup/Window/Progress/Bar/RewardStep(Clone)/Collected"));
     }
 
     [Fact]
     public void StepsAreBuiltWhenTheRewardsArriveAfterThePopupsInit() {
         Engine.Reset();
         Scenes.BuildMain();
-        TemporaryUi();
         Items.enabled = false;
         EngineLoop.Frame(Frame);
         Assert.Empty(Items.CurrencyCollectableRewards);
@@ -214,7 +197,6 @@ public class TimedEventTests {
         TimedEventScene.Set(ended, "_startDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
         TimedEventScene.Set(ended, "_endDate", DateTime.Today.ToString("yyyy-MM-dd"));
         TimedEventScene.Set(UnityEngine.Object.FindObjectOfType<TimedEventManager>(), "_timedEvents", new[] { ended });
-        TemporaryUi();
         Until(() => Time.realtimeSinceStartup > 100f);
         Assert.Null(UnityEngine.Object.FindObjectOfType<TimedEventMovingObject>());
         Assert.Empty(Items.CurrencyCollectableRewards);

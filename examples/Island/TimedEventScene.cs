@@ -35,6 +35,7 @@ public static class TimedEventScene {
         Set(items, "_buildingRewardClicks", 15);
         Set(onIsland.AddComponent<TimedEventMovingObjectManager>(), "_island", island.GetComponent<IsometricIsland>());
         onIsland.SetActive(true);
+        BuildPopup(onIsland);
     }
 
     /// <summary>The event asset; null dates leave them to the event's class (ChristmasEvent's own window).</summary>
@@ -80,66 +81,54 @@ public static class TimedEventScene {
     }
 
     /// <summary>
-    /// The progress popup: its state under the FSM, its view under the UI root (title, countdown, description,
-    /// progress bar with the gift icon and the reward steps, the special building with its claim button and
-    /// collected mark, the build button, close), and the reward step prefab.
+    /// The progress popup with its state under /UI/Popups/States and its view under /UI/Popups: title, countdown,
+    /// description, the progress bar with the gift icon and the reward steps, the special building with its claim
+    /// button and collected mark, the build button; and the reward step prefab.
     /// </summary>
-    public static void BuildPopup(GameObject fsm, GameObject uiRoot) {
-        TimedEventProgressPopupState state = Scenes.Child(fsm, "TimedEventProgressPopupState").AddComponent<TimedEventProgressPopupState>();
-        GameObject popup = Scenes.Child(uiRoot, "TimedEventProgressPopup");
-        TimedEventProgressPopupView view = popup.AddComponent<TimedEventProgressPopupView>();
-        state.View = view;
-        view.State = state;
-        view.Tweens = new UITweener[0];
-        Set(state, "_movingObjectManager", GameObject.Find("/Island/TimedEvent").GetComponent<TimedEventMovingObjectManager>());
-        GameObject background = Scenes.Child(popup, "Background");
-        Set(view, "_popupBackgroundObject", background);
-        Set(view, "_titleLabel", Widget<UILabel>(background, "Title", 0));
-        Set(view, "_timeLeftLabel", Widget<UILabel>(background, "TimeLeft", 0));
-        Set(view, "_descriptionLabel", Widget<UILabel>(background, "Description", 0));
-        GameObject progress = Scenes.Child(background, "Progress");
+    private static void BuildPopup(GameObject onIsland) {
+        GameObject popups = GameObject.Find("/UI/Popups");
+        TimedEventProgressPopupView view = UIScene.Popup<TimedEventProgressPopupState, TimedEventProgressPopupView>(GameObject.Find("/UI/Popups/States"), popups, "TimedEventProgressPopup");
+        GameObject window = view.Tweens[0].gameObject;
+        Set(view.State, "_movingObjectManager", onIsland.GetComponent<TimedEventMovingObjectManager>());
+        Set(view, "_popupBackgroundObject", window);
+        Set(view, "_titleLabel", UIScene.Label(window, "Title"));
+        Set(view, "_timeLeftLabel", UIScene.Label(window, "TimeLeft"));
+        Set(view, "_descriptionLabel", UIScene.Label(window, "Description"));
+        GameObject progress = Scenes.Child(window, "Progress");
         Set(view, "_progressContainerObject", progress);
-        Set(view, "_progressBarBackground", Widget<UISprite>(progress, "Bar", 400));
-        Set(view, "_progressBarForeground", Widget<UISprite>(progress, "Fill", 0));
-        Set(view, "_giftIcon", Widget<UISprite>(progress, "Gift", 40));
+        Set(view, "_progressBarBackground", UIScene.Sprite(progress, "Bar", 400, 20));
+        Set(view, "_progressBarForeground", UIScene.Sprite(progress, "Fill", 0, 20));
+        Set(view, "_giftIcon", UIScene.Sprite(progress, "Gift", 40, 40));
         Set(view, "_rewardStep", RewardStep());
-        UI2DSprite building = Widget<UI2DSprite>(background, "SpecialBuilding", 160);
-        Set(view, "_specialBuildingIcon2d", building);
-        Set(view, "_specialBuildingSpriteAnchor", building.gameObject.AddComponent<UIAnchor>());
-        GameObject claim = Scenes.Child(building.gameObject, "Claim");
-        Set(view, "_collectSpecialBuildingButton", Button(claim, view, "OnSpecialBuildingClicked"));
+        GameObject building = Scenes.Child(window, "SpecialBuilding");
+        UI2DSprite icon = building.AddComponent<UI2DSprite>();
+        icon.width = icon.height = 160;
+        Set(view, "_specialBuildingIcon2d", icon);
+        Set(view, "_specialBuildingSpriteAnchor", building.AddComponent<UIAnchor>());
+        GameObject claim = UIScene.Button(building, "Claim", view, "OnSpecialBuildingClicked", "Claim").transform.parent.gameObject;
+        Set(view, "_collectSpecialBuildingButton", claim.GetComponent<UIButton>());
         Set(view, "_collectSpecialBuildingTweener", claim.AddComponent<Tweening.Tweener>());
-        Set(view, "_specialBuildingCollectedSprite", Widget<UISprite>(building.gameObject, "Collected", 40).gameObject);
-        GameObject build = Scenes.Child(background, "Build");
-        Button(build, view, "OnBuildSpecialBuildingClicked");
-        Set(view, "_buildSpecialBuildingButtonObject", build);
-        Button(Scenes.Child(background, "Close"), view, "OnCloseClicked");
+        Set(view, "_specialBuildingCollectedSprite", UIScene.Sprite(building, "Collected", 40, 40).gameObject);
+        Set(view, "_buildSpecialBuildingButtonObject", UIScene.Button(window, "BuildButton", view, "OnBuildSpecialBuildingClicked", "Build").transform.parent.gameObject);
+        UIScene.Button(window, "CloseButton", view, "OnCloseClicked");
+
+        Action<string> open = Program.Commands["open"];
+        Program.Commands["open"] = args => {
+            if (args == "TimedEventProgressPopupState") PopupManager.Instance.RequestPopup<TimedEventProgressPopupState>(null);
+            else open(args);
+        };
     }
 
     /// <summary>A step along the bar: its cash label, collect button with its highlight tween, collected mark.</summary>
     private static TimedEventRewardStep RewardStep() {
         GameObject prefab = EngineLoop.CreatePrefab("RewardStep");
         TimedEventRewardStep step = prefab.AddComponent<TimedEventRewardStep>();
-        Set(step, "_rewardText", Widget<UILabel>(prefab, "Label", 0));
-        GameObject collect = Scenes.Child(prefab, "Collect");
-        Set(step, "_collectButton", Button(collect, step, "OnCollectCurrencyClicked"));
+        Set(step, "_rewardText", UIScene.Label(prefab, "Reward"));
+        GameObject collect = UIScene.Button(prefab, "CollectButton", step, "OnCollectCurrencyClicked", "Collect").transform.parent.gameObject;
+        Set(step, "_collectButton", collect.GetComponent<UIButton>());
         Set(step, "_tweener", collect.AddComponent<Tweening.Tweener>());
-        Set(step, "_rewardCollectedSprite", Widget<UISprite>(prefab, "Collected", 30).gameObject);
+        Set(step, "_rewardCollectedSprite", UIScene.Sprite(prefab, "Collected", 30, 30).gameObject);
         return step;
-    }
-
-    private static T Widget<T>(GameObject parent, string name, int width) where T : UIWidget {
-        T widget = Scenes.Child(parent, name).AddComponent<T>();
-        UISprite sprite = widget as UISprite;
-        if (sprite != null) sprite.spriteName = name.ToLowerInvariant();
-        if (width > 0) widget.width = width;
-        return widget;
-    }
-
-    private static UIButton Button(GameObject go, MonoBehaviour target, string method) {
-        UIButton button = go.AddComponent<UIButton>();
-        button.onClick.Add(new EventDelegate(target, method));
-        return button;
     }
 
     private static SpriteRenderer Renderer(GameObject parent, string name, int width, int height) {
@@ -152,7 +141,7 @@ public static class TimedEventScene {
         return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
     }
 
-    /// <summary>Sets a serialized field (public or [SerializeField] private), as the scene file would.</summary>
+    /// <summary>Sets a serialized field (public or [SerializeField] private, also a base class's), as the scene file would.</summary>
     public static void Set(object target, string field, object value) {
         for (Type t = target.GetType(); t != null; t = t.BaseType) {
             FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
