@@ -13,6 +13,6 @@ public class TimedEventBuildingCollectableReward : TimedEventCollectableReward
 
     protected override void GiveReward()
     {
-        // PENDING(island/buildings) CityIsland.Current(Manager).StartBuilding(BuildingManager.Instance.GetBuilding(_buildingName, true));
+        CityIsland.Current(Manager).StartBuilding(BuildingManager.Instance.GetBuilding(_buildingName, true));
     }
 }

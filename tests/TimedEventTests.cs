@@ -26,7 +26,7 @@ public class TimedEventTests {
     }
 
     private static TimedEventProgressPopupView OpenPopup() {
-        if (BuildingManager.Instance.GetBuilding("House").GetComponent<CIGBuilding>() == null) BuildingManager.Instance.GetBuilding("House").AddComponent<CIGBuilding>(); // TEMP until island's CIGBuilding
+        if (GameObject.Find("/Island").GetComponent<CityIsland>() == null) GameObject.Find("/Island").AddComponent<CityIsland>(); // TEMP until CityIsland lands
         PopupManager.Instance.RequestPopup<TimedEventProgressPopupState>(null);
         EngineLoop.Frame(Frame);
         return UnityEngine.Object.FindObjectOfType<TimedEventProgressPopupView>();
@@ -149,7 +149,7 @@ public class TimedEventTests {
         TimedEventProgressPopupView view = OpenPopup();
         Assert.Matches(@"^Ends in 1[34]d \d+h$", Part<UILabel>("TimeLeft").text);
         Assert.Equal("Winter Festival", Part<UILabel>("Title").text);
-        Assert.Equal("Collect snowflakes to win the House!", Part<UILabel>("Description").text);
+        Assert.Equal("Collect snowflakes to win the Snowman!", Part<UILabel>("Description").text);
         Assert.Equal(186, Part<UISprite>("Progress/Fill").width);
         TimedEventRewardStep[] steps = view.GetComponentsInChildren<TimedEventRewardStep>();
         Assert.Equal(new[] { 133, 267 }, steps.Select(s => Mathf.RoundToInt(s.transform.localPosition.x)));
@@ -212,5 +212,30 @@ public class TimedEventTests {
         Assert.True(christmas.ActiveAtDateTime(new DateTime(year, 12, 31, 23, 59, 59)));
         Assert.False(christmas.ActiveAtDateTime(new DateTime(year + 1, 1, 1)));
         Assert.False(christmas.ActiveAtDateTime(new DateTime(year, 1, 1)));
+    }
+
+    [Fact]
+    public void TheBuildingRewardIsClaimedOnceThenPlacedOnTheIsland() {
+        Scene(15);
+        decimal cash = CIGGameState.Instance.Balance.GetValue("Cash");
+        OpenPopup();
+        UIButton claim = Part<UIButton>("SpecialBuilding/Claim");
+        Assert.True(claim.isEnabled && claim.GetComponent<Tweening.Tweener>().IsPlaying);
+        claim.SendMessage("OnClick");
+        Assert.Equal("Congratulations!\nYou unlocked: Snowman", Part<UILabel>("Description").text);
+        Part<UIButton>("BuildButton").SendMessage("OnClick");
+        Until(() => Items.BuildingCollectableReward.Collected);
+        LanvoRix.Builder builder = GameObject.Find("/Island").GetComponent<LanvoRix.Builder>();
+        Assert.True(builder.isBuilding);
+        Assert.Equal("Snowman", builder.currentTile.name);
+        builder.UpdateBuild(new LanvoRix.GridIndex(5, 3));
+        GameObject.Find("/UI/HUDConfirm/OKButton").SendMessage("OnClick");
+        Assert.False(builder.isBuilding);
+        Assert.Equal("Snowman", LanvoRix.IsometricIsland.Current(builder).grid[5, 3].Tile.name);
+        Assert.Equal(cash, CIGGameState.Instance.Balance.GetValue("Cash"));
+
+        OpenPopup();
+        Assert.False(Part<UIButton>("SpecialBuilding/Claim").isEnabled);
+        Assert.NotNull(GameObject.Find("/UI/Popups/TimedEventProgressPopup/Window/SpecialBuilding/Collected"));
     }
 }

@@ -3,6 +3,7 @@
 // collectable item manager and the moving object manager with the sleigh prefab and its snowflake items.
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using LanvoRix;
 using UnityEngine;
@@ -21,6 +22,8 @@ public static class TimedEventScene {
         settings.SetActive(true);
 
         TimedEventMovingObject sleigh = Sleigh();
+        BuildingManager buildings = BuildingManager.Instance;
+        buildings.buildings = buildings.buildings.Concat(new[] { RewardBuilding() }).ToArray();
         GameObject events = Scenes.Inactive("TimedEvents");
         Set(events.AddComponent<TimedEventManager>(), "_timedEvents", new[] {
             Event(new TimedEvent(), RunEventName, sleigh, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(14)),
@@ -50,10 +53,19 @@ public static class TimedEventScene {
         Set(e, "_movingObjectMaxSpawnTimeSeconds", 30f);
         Set(e, "_movingObjectMaxLevelReachedMinSpawnTimeInSeconds", 60f);
         Set(e, "_movingObjectMaxLevelReachedMaxSpawnTimeInSeconds", 90f);
-        Set(e, "_rewardsBuilding", "House");
+        Set(e, "_rewardsBuilding", "Snowman");
         Set(e, "_giftIconSprite", "gift");
         Set(e, "_uiAtlas", _atlas);
         return e;
+    }
+
+    /// <summary>The event's reward building: a 1x1 snowman, not sold in the shop, so free to place.</summary>
+    private static GameObject RewardBuilding() {
+        GameObject prefab = EngineLoop.CreatePrefab("Snowman");
+        prefab.AddComponent<SpriteRenderer>().sprite = IslandScene.Placeholder("snowman", 100, 150);
+        prefab.AddComponent<Building>().constructionTime = 5f;
+        prefab.AddComponent<CIGBuilding>().PurchasePrice = new Currencies();
+        return prefab;
     }
 
     /// <summary>The flying sleigh: sprite, shadow, item spawn point, trail, looping bells, click and announcement clips.</summary>
