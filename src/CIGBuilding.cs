@@ -33,6 +33,11 @@ public class CIGBuilding : UpgradableBuilding
 		get { return SingletonMonobehaviour<BuildingManager>.Instance.GetBuilding(CachedName); }
 	}
 
+	public string LocalName
+	{
+		get { return Localization.Get(LocalizationKey); }
+	}
+
 	public bool IsUnlocked
 	{
 		get { return IsometricIsland.Current(this).gameState.Level >= unlockLevel; }

@@ -63,8 +63,7 @@ public static class TimedEventScene {
     private static GameObject RewardBuilding() {
         GameObject prefab = EngineLoop.CreatePrefab("Snowman");
         prefab.AddComponent<SpriteRenderer>().sprite = IslandScene.Placeholder("snowman", 100, 150);
-        prefab.AddComponent<Building>().constructionTime = 5f;
-        prefab.AddComponent<CIGBuilding>().PurchasePrice = new Currencies();
+        prefab.AddComponent<CIGBuilding>().constructionTime = 5f;
         return prefab;
     }
 
