@@ -166,6 +166,7 @@ public static class TimedEventScene {
 
     private static void AddPrinters() {
         Show.Printers[typeof(ParticleSystem)] = c => ((ParticleSystem)c).isPlaying ? "playing" : "stopped";
+        Show.Printers[typeof(Tweening.Tweener)] = c => ((Tweening.Tweener)c).IsPlaying ? "playing" : "stopped";
         Show.Printers[typeof(TimedEventCollectableItemManager)] = c => {
             TimedEventCollectableItemManager m = (TimedEventCollectableItemManager)c;
             string line = "collected " + m.TotalCollected + (m.ProgressMaximumLevelReached ? ", max level" : "");
