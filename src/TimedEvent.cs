@@ -6,7 +6,6 @@ using UnityEngine;
 /// A timed event's data asset: when it runs, its names, the object that flies over the island with its
 /// spawn intervals, the building it rewards and the popup's gift icon.
 /// </summary>
-[CreateAssetMenu(menuName = "Timed Events/Timed Event", fileName = "TimedEvent", order = 99)]
 public class TimedEvent : ScriptableObject
 {
     /// <summary>

@@ -7,8 +7,14 @@ using Xunit;
 
 /// <summary>The example's timed event (see TimedEventScene): the WinterFestival event, its sleigh and snowflakes.</summary>
 [Collection("Engine")]
-public class TimedEventTests {
+public class TimedEventTests : IDisposable {
     private const float Frame = 1f / 30f;
+
+    /// <summary>Closes the popup a test left open: the progress popup's own OnDestroy hides the base's count keeping.</summary>
+    public void Dispose() {
+        PopupBaseState open = PopupManager.IsAvailable ? PopupManager.Instance.Fsm.CurrentState as PopupBaseState : null;
+        if (open != null) open.ClosePopup(null, false, true);
+    }
 
     private static TimedEventCollectableItemManager Items {
         get { return TimedEventCollectableItemManager.Instance; }
