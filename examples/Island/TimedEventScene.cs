@@ -1,6 +1,7 @@
 // The timed event's part of the main scene, as Unity would load it: the event assets (Christmas, and an event whose
 // dates hold the run's date, since today lies outside Christmas), the settings, TimedEventManager, and on /Island the
-// collectable item manager and the moving object manager with the sleigh prefab and its snowflake items.
+// collectable item manager and the moving object manager with the sleigh prefab and its snowflake items; the progress
+// popup under /UI/Popups with its reward step prefab; the Snowman reward building.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -26,8 +27,8 @@ public static class TimedEventScene {
         buildings.buildings = buildings.buildings.Concat(new[] { RewardBuilding() }).ToArray();
         GameObject events = Scenes.Inactive("TimedEvents");
         Set(events.AddComponent<TimedEventManager>(), "_timedEvents", new[] {
-            Event(new TimedEvent(), RunEventName, sleigh, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(14)),
-            Event(new ChristmasEvent(), "ChristmasEvent", sleigh, null, null),
+            Event(new TimedEvent(), RunEventName, "Winter Festival", sleigh, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(14)),
+            Event(new ChristmasEvent(), "ChristmasEvent", "Christmas", sleigh, null, null),
         });
         events.SetActive(true);
 
@@ -42,11 +43,11 @@ public static class TimedEventScene {
     }
 
     /// <summary>The event asset; null dates leave them to the event's class (ChristmasEvent's own window).</summary>
-    private static TimedEvent Event(TimedEvent e, string name, TimedEventMovingObject sleigh, DateTime? start, DateTime? end) {
+    private static TimedEvent Event(TimedEvent e, string name, string title, TimedEventMovingObject sleigh, DateTime? start, DateTime? end) {
         e.name = name;
         if (start.HasValue) Set(e, "_startDate", start.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
         if (end.HasValue) Set(e, "_endDate", end.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-        Set(e, "_eventName", "Winter Festival");
+        Set(e, "_eventName", title);
         Set(e, "_collectableName", "snowflakes");
         Set(e, "_movingObject", sleigh);
         Set(e, "_movingObjectMinSpawnTimeSeconds", 20f);
