@@ -7,19 +7,10 @@ using IXBERO.Core;
 public class BuildingManager : SingletonMonobehaviour<BuildingManager>
 {
     public GameObject[] buildings = new GameObject[0];
-    public AudioClip takeItemSound;
-
     /// <summary>
-    /// The prefab with that name, or null; playFxTakeItem plays the sound of taking it from the shop.
+    /// Played when the player takes a building from the shop.
     /// </summary>
-    public GameObject GetBuilding(string name, bool playFxTakeItem)
-    {
-        if (playFxTakeItem)
-        {
-            CIGAudioManager.Instance.PlayClip(takeItemSound);
-        }
-        return GetBuilding(name);
-    }
+    public AudioClip takeItemSound;
 
     /// <summary>
     /// The prefab with that name, or null.
@@ -35,5 +26,14 @@ public class BuildingManager : SingletonMonobehaviour<BuildingManager>
         }
         Debug.LogWarning("No building named " + name);
         return null;
+    }
+
+    public GameObject GetBuilding(string name, bool playFxTakeItem)
+    {
+        if (playFxTakeItem && CIGAudioManager.InstanceIfAvailable != null)
+        {
+            CIGAudioManager.Instance.PlayClip(takeItemSound);
+        }
+        return GetBuilding(name);
     }
 }

@@ -32,7 +32,6 @@ public class TimedEventTests : IDisposable {
     }
 
     private static TimedEventProgressPopupView OpenPopup() {
-        if (GameObject.Find("/Island").GetComponent<CityIsland>() == null) GameObject.Find("/Island").AddComponent<CityIsland>(); // TEMP until CityIsland lands
         PopupManager.Instance.RequestPopup<TimedEventProgressPopupState>(null);
         EngineLoop.Frame(Frame);
         return UnityEngine.Object.FindObjectOfType<TimedEventProgressPopupView>();

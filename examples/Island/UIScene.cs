@@ -131,7 +131,9 @@ public static class UIScene {
         more.ButtonLabel = Button(more.gameObject, "GreenButton", more.State, "BuyClicked", "");
         more.ButtonCurrencyToggle = Toggle(more.ButtonLabel.transform.parent.gameObject, "Currency", "gold", "gold");
         Button(more.gameObject, "CloseButton", more, "OnCloseClicked");
+        StoreScene.AddPopups(states, popups, shop);
 
+        DeviceScene.AddToUI(states, popups);
         ui.SetActive(true);
         Program.Commands["open"] = Open;
         Program.Commands["type"] = Type;
@@ -175,8 +177,11 @@ public static class UIScene {
                 IsometricIsland.Current(popups).gameState.SpendCurrencies(new Currencies("Cash", decimal.Parse(arg)), true, CIGEnums.CurrenciesSpentReason.Speedup,
                     (paid, spent) => Debug.Log("Spent: " + paid + " " + spent));
                 break;
+            case "OtherGamesPopupState":
+                popups.RequestPopup<OtherGamesPopupState>(null);
+                break;
             default:
-                Console.WriteLine("open: no screen " + words[0]);
+                if (!StoreScene.Open(popups, words[0])) Console.WriteLine("open: no screen " + words[0]);
                 break;
         }
     }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-[System.Serializable]
 public class EventDelegate
 {
 	public MonoBehaviour target;
