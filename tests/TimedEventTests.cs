@@ -131,7 +131,7 @@ public class TimedEventTests : IDisposable {
         Scene();
         TapUntil(5);
         TimedEventCurrencyCollectableReward first = Items.CurrencyCollectableRewards[0], second = Items.CurrencyCollectableRewards[1];
-        Assert.True(first.Unlocked && !second.Unlocked);
+        Assert.True(first.Unlocked && !second.Unlocked && !Items.BuildingCollectableReward.Unlocked);
         decimal cash = CIGGameState.Instance.Balance.GetValue("Cash");
         second.Collect();
         first.Collect();
