@@ -106,7 +106,8 @@ public class TimedEventTests : IDisposable {
         Assert.True(fromLeft ? x > island.islandWorldBounds.max.x : x < island.islandWorldBounds.min.x);
         Assert.False(sleigh.GetComponentInChildren<ParticleSystem>().isPlaying);
         Assert.True(bells.isPlaying && bells.volume > 0f);
-        Until(() => !bells.isPlaying);
+        Until(() => !bells.isPlaying && Falling().Length == 0);
+        Assert.Equal(0, Items.TotalCollected);
         Assert.InRange(Until(() => Visible(sleigh)) - left, 20f, 30.1f);
     }
 
