@@ -21,8 +21,10 @@ namespace UnityEngine {
             _playing = false;
         }
 
-        /// <summary>Mixes the clip over the source's sound: a voice of its own, as PlayClipAtPoint plays it.</summary>
+        /// <summary>Mixes the clip over the source's sound: a voice of its own, as PlayClipAtPoint plays it, logged
+        /// as nothing is heard.</summary>
         public void PlayOneShot(AudioClip clip) {
+            if (clip != null) Debug.Log("Sound: " + clip.name);
             PlayClipAtPoint(clip, transform.position, volume);
         }
 
