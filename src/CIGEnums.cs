@@ -44,4 +44,11 @@ public class CIGEnums
     {
         English
     }
+
+    /// <summary>The keys of CIGAchievementManager.AchievementsByKey.</summary>
+    public enum AchievementType
+    {
+        Expansions,
+        Buildings
+    }
 }

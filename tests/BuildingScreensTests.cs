@@ -200,8 +200,9 @@ public class BuildingScreensTests {
         Assert.Same(preview, _grid[8, 4].Tile);
         Assert.Equal(BuildingState.Constructing, preview.GetComponent<Building>().state);
         Currencies price = preview.GetComponent<CIGBuilding>().PurchasePrice;
-        Assert.Equal((5000m - price.GetValue("Cash"), 20m - price.GetValue("Gold")), (Cash, Gold));
-        Assert.IsType<HUDState>(Current);
+        // The first building built also reaches the Buildings achievement: 250 cash and its reward popup.
+        Assert.Equal((5250m - price.GetValue("Cash"), 20m - price.GetValue("Gold")), (Cash, Gold));
+        Assert.IsType<ReceiveRewardPopupState>(Current);
     }
 
     [Fact]
@@ -226,11 +227,17 @@ public class BuildingScreensTests {
         Click("/Island/Expansions/Block0");
         Assert.Equal("1,000", Text(Popups + "BuyExpansionPopup/Cash/Price").Replace(".", ","));
         Click(Popups + "BuyExpansionPopup/Gold");
-        Assert.Equal((5000m, 10m), (Cash, Gold));
+        Assert.Equal((5500m, 10m), (Cash, Gold)); // with the first expansion's achievement reward
         Assert.Equal(1, _game.GetComponent<CIGAchievementManager>().Expansions.Value);
         Assert.Equal(tracked + 1, Tracked("Expansion, #1"));
         Assert.Null(GameObject.Find("/Island/Expansions/Block0"));
         Assert.True(Builder.BuildAt(building, new GridIndex(10, 2), false, false));
+        // The achievement rewards of the first expansion and the first building show in turn.
+        for (int i = 0; i < 2; i++) {
+            Frames(1);
+            Assert.IsType<ReceiveRewardPopupState>(Current);
+            PopupManager.Instance.CloseRecursive(false);
+        }
 
         Click("/Island/Expansions/Block1");
         Click(Popups + "BuyExpansionPopup/Gold");

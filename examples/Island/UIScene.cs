@@ -259,7 +259,7 @@ public static class UIScene {
         return text != null ? Label(button.gameObject, "Label", text) : null;
     }
 
-    private static UIToggleImages Toggle(GameObject parent, string name, string normal, string toggled) {
+    public static UIToggleImages Toggle(GameObject parent, string name, string normal, string toggled) {
         UIToggleImages toggle = Sprite(parent, name, 40, 40).gameObject.AddComponent<UIToggleImages>();
         toggle.target = toggle.GetComponent<UISprite>();
         toggle.normalSprite = toggle.target.spriteName = normal;
