@@ -5,8 +5,8 @@ using UnityEngine;
 /// </summary>
 public static class SocialMediaLinks
 {
-    private const string GameFacebookUrl = "https://www.facebook.com/villagecityislandsim";
-    private const string TwitterUrl = "https://twitter.com/villagecityisl";
+    private const string GameFacebookUrl = "https://www.facebook.com/";
+    private const string TwitterUrl = "https://twitter.com/";
 
     public static void OpenGameFacebook()
     {
