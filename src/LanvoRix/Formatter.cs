@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 
 namespace LanvoRix
@@ -17,17 +16,7 @@ namespace LanvoRix
 		/// <summary>The time left in its two largest units, e.g. 93784 seconds give "Ends in 1d 2h".</summary>
 		public static string EndsInRemainingTimeShortString(int seconds)
 		{
-			TimeSpan t = TimeSpan.FromSeconds(Math.Max(0, seconds));
-			string text;
-			if (t.Days > 0)
-				text = t.Days + "d " + t.Hours + "h";
-			else if (t.Hours > 0)
-				text = t.Hours + "h " + t.Minutes + "m";
-			else if (t.Minutes > 0)
-				text = t.Minutes + "m " + t.Seconds + "s";
-			else
-				text = t.Seconds + "s";
-			return string.Format(Localization.Get("ends_in"), text);
+			return string.Format(Localization.Get("ends_in"), Extensions.TimeLeftString(seconds));
 		}
 	}
 }

@@ -61,17 +61,7 @@ namespace LanvoRix
         /// </summary>
         public void AddTileAt(GridTile tile, GridIndex index, bool updateTile)
         {
-            GridSize size = tile.currentSize;
-            for (int v = index.v; v > index.v - size.v; v--)
-            {
-                for (int u = index.u; u > index.u - size.u; u--)
-                {
-                    if (Contains(new GridIndex(u, v)))
-                    {
-                        this[u, v].Tile = tile;
-                    }
-                }
-            }
+            SetFootprint(index, tile.currentSize, tile);
             if (updateTile)
             {
                 tile.element = this[index];
@@ -89,19 +79,24 @@ namespace LanvoRix
                 return;
             }
             GridTile tile = this[index].Tile;
+            SetFootprint(index, size, null);
+            if (updateTile && (tile != null))
+            {
+                tile.element = null;
+            }
+        }
+
+        private void SetFootprint(GridIndex index, GridSize size, GridTile tile)
+        {
             for (int v = index.v; v > index.v - size.v; v--)
             {
                 for (int u = index.u; u > index.u - size.u; u--)
                 {
                     if (Contains(new GridIndex(u, v)))
                     {
-                        this[u, v].Tile = null;
+                        this[u, v].Tile = tile;
                     }
                 }
-            }
-            if (updateTile && (tile != null))
-            {
-                tile.element = null;
             }
         }
 
