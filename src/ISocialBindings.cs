@@ -3,5 +3,4 @@
 /// </summary>
 public interface ISocialBindings
 {
-    void SomethingCompletelyDifferent(string code);
 }

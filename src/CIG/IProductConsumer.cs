@@ -1,11 +1,10 @@
 namespace CIG
 {
 /// <summary>
-/// Gives the player what a bought product holds; false when it could not.
+/// Gives the player what a bought product holds (IAPShopProductConsumer).
 /// </summary>
 public interface IProductConsumer
 {
-    bool ConsumeProduct(VCISStoreProduct product);
 }
 
 }

@@ -26,7 +26,6 @@ namespace IXBERO.Scheduling
 	/// </summary>
 	public interface ICoroutine
 	{
-		bool IsRunning { get; }
 		void Stop();
 		object IXBEROYieldable();
 	}
@@ -36,13 +35,6 @@ namespace IXBERO.Scheduling
 	/// </summary>
 	public interface ICoroutineTask<TError>
 	{
-		TError Error { get; }
-		bool Running { get; }
-		bool IsDone { get; }
-		void Start(IScheduler scheduler);
-		void Stop();
-		void Pause();
-		void Unpause();
 	}
 
 	/// <summary>
@@ -50,6 +42,5 @@ namespace IXBERO.Scheduling
 	/// </summary>
 	public interface ICoroutineTask<TResult, TError> : ICoroutineTask<TError>
 	{
-		TResult Result { get; }
 	}
 }
