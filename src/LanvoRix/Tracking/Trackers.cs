@@ -46,16 +46,16 @@ namespace LanvoRix.Tracking
 	/// <summary>A screen the player opened; a view for Google Analytics.</summary>
 	public class ScreenView : IGameEvent
 	{
-		public string ScreenName { get; private set; }
+		private readonly string _screenName;
 
 		public ScreenView(string screenName)
 		{
-			ScreenName = screenName;
+			_screenName = screenName;
 		}
 
 		public ITrackingEvent Convert(ITrackingEvent target)
 		{
-			return target is GoogleView ? new GoogleView { ScreenName = ScreenName } : null;
+			return target is GoogleView ? new GoogleView { ScreenName = _screenName } : null;
 		}
 
 		public List<ITrackingEvent> ConvertToMany(ITrackingEvent target)
