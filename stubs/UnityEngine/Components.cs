@@ -16,10 +16,6 @@ namespace UnityEngine {
             get { return _gameObject.transform; }
         }
 
-        public Component GetComponent(Type type) {
-            return _gameObject.GetComponent(type);
-        }
-
         public T GetComponent<T>() {
             return _gameObject.GetComponent<T>();
         }
@@ -165,10 +161,6 @@ namespace UnityEngine {
 
         public void StopCoroutine(Coroutine routine) {
             StopCoroutines(c => c == routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine) {
-            StopCoroutines(c => c._routine == routine);
         }
 
         public void StopCoroutine(string methodName) {

@@ -112,10 +112,6 @@ namespace UnityEngine {
             }
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options) {
-            SendMessage(methodName, null, options);
-        }
-
         /// <summary>
         /// Calls the named method (private ones too) on every MonoBehaviour of an active object, with the value
         /// when the method takes one.

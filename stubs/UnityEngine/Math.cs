@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine {
     public static class Mathf {
-        public const float Infinity = float.PositiveInfinity;
-
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int value) { return Math.Abs(value); }
         public static float Max(float a, float b) { return a > b ? a : b; }

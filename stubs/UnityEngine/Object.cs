@@ -58,32 +58,20 @@ namespace UnityEngine {
         }
 
         public static T FindObjectOfType<T>() where T : Object {
-            return (T)FindObjectOfType(typeof(T));
-        }
-
-        public static Object FindObjectOfType(Type type) {
-            Object[] found = FindObjectsOfType(type);
+            T[] found = FindObjectsOfType<T>();
             return found.Length > 0 ? found[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object {
-            return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
-        }
-
-        public static Object[] FindObjectsOfType(Type type) {
-            List<Object> found = new List<Object>();
+            List<T> found = new List<T>();
             foreach (GameObject go in EngineLoop.Objects.ToArray()) {
                 if (!go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) found.Add(go);
+                if (go is T) found.Add(go as T);
                 foreach (Component c in go._components) {
-                    if (type.IsInstanceOfType(c)) found.Add(c);
+                    if (c is T) found.Add(c as T);
                 }
             }
             return found.ToArray();
-        }
-
-        public static Object Instantiate(Object original) {
-            return Clone(original, null, null, null);
         }
 
         public static T Instantiate<T>(T original) where T : Object {
