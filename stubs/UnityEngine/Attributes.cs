@@ -21,28 +21,17 @@ namespace UnityEngine {
     }
 
     public sealed class RangeAttribute : PropertyAttribute {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float min, float max) {
-            this.min = min;
-            this.max = max;
         }
     }
 
     public sealed class TooltipAttribute : PropertyAttribute {
-        public readonly string tooltip;
-
         public TooltipAttribute(string tooltip) {
-            this.tooltip = tooltip;
         }
     }
 
     public sealed class ContextMenu : Attribute {
-        public readonly string menuItem;
-
         public ContextMenu(string itemName) {
-            menuItem = itemName;
         }
     }
 

@@ -60,10 +60,7 @@ namespace UnityEngine {
     }
 
     public class Material : Object {
-        public readonly Shader shader;
-
         public Material(Shader shader) {
-            this.shader = shader;
         }
     }
 }

@@ -67,44 +67,32 @@ namespace UnityEngine {
             get { return new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF'); }
         }
 
+        /// <summary>Nothing is drawn, so the image's pixels are not read.</summary>
         public Texture2D texture {
-            get { return new Texture2D(bytes); }
+            get { return new Texture2D(0, 0); }
         }
 
         public Texture2D textureNonReadable {
-            get { return new Texture2D(bytes); }
+            get { return texture; }
         }
 
         public AudioClip GetAudioClip(bool threeD) {
-            return new AudioClip(bytes) { name = Path.GetFileNameWithoutExtension(url) };
+            return new AudioClip { name = Path.GetFileNameWithoutExtension(url) };
         }
     }
 
-    /// <summary>Holds the image file's bytes.</summary>
     public class Texture2D : Object {
-        internal readonly byte[] _data;
-
-        internal Texture2D(byte[] data) {
-            _data = data;
-        }
-
-        public Texture2D(int width, int height) : this(new byte[0]) {
+        public Texture2D(int width, int height) {
         }
     }
 
-    /// <summary>Holds the sound file's bytes.</summary>
+    /// <summary>There is no sound device, so the sound file is not read.</summary>
     public class AudioClip : Object {
-        internal readonly byte[] _data;
-
-        internal AudioClip(byte[] data) {
-            _data = data;
-        }
-
-        /// <summary>Seconds; 0 for downloaded clips, whose format is not read.</summary>
+        /// <summary>Seconds; 0 for downloaded clips.</summary>
         public float length { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
-            return new AudioClip(new byte[0]) { name = name, length = (float)lengthSamples / frequency };
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
     }
 }
