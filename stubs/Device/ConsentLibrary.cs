@@ -5,9 +5,9 @@ using UnityEngine;
 
 namespace Device {
     public static class ConsentLibrary {
-        public const string Accept = "accept";
-        public const string Deny = "deny";
-        public const string Cancelled = "cancelled";
+        private const string Accept = "accept";
+        private const string Deny = "deny";
+        private const string Cancelled = "cancelled";
 
         private static bool _requested;
         private static bool _consent;

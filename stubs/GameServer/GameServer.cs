@@ -34,9 +34,10 @@ namespace GameServer {
         private string _sale = string.Empty;
         private DateTime _saleExpiry = DateTime.MinValue;
 
-        /// <summary>How often one player's friend code may be redeemed, and what a friend code gives.</summary>
+        private const string FriendReward = "Gold:5";
+
+        /// <summary>How often one player's friend code may be redeemed.</summary>
         public int FriendCodeLimit = 5;
-        public string FriendReward = "Gold:5";
 
         public readonly List<string> Newsletter = new List<string>();
 

@@ -28,7 +28,7 @@ public class UIWidget : MonoBehaviour
 	public virtual int minWidth { get { return 2; } }
 
 	/// <summary>Fraction of the size that lies left of / below the pivot.</summary>
-	public Vector2 pivotOffset
+	private Vector2 PivotOffset
 	{
 		get
 		{
@@ -43,7 +43,7 @@ public class UIWidget : MonoBehaviour
 		get
 		{
 			Vector3 pos = transform.position;
-			return new Rect(pos.x - pivotOffset.x * width, pos.y - pivotOffset.y * height, width, height);
+			return new Rect(pos.x - PivotOffset.x * width, pos.y - PivotOffset.y * height, width, height);
 		}
 	}
 
@@ -63,7 +63,7 @@ public class UIWidget : MonoBehaviour
 		float bottom = Edge(bottomAnchor, false), top = Edge(topAnchor, false);
 		width = Mathf.RoundToInt(right - left);
 		height = Mathf.RoundToInt(top - bottom);
-		transform.position = new Vector3(left + pivotOffset.x * (right - left), bottom + pivotOffset.y * (top - bottom), transform.position.z);
+		transform.position = new Vector3(left + PivotOffset.x * (right - left), bottom + PivotOffset.y * (top - bottom), transform.position.z);
 	}
 
 	private static float Edge(AnchorPoint anchor, bool horizontal)
