@@ -8,7 +8,6 @@ namespace UnityEngine {
     }
 
     public enum ScreenOrientation {
-        Portrait,
         LandscapeLeft,
         LandscapeRight
     }
