@@ -1,5 +1,5 @@
-// Stands in for the device's consent library (Java class net.obnevex.consentrequester.ConsentRequester, reached
-// through AndroidJavaClass): keeps the user's answer; the dialog stays up until the device user answers (Answer).
+// Stand-in for the device's consent library (a Java class reached through AndroidJavaClass): keeps the user's
+// answer; the dialog stays up until the device user answers (Answer).
 using System;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
-// Stands in for the device's local notification scheduler (Java class
-// net.obnevex.localnotificationscheduler.LocalNotificationScheduler, reached through AndroidJavaClass): keeps what
-// it is told to deliver.
+// Stand-in for the device's local notification scheduler (a Java class reached through AndroidJavaClass): keeps
+// what it is told to deliver.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
