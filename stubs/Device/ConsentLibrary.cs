@@ -5,10 +5,6 @@ using UnityEngine;
 
 namespace Device {
     public static class ConsentLibrary {
-        private const string Accept = "accept";
-        private const string Deny = "deny";
-        private const string Cancelled = "cancelled";
-
         private static bool _requested;
         private static bool _consent;
         private static long _timeStamp;
@@ -40,12 +36,10 @@ namespace Device {
         /// time; the choice goes to the named object's method, as UnitySendMessage delivers it.
         /// </summary>
         public static void Answer(string choice) {
-            if (Dialog == null) throw new InvalidOperationException("No consent dialog is showing");
-            if (choice != Accept && choice != Deny && choice != Cancelled) throw new ArgumentException("No such button: " + choice);
             Dialog = null;
-            if (choice != Cancelled) {
+            if (choice != "cancelled") {
                 _requested = true;
-                _consent = choice == Accept;
+                _consent = choice == "accept";
                 _timeStamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             }
             GameObject target = GameObject.Find(_callbackObject);
