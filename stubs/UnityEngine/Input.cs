@@ -8,7 +8,6 @@ namespace UnityEngine {
     }
 
     public enum ScreenOrientation {
-        Portrait,
         LandscapeLeft,
         LandscapeRight
     }
@@ -60,10 +59,7 @@ namespace UnityEngine {
     }
 
     public class Material : Object {
-        public readonly Shader shader;
-
         public Material(Shader shader) {
-            this.shader = shader;
         }
     }
 }
