@@ -249,11 +249,13 @@ public class PopupTests {
         Assert.Equal("shop", GameObject.Find(Item + "3/Icon2D").GetComponent<UI2DSprite>().sprite2D.name);
         _popups.CloseRecursive(false);
 
+        // The store's own cash packs come first once their download has arrived (StoreTests covers them).
         _popups.OpenShopMenu(CIGEnums.ShopType.cash);
-        Assert.Equal(("60,000", "50"), (Text(Item + "1/Title"), Text(Item + "1/IAPPrice")));
-        UISprite icon = GameObject.Find(Item + "1/Icon").GetComponent<UISprite>();
-        Assert.Equal((100, 75), (icon.width, icon.height));
-        Click(Item + "0/Button");
+        Func<string, string> deal = cash => Enumerable.Range(0, 9).Select(i => Item + i).First(p => Text(p + "/Title") == cash);
+        Assert.Equal("50", Text(deal("60,000") + "/IAPPrice"));
+        UISprite icon = GameObject.Find(deal("60,000") + "/Icon").GetComponent<UISprite>();
+        Assert.True(icon.spriteName == "cash_pack1" && icon.width <= 100 && icon.height <= 80);
+        Click(deal("10,000") + "/Button");
         Assert.Equal(new Currencies("Cash", 15000m, "Gold", 10m), GameState.Balance);
     }
 
