@@ -16,20 +16,12 @@ public class AchievementTests {
         Scenes.BuildMain();
         _popups = PopupManager.Instance;
         _achievements = GameObject.Find("/Island").GetComponent<CIGAchievementManager>();
-        Seconds(0.1f);
-    }
-
-    private static void Seconds(float seconds) {
-        for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Frame(1f / 30f);
+        Run.Seconds(0.1f);
     }
 
     private State Current { get { return _popups.Fsm.CurrentState; } }
 
     private CIGGameState GameState { get { return IsometricIsland.Current(_popups).gameState; } }
-
-    private static string Text(string path) {
-        return GameObject.Find(path).GetComponent<UILabel>().text;
-    }
 
     private void Build(string prefab, int u, int v) {
         Builder builder = _achievements.GetComponent<Builder>();
@@ -48,17 +40,17 @@ public class AchievementTests {
         Scene();
         CIGAudioManager.Instance.EnableSFX(true);
         GameObject.Find("/Island/Expansions/Block0").SendMessage("OnClick", null);
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         GameObject.Find("/UI/Popups/BuyExpansionPopup/Cash").SendMessage("OnClick", null);
 
         Assert.Equal(1, _achievements.Expansions.Value);
         Assert.Equal(new Currencies("Cash", 4500m, "Gold", 20m), GameState.Balance);
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.clip == _achievements.completedSound && a.isPlaying);
-        Seconds(0.5f);
+        Run.Seconds(0.5f);
         ReceiveRewardPopupState reward = Assert.IsType<ReceiveRewardPopupState>(Current);
         Assert.Same(_achievements.AchievementsByKey["Expansions"], reward.Achievement.Definition);
-        Assert.Equal("Buy 1 expansion", Text(Reward + "Title"));
-        Assert.Equal("500", Text(Reward + "RewardRow/Reward1"));
+        Assert.Equal("Buy 1 expansion", Run.Text(Reward + "Title"));
+        Assert.Equal("500", Run.Text(Reward + "RewardRow/Reward1"));
     }
 
     [Fact]
@@ -91,7 +83,7 @@ public class AchievementTests {
         Assert.Equal("Build 3 buildings 1/3; Buy 1 expansion 0/1", Rows(list));
         _achievements.Buildings.Add(8);
         Assert.Equal("Buy 1 expansion 0/1; Build 10 buildings Completed!", Rows(list));
-        Seconds(0.2f);
+        Run.Seconds(0.2f);
         Assert.IsType<AchievementsListPopupState>(Current);
 
         _popups.CloseRecursive(false);
@@ -118,11 +110,11 @@ public class AchievementTests {
         Assert.Equal("Expansions", _achievements.SortedAchievements.Last().Key);
 
         foreach (string title in new[] { "Buy 1 expansion", "Buy 3 expansions", "Buy 6 expansions" }) {
-            Seconds(0.1f);
-            Assert.Equal(title, Text(Reward + "Title"));
+            Run.Seconds(0.1f);
+            Assert.Equal(title, Run.Text(Reward + "Title"));
             _popups.CloseRecursive(false);
         }
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         Assert.IsType<HUDState>(Current);
     }
 

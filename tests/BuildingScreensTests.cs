@@ -35,10 +35,6 @@ public class BuildingScreensTests {
         Frames(10);
     }
 
-    private static string Text(string path) {
-        return GameObject.Find(path).GetComponent<UILabel>().text;
-    }
-
     private static State Current {
         get { return PopupManager.Instance.Fsm.CurrentState; }
     }
@@ -65,7 +61,7 @@ public class BuildingScreensTests {
         OpenShopPopup();
         UILabel label = GameObject.Find(Popups + "BuildingPopup/Info").GetComponent<UILabel>();
         string info = label.text;
-        Assert.Equal("Shop", Text(Popups + "BuildingPopup/Title"));
+        Assert.Equal("Shop", Run.Text(Popups + "BuildingPopup/Title"));
         IXBERO.Scheduling.Timing.Instance.MakeTimeJump(System.TimeSpan.FromSeconds(2));
         Frames(45);
         Assert.NotEqual(info, label.text);
@@ -133,7 +129,7 @@ public class BuildingScreensTests {
         OpenShopPopup();
         Click(Popups + "BuildingPopup/DestroyBuildingButton");
         Assert.IsType<GenericPopupState>(Current);
-        Assert.Equal(Localization.Get("destroy_building_confirm"), Text(Popups + "GenericPopup/Body"));
+        Assert.Equal(Localization.Get("destroy_building_confirm"), Run.Text(Popups + "GenericPopup/Body"));
         Assert.Equal(BuildingState.Constructing, Shop.state);
         Click(Popups + "GenericPopup/GreenButton");
         CIGBuilding shop = Shop;
@@ -167,7 +163,7 @@ public class BuildingScreensTests {
         Click(Popups + "BuildingPopup/UpgradeBuildingButton");
         Assert.IsType<GenericPopupState>(Current);
         string title;
-        Assert.Equal(((UpgradableBuilding)Shop).ReasonWhyCantUpgrade(out title), Text(Popups + "GenericPopup/Body"));
+        Assert.Equal(((UpgradableBuilding)Shop).ReasonWhyCantUpgrade(out title), Run.Text(Popups + "GenericPopup/Body"));
         Click(Popups + "GenericPopup/GreenButton");
         Shop.FinishConstruction();
         OpenShopPopup();
@@ -181,7 +177,7 @@ public class BuildingScreensTests {
         PopupManager.Instance.OpenShopMenu(CIGEnums.ShopType.commercial);
         Frames(10);
         Click(Popups + "ShopItemsPopup/Scroll/Item0/Button");
-        Assert.Equal("Shop", Text(Popups + "BuyBuildingPopup/Title"));
+        Assert.Equal("Shop", Run.Text(Popups + "BuyBuildingPopup/Title"));
         Click(Popups + "BuyBuildingPopup/BuyBuildingButton");
         Assert.IsType<HUDConfirmState>(Current);
         Assert.False(PopupManager.Instance.SuppressQueue);
@@ -225,7 +221,7 @@ public class BuildingScreensTests {
         GameObject building = BuildingManager.Instance.GetBuilding("Shop");
         Assert.False(Builder.BuildAt(building, new GridIndex(10, 2), false, false));
         Click("/Island/Expansions/Block0");
-        Assert.Equal("1,000", Text(Popups + "BuyExpansionPopup/Cash/Price").Replace(".", ","));
+        Assert.Equal("1,000", Run.Text(Popups + "BuyExpansionPopup/Cash/Price").Replace(".", ","));
         Click(Popups + "BuyExpansionPopup/Gold");
         Assert.Equal((5500m, 10m), (Cash, Gold)); // with the first expansion's achievement reward
         Assert.Equal(1, _game.GetComponent<CIGAchievementManager>().Expansions.Value);
@@ -306,7 +302,7 @@ public class BuildingScreensTests {
     public void MissingRailsBalloonShowsTheInfoAndStays() {
         Scene();
         Click("/Island/Grid/House/MissingRails");
-        Assert.Equal(Localization.Get("building_needs_railway"), Text(Popups + "GenericPopup/Body"));
+        Assert.Equal(Localization.Get("building_needs_railway"), Run.Text(Popups + "GenericPopup/Body"));
         Click(Popups + "GenericPopup/GreenButton");
         Frames(30);
         Click("/Island/Grid/House/MissingRails");

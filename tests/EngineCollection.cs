@@ -44,3 +44,36 @@ public static class Engine {
         ((System.Collections.IDictionary)type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
     }
 }
+
+/// <summary>Steps the tests share: a player restart, frames, frames until something is done, a label's text.</summary>
+internal static class Run {
+    /// <summary>Saves as the game does, quits, and loads the main scene again from the same folders.</summary>
+    public static void Restart() {
+        IXBERO.Storage.Storage.SaveAll();
+        Engine.Restart();
+        Scenes.BuildMain();
+    }
+
+    /// <summary>Short frames until done() (server replies and downloads arrive on other threads), failing after 10 s.</summary>
+    public static void Until(Func<bool> done, float deltaTime = 1f / 30f) {
+        DateTime end = DateTime.UtcNow.AddSeconds(10);
+        while (!done()) {
+            Assert.True(DateTime.UtcNow < end, "timed out");
+            System.Threading.Thread.Sleep(5);
+            EngineLoop.Frame(deltaTime);
+        }
+    }
+
+    public static void Frames(int count, float deltaTime = 0.25f) {
+        for (int i = 0; i < count; i++) EngineLoop.Frame(deltaTime);
+    }
+
+    /// <summary>Frames of 1/30 s for the given game time.</summary>
+    public static void Seconds(float seconds) {
+        for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Frame(1f / 30f);
+    }
+
+    public static string Text(string path) {
+        return GameObject.Find(path).GetComponent<UILabel>().text;
+    }
+}

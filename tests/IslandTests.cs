@@ -33,10 +33,6 @@ public class IslandTests {
         return At(u, v).GetComponent<SpriteRenderer>().sprite.name;
     }
 
-    private static void Seconds(float seconds) {
-        for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Frame(1f / 30f);
-    }
-
     private static void GameClock(double seconds) {
         Timing.Instance.MakeTimeJump(TimeSpan.FromSeconds(seconds));
         EngineLoop.Frame(0.01f);
@@ -54,7 +50,7 @@ public class IslandTests {
         Assert.Equal(GridTile.Status.Preview, preview.status);
         Assert.Equal((1f, 0.5f), (look.color.g, look.color.a));
         Assert.Null(At(6, 3));
-        Seconds(0.3f);
+        Run.Seconds(0.3f);
         Assert.Equal(preview.transform.position.x, IsometricIsland.Current(_builder).islandCamera.transform.position.x, 3);
 
         _builder.UpdateBuild(new GridIndex(7, 3));
@@ -180,7 +176,7 @@ public class IslandTests {
     [Fact]
     public void CarsDriveCentreToCentreOnTheirRoadsWithoutTurningBackAndGoWhenStuck() {
         Island();
-        Seconds(2);
+        Run.Seconds(2);
         Vehicle car = _grid.GetComponentsInChildren<Vehicle>().First(v => v.RoadType == IslandScene.RoadType);
         var cells = new List<GridIndex> { car.CurrentLocationIndex };
         for (int frame = 0; frame < 300; frame++) {
@@ -304,10 +300,10 @@ public class IslandTests {
             particles.initialParticleCount = method == LinearParticles.SpawnMethod.Reuse ? 2 : 0;
             particles.minSpeed = particles.maxSpeed = 200f;
             flock.SetActive(true);
-            Seconds(1.2f);
+            Run.Seconds(1.2f);
             Transform[] birds = flock.GetComponentsInChildren<Transform>().Skip(1).ToArray();
             Assert.Equal(method == LinearParticles.SpawnMethod.Reuse ? 2 : 1, birds.Length);
-            Seconds(1f);
+            Run.Seconds(1f);
             Assert.Equal(birds.Length, flock.transform.childCount);
             foreach (Transform bird in flock.GetComponentsInChildren<Transform>().Skip(1)) {
                 Assert.InRange(bird.localPosition.x, -80f, 80f);
@@ -376,17 +372,17 @@ public class IslandTests {
         Assert.True(music.isPlaying);
         audio.PlayDemolish(house);
         Assert.NotNull(GameObject.Find("One shot audio"));
-        Seconds(2.1f);
+        Run.Seconds(2.1f);
         Assert.Null(GameObject.Find("One shot audio"));
 
         audio.FadeOut(music, 2f);
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         Assert.InRange(music.volume, 0.01f, 0.99f);
-        Seconds(0.5f);
+        Run.Seconds(0.5f);
         Assert.Equal(0f, music.volume);
         Assert.False(music.isPlaying);
         audio.FadeIn(music, 2f);
-        Seconds(0.6f);
+        Run.Seconds(0.6f);
         Assert.Equal(1f, music.volume);
         Assert.True(music.isPlaying);
     }
@@ -428,7 +424,7 @@ public class IslandTests {
         Vehicle car = UnityEngine.Object.Instantiate(IslandVehicle("Car"), _grid.transform).GetComponent<Vehicle>();
         car.SpawnAt(new GridIndex(10, 1), IslandScene.RoadType);
         Assert.Equal(Direction.South, car.CurrentDirection);
-        Seconds(1.5f);
+        Run.Seconds(1.5f);
         Assert.Equal(Direction.North, car.CurrentDirection);
         Assert.False(car.IsStuck);
         car.SpawnAt(new GridIndex(10, 5), IslandScene.RoadType);

@@ -16,25 +16,17 @@ public class PopupTests {
         Engine.Reset();
         Scenes.BuildMain();
         _popups = PopupManager.Instance;
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         MultiplatformManager.Instance.NativeBindings.Calls.Clear();
-    }
-
-    private static void Seconds(float seconds) {
-        for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Frame(1f / 30f);
     }
 
     /// <summary>A tap on the object at path, as NGUI delivers it, and the close animation played out.</summary>
     private static void Click(string path) {
         GameObject.Find(path).SendMessage("OnClick");
-        Seconds(0.3f);
+        Run.Seconds(0.3f);
     }
 
     private State Current { get { return _popups.Fsm.CurrentState; } }
-
-    private static string Text(string path) {
-        return GameObject.Find(path).GetComponent<UILabel>().text;
-    }
 
     /// <summary>The native calls since the scene started, but analytics' one-time start.</summary>
     private static List<string> Calls { get { return MultiplatformManager.Instance.NativeBindings.Calls.FindAll(c => !c.StartsWith("GoogleAnalyticsInitialize")); } }
@@ -47,7 +39,7 @@ public class PopupTests {
         Scenes.BuildMain();
         _popups = PopupManager.Instance;
         Assert.False(_popups.RequestPopup<GenericPopupState>(null));
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         Assert.IsType<GenericPopupState>(Current);
         _popups.CloseRecursive(false);
 
@@ -85,14 +77,14 @@ public class PopupTests {
         Scene();
         int ok = 0, cancel = 0, closed = 0;
         _popups.ShowOkPopup("icon", "Title", "Body", () => closed++);
-        Assert.Equal("Body", Text("/UI/Popups/GenericPopup/Body"));
+        Assert.Equal("Body", Run.Text("/UI/Popups/GenericPopup/Body"));
         Assert.Null(GameObject.Find("/UI/Popups/GenericPopup/RedButton"));
         Click("/UI/Popups/GenericPopup/GreenButton");
         Assert.Equal(1, closed);
         Assert.IsType<HUDState>(Current);
 
         _popups.ShowOkCancelPopup("icon", "Title", "Sure?", () => ok++, () => cancel++);
-        Assert.Equal("Cancel", Text("/UI/Popups/GenericPopup/RedButton/Label"));
+        Assert.Equal("Cancel", Run.Text("/UI/Popups/GenericPopup/RedButton/Label"));
         Click("/UI/Popups/GenericPopup/RedButton");
         Assert.Equal((0, 1), (ok, cancel));
         _popups.ShowOkCancelPopup("icon", "Title", "Sure?", () => ok++, () => cancel++);
@@ -103,21 +95,21 @@ public class PopupTests {
         Click("/UI/Popups/GenericPopup/BlackOverlay");
         Assert.IsType<GenericPopupState>(Current);
         _popups.ShowOrUpdateGenericPopup("", "Title", "Updated", "Go", null, () => ok++, null, () => closed++);
-        Assert.Equal("Updated", Text("/UI/Popups/GenericPopup/Body"));
+        Assert.Equal("Updated", Run.Text("/UI/Popups/GenericPopup/Body"));
         Assert.False(GameObject.Find("/UI/Popups/GenericPopup/Icon").GetComponent<UISprite>().enabled);
         Click("/UI/Popups/GenericPopup/CloseButton");
         Assert.Equal((0, 2), (ok, closed));
         Assert.IsType<HUDState>(Current);
 
         _popups.ShowInfoPopup("Note", "Read me");
-        Assert.Equal("OK", Text("/UI/Popups/GenericPopup/GreenButton/Label"));
+        Assert.Equal("OK", Run.Text("/UI/Popups/GenericPopup/GreenButton/Label"));
     }
 
     [Fact]
     public void RatingPopupsGreenButtonTracksStoresTheMarkerAndAsksToRate() {
         Scene();
         _popups.ShowRatingPopup();
-        string body = Text("/UI/Popups/GenericPopup/Body");
+        string body = Run.Text("/UI/Popups/GenericPopup/Body");
         Assert.StartsWith("Do you enjoy ", body);
         Click("/UI/Popups/GenericPopup/GreenButton");
         Assert.Equal("1.9.6", GameState.GetValue<string>("shownRatingPopupVersion", null));
@@ -133,19 +125,19 @@ public class PopupTests {
 #pragma warning disable 612
         _popups.ShowAdInfoPopup();
 #pragma warning restore 612
-        Assert.Equal("8", Text("/UI/Popups/AdInfoPopup/Seconds"));
+        Assert.Equal("8", Run.Text("/UI/Popups/AdInfoPopup/Seconds"));
         Assert.Null(GameObject.Find("/UI/Popups/AdInfoPopup/CloseButton"));
-        Seconds(3.05f);
-        Assert.Equal("5", Text("/UI/Popups/AdInfoPopup/Seconds"));
+        Run.Seconds(3.05f);
+        Assert.Equal("5", Run.Text("/UI/Popups/AdInfoPopup/Seconds"));
         UICamera device = GameObject.Find("/UI/Camera").GetComponent<UICamera>();
         device.Key("Escape");
-        Seconds(0.5f);
+        Run.Seconds(0.5f);
         Assert.IsType<AdInfoPopupState>(Current);
-        Seconds(5f);
+        Run.Seconds(5f);
         Assert.False(GameObject.Find("/UI/Popups/AdInfoPopup/Seconds").GetComponent<UILabel>().enabled);
         Assert.NotNull(GameObject.Find("/UI/Popups/AdInfoPopup/CloseButton"));
         device.Key("Escape");
-        Seconds(0.5f);
+        Run.Seconds(0.5f);
         Assert.IsType<HUDState>(Current);
     }
 
@@ -153,8 +145,8 @@ public class PopupTests {
     public void ExchangeOfficeShowsOneCellPerDeal() {
         Scene();
         _popups.OpenExchangeOffice(UIScene.Deals);
-        Assert.Equal(("10,000", "10"), (Text("/UI/Popups/CurrencyExchangeOfficePopup/Deal0/Cash"), Text("/UI/Popups/CurrencyExchangeOfficePopup/Deal0/Gold")));
-        Assert.Equal("60,000", Text("/UI/Popups/CurrencyExchangeOfficePopup/Deal1/Cash"));
+        Assert.Equal(("10,000", "10"), (Run.Text("/UI/Popups/CurrencyExchangeOfficePopup/Deal0/Cash"), Run.Text("/UI/Popups/CurrencyExchangeOfficePopup/Deal0/Gold")));
+        Assert.Equal("60,000", Run.Text("/UI/Popups/CurrencyExchangeOfficePopup/Deal1/Cash"));
         Assert.Null(GameObject.Find("/UI/Popups/CurrencyExchangeOfficePopup/Deal2"));
     }
 
@@ -164,20 +156,20 @@ public class PopupTests {
         CIGAudioManager.Instance.EnableSFX(true);
         _popups.ShowReceiveRewardPopup(new Currencies("Cash", 1500m, "Gold", 5m));
         const string Row = "/UI/Popups/ReceiveRewardPopup/RewardRow/";
-        Assert.Equal("You received", Text("/UI/Popups/ReceiveRewardPopup/Title"));
-        Assert.Equal(("1,500", "5"), (Text(Row + "Reward1"), Text(Row + "Reward2")));
+        Assert.Equal("You received", Run.Text("/UI/Popups/ReceiveRewardPopup/Title"));
+        Assert.Equal(("1,500", "5"), (Run.Text(Row + "Reward1"), Run.Text(Row + "Reward2")));
         Assert.Equal("cash", GameObject.Find(Row + "Reward1/Currency1").GetComponent<UISprite>().spriteName);
         Assert.Equal("gold", GameObject.Find(Row + "Reward2/Currency2").GetComponent<UISprite>().spriteName);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip.name == "applause" && a.isPlaying);
         Assert.Equal("GoogleAnalyticsSendView(MoneyReceived)", Assert.Single(Calls));
-        Seconds(0.8f);
+        Run.Seconds(0.8f);
         Assert.Equal(1f, GameObject.Find("/UI/Popups/ReceiveRewardPopup/Glow").GetComponent<SpriteRenderer>().color.a);
         Click("/UI/Popups/ReceiveRewardPopup/BlackOverlay");
         Assert.IsType<ReceiveRewardPopupState>(Current);
 
         _popups.CloseRecursive(false);
         _popups.ShowReceiveRewardPopup(new Currencies("Gold", 7m));
-        Assert.Equal("7", Text(Row + "Reward1"));
+        Assert.Equal("7", Run.Text(Row + "Reward1"));
         Assert.Equal("gold", GameObject.Find(Row + "Reward1/Currency1").GetComponent<UISprite>().spriteName);
         Assert.False(GameObject.Find(Row + "Reward2").GetComponent<UILabel>().enabled);
         Assert.False(GameObject.Find(Row + "Reward2/Currency2").GetComponent<UISprite>().enabled);
@@ -190,7 +182,7 @@ public class PopupTests {
         Assert.Null(GameObject.Find("/UI/HUDConfirm/FlipButton"));
         confirm.ShowFlipButton();
         confirm.SetHintText("Drag to place");
-        Assert.Equal("Drag to place", Text("/UI/HUDConfirm/Hint"));
+        Assert.Equal("Drag to place", Run.Text("/UI/HUDConfirm/Hint"));
         int flips = 0;
         confirm.FlipEvent += () => { flips++; return false; };
         confirm.OKEvent += () => false;
@@ -236,23 +228,23 @@ public class PopupTests {
         Scene();
         const string Item = "/UI/Popups/ShopItemsPopup/Scroll/Item";
         _popups.OpenShopMenu(CIGEnums.ShopType.decorations);
-        Assert.Equal(("Decorations", "Pier", "Level 2"), (Text("/UI/Popups/ShopItemsPopup/Title"), Text(Item + "0/Title"), Text(Item + "0/Price")));
+        Assert.Equal(("Decorations", "Pier", "Level 2"), (Run.Text("/UI/Popups/ShopItemsPopup/Title"), Run.Text(Item + "0/Title"), Run.Text(Item + "0/Price")));
         Assert.True(GameObject.Find(Item + "0/Lock").GetComponent<UISprite>().enabled);
         Assert.False(GameObject.Find(Item + "0/Button").GetComponent<UIButton>().isEnabled);
         Assert.False(GameObject.Find(Item + "1").GetComponent<UISprite>().enabled);
         _popups.CloseRecursive(false);
 
         _popups.OpenShopWithBuildings("shop_custom_list", new List<string> { "Shop", "House", "Pier", "Shop" });
-        Assert.Equal("Buildings", Text("/UI/Popups/ShopItemsPopup/Title"));
-        Assert.Equal(("10", "gold"), (Text(Item + "0/Price"), GameObject.Find(Item + "0/CashGold").GetComponent<UISprite>().spriteName));
-        Assert.Equal(("1,000", "cash"), (Text(Item + "1/Price"), GameObject.Find(Item + "1/CashGold").GetComponent<UISprite>().spriteName));
+        Assert.Equal("Buildings", Run.Text("/UI/Popups/ShopItemsPopup/Title"));
+        Assert.Equal(("10", "gold"), (Run.Text(Item + "0/Price"), GameObject.Find(Item + "0/CashGold").GetComponent<UISprite>().spriteName));
+        Assert.Equal(("1,000", "cash"), (Run.Text(Item + "1/Price"), GameObject.Find(Item + "1/CashGold").GetComponent<UISprite>().spriteName));
         Assert.Equal("shop", GameObject.Find(Item + "3/Icon2D").GetComponent<UI2DSprite>().sprite2D.name);
         _popups.CloseRecursive(false);
 
         // The store's own cash packs come first once their download has arrived (StoreTests covers them).
         _popups.OpenShopMenu(CIGEnums.ShopType.cash);
-        Func<string, string> deal = cash => Enumerable.Range(0, 9).Select(i => Item + i).First(p => Text(p + "/Title") == cash);
-        Assert.Equal("50", Text(deal("60,000") + "/IAPPrice"));
+        Func<string, string> deal = cash => Enumerable.Range(0, 9).Select(i => Item + i).First(p => Run.Text(p + "/Title") == cash);
+        Assert.Equal("50", Run.Text(deal("60,000") + "/IAPPrice"));
         UISprite icon = GameObject.Find(deal("60,000") + "/Icon").GetComponent<UISprite>();
         Assert.True(icon.spriteName == "cash_pack1" && icon.width <= 100 && icon.height <= 80);
         Click(deal("10,000") + "/Button");
@@ -265,13 +257,13 @@ public class PopupTests {
         var outcomes = new List<Currencies>();
         GameState.SpendCurrencies(new Currencies("Cash", 7500m), true, CIGEnums.CurrenciesSpentReason.Speedup, (paid, spent) => outcomes.Add(paid ? spent : null));
         Assert.IsType<MoreCashGoldPopupState>(Current);
-        Assert.Equal(("2,500", "3"), (Text("/UI/Popups/MoreCashGoldPopup/Missing"), Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label")));
+        Assert.Equal(("2,500", "3"), (Run.Text("/UI/Popups/MoreCashGoldPopup/Missing"), Run.Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label")));
         Click("/UI/Popups/MoreCashGoldPopup/GreenButton");
         Assert.Equal(new Currencies("Cash", 5000m, "Gold", 3m), Assert.Single(outcomes));
         Assert.Equal(new Currencies("Cash", 0m, "Gold", 17m), GameState.Balance);
 
         GameState.SpendCurrencies(new Currencies("Cash", 100000m), true, CIGEnums.CurrenciesSpentReason.Speedup, (paid, spent) => outcomes.Add(paid ? spent : null));
-        Assert.Equal("Go to the bank", Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label"));
+        Assert.Equal("Go to the bank", Run.Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label"));
         Click("/UI/Popups/MoreCashGoldPopup/GreenButton");
         Assert.Null(outcomes[1]);
         Assert.Equal(CIGEnums.ShopType.cash, Assert.IsType<ShopItemsPopupState>(Current).ShopType);
@@ -283,7 +275,7 @@ public class PopupTests {
         _popups.ShowReceiveRewardPopup(new Currencies("Cash", 1500m, "Gold", 5m));
         GameObject row = GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardRow");
         row.SendMessage("Reposition");
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         // "1,500" is 50 pixels wide, "5" as wide as its 40 pixel icon: 50 + 20 padding + 40 centred, 10 padding round.
         Assert.Equal(-30f, GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardRow/Reward1").transform.localPosition.x, 3);
         Assert.Equal(35f, GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardRow/Reward2").transform.localPosition.x, 3);
@@ -296,7 +288,7 @@ public class PopupTests {
         Assert.False(toggle.target.enabled);
 
         _popups.OpenShopMenu(CIGEnums.ShopType.cash);
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         Assert.Same(GameObject.Find("/UI/Popups/ShopItemsPopup/Scroll").GetComponent<UIScrollView>(), GameObject.Find("/UI/Popups/ShopItemsPopup/Scroll/Item0").GetComponent<UIDragScrollView>().scrollView);
 
         _popups.CloseRecursive(false);
@@ -305,7 +297,7 @@ public class PopupTests {
         Assert.Equal(1280, area.width);
         Screen.safeArea = new Rect(44f, 0f, 1192f, 700f);
         Screen.orientation = ScreenOrientation.LandscapeRight;
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         Screen.orientation = ScreenOrientation.LandscapeLeft;
         Screen.safeArea = new Rect(0f, 0f, Screen.width, Screen.height);
         Assert.Equal((1192, 700), (area.width, area.height));
@@ -333,7 +325,7 @@ public class PopupTests {
         Assert.True(InputManager.Instance.IsGameInput);
         camera.Release(null);
         Assert.True(InputManager.Instance.IsGameInput);
-        Seconds(0.05f);
+        Run.Seconds(0.05f);
         Assert.False(InputManager.Instance.IsGameInput);
         camera.Scroll("0.5");
         EngineLoop.Frame(0.02f);
@@ -358,14 +350,14 @@ public class PopupTests {
         GameObject.Find("/UI/Popups/GenericPopup/GreenButton").SendMessage("OnClick");
         GameObject.Find("/UI/Popups/GenericPopup/GreenButton").SendMessage("OnClick");
         _popups.CloseRecursive(true);
-        Seconds(0.5f);
+        Run.Seconds(0.5f);
         Assert.Equal(1, closed);
         Assert.Equal(0, PopupBaseView.PopupCount);
 
         _popups.ShowReceiveRewardPopup(new Currencies("Gold", 1m));
         GameObject.Find("/UI/Popups/ReceiveRewardPopup/CollectButton").SendMessage("OnClick");
         _popups.OpenExchangeOffice(UIScene.Deals);
-        Seconds(1f);
+        Run.Seconds(1f);
         Assert.IsType<CurrencyExchangeOfficePopupState>(Current);
         Assert.Null(GameObject.Find("/UI/Popups/ReceiveRewardPopup"));
         Click("/UI/Popups/CurrencyExchangeOfficePopup/CloseButton");
@@ -378,7 +370,7 @@ public class PopupTests {
         Scene();
         int outcomes = 0;
         _popups.OpenYouNeedMore(new Currencies("Gold", 5m), true, CIGEnums.CurrenciesSpentReason.Speedup, (paid, gold) => { outcomes++; Assert.False(paid); });
-        Assert.Equal("Go to the bank", Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label"));
+        Assert.Equal("Go to the bank", Run.Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label"));
         GameObject.Find("/UI/Popups/MoreCashGoldPopup/CloseButton").SendMessage("OnClick");
         Click("/UI/Popups/MoreCashGoldPopup/BlackOverlay");
         Assert.Equal(1, outcomes);

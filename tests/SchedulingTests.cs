@@ -8,30 +8,6 @@ using LanvoRix;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Steps the foundation's tests share: a player restart and frames until something is done.</summary>
-internal static class Run {
-    /// <summary>Saves as the game does, quits, and loads the main scene again from the same folders.</summary>
-    public static void Restart() {
-        Storage.SaveAll();
-        Engine.Restart();
-        Scenes.BuildMain();
-    }
-
-    /// <summary>Frames of 1/30 s until done() (downloads finish on other threads), failing after 10 s.</summary>
-    public static void Until(Func<bool> done) {
-        DateTime end = DateTime.UtcNow.AddSeconds(10);
-        while (!done()) {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            Thread.Sleep(5);
-            EngineLoop.Frame(1f / 30f);
-        }
-    }
-
-    public static void Frames(int count, float deltaTime = 0.25f) {
-        for (int i = 0; i < count; i++) EngineLoop.Frame(deltaTime);
-    }
-}
-
 [Collection("Engine")]
 public class SchedulingTests {
     public SchedulingTests() {

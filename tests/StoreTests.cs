@@ -28,20 +28,8 @@ public class StoreTests {
         for (int i = 0; i < seconds; i++) EngineLoop.Frame(1f);
     }
 
-    /// <summary>Short frames until the condition holds (server replies arrive in real time), at most 10 s.</summary>
-    private static void Until(Func<bool> condition) {
-        DateTime end = DateTime.UtcNow.AddSeconds(10);
-        while (!condition()) {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            Thread.Sleep(10);
-            EngineLoop.Frame(0.05f);
-        }
-    }
-
     private static void Restart() {
-        Storage.SaveAll();
-        Engine.Restart();
-        Scenes.BuildMain();
+        Run.Restart();
         EngineLoop.Frame(0.1f);
     }
 
@@ -81,10 +69,10 @@ public class StoreTests {
     [Fact]
     public void ServerSaleComesWithThePullSurvivesARestartAndEndsAtItsExpiry() {
         Build();
-        Until(() => CIGWebService.Instance.UserKey != null);
+        Run.Until(() => CIGWebService.Instance.UserKey != null);
         Server.SetSale("cash,expansions", DateTime.UtcNow.AddSeconds(4));
         CIGWebService.Instance.ForcePullRequest();
-        Until(() => CIGSaleManager.Instance.CurrentSale.HasSale);
+        Run.Until(() => CIGSaleManager.Instance.CurrentSale.HasSale);
         Assert.True(CIGSaleManager.Instance.CurrentSale.Cash && CIGSaleManager.Instance.CurrentSale.Expansions);
         Assert.False(CIGSaleManager.Instance.CurrentSale.Gold);
 
@@ -92,7 +80,7 @@ public class StoreTests {
         Assert.True(CIGSaleManager.Instance.CurrentSale.Cash);
         var changes = new List<CIGSaleManager.Sale>();
         CIGSaleManager.Instance.SaleChanged += (old, now) => changes.Add(now);
-        Until(() => changes.Exists(s => !s.HasSale));
+        Run.Until(() => changes.Exists(s => !s.HasSale));
     }
 
     private static void PauseFor(double seconds) {
@@ -131,7 +119,7 @@ public class StoreTests {
     }
 
     private static void Loaded() {
-        Until(() => Store.IsInitialized && Store.Products.TrueForAll(p => p.FormattedPrice != null));
+        Run.Until(() => Store.IsInitialized && Store.Products.TrueForAll(p => p.FormattedPrice != null));
     }
 
     private static void Click(string path) {
@@ -148,10 +136,10 @@ public class StoreTests {
 
     /// <summary>Closes the generic popup with its green button and gives its body text.</summary>
     private static string GenericBody() {
-        Until(() => Current is GenericPopupState);
+        Run.Until(() => Current is GenericPopupState);
         string body = Text("/UI/Popups/GenericPopup/Body");
         Click("/UI/Popups/GenericPopup/GreenButton");
-        Until(() => !(Current is GenericPopupState));
+        Run.Until(() => !(Current is GenericPopupState));
         return body;
     }
 
@@ -185,7 +173,7 @@ public class StoreTests {
         Seconds(899);
         Assert.DoesNotContain(Store.Products, p => p.IsSale);
         Seconds(2);
-        Until(() => Store.Products.Exists(p => p.IsSale));
+        Run.Until(() => Store.Products.Exists(p => p.IsSale));
         Loaded();
 
         PopupManager.Instance.OpenShopMenu(CIGEnums.ShopType.gold);
@@ -204,7 +192,7 @@ public class StoreTests {
         string url = ServerUrl;
         ServerUrl = DeadServer();
         EngineLoop.Frame(0.1f);
-        Until(() => Store.LoadingError == IAPStoreError.ConnectionError);
+        Run.Until(() => Store.LoadingError == IAPStoreError.ConnectionError);
         ServerUrl = url;
         Seconds(59);
         Assert.False(Store.IsInitialized);
@@ -249,7 +237,7 @@ public class StoreTests {
         var results = new List<string>();
         CIGPurchaseVerificationManager.Instance.purchaseVerifiedEvent += (purchase, verified) => results.Add(purchase.sku + " " + verified);
         Seconds(31);
-        Until(() => results.Count == 2);
+        Run.Until(() => results.Count == 2);
         Assert.Equal(new[] { "cash_pack_1 True", "gold_pack_1 False" }, results);
         Assert.Empty(Queue());
         Assert.True(LanvoRix.Singleton<LanvoRix.Ads.SharedAdState>.Instance.IsPayingUser);
@@ -265,7 +253,7 @@ public class StoreTests {
         ServerUrl = url;
         Server.ConfirmOrder(Queue()[0].orderId);
         Seconds(600);
-        Until(() => results.Count == 3);
+        Run.Until(() => results.Count == 3);
         Assert.Empty(Queue());
     }
 
@@ -293,7 +281,7 @@ public class StoreTests {
         Type(popup + "Email", "ann@example.org");
         Click(popup + "SubmitButton");
         Assert.Equal(string.Format(Localization.Get("register_success_confirmation"), "ann@example.org"), GenericBody());
-        Until(() => Current is HUDState);
+        Run.Until(() => Current is HUDState);
         Assert.Contains("ann@example.org", Server.Newsletter);
         Assert.True(registered > 0);
     }
@@ -305,12 +293,12 @@ public class StoreTests {
         Type("/UI/Popups/SocialPopup/Code", code);
         Click("/UI/Popups/SocialPopup/RedeemButton");
         UIButton button = GameObject.Find("/UI/Popups/SocialPopup/RedeemButton").GetComponent<UIButton>();
-        Until(() => button.enabled || !(Current is SocialPopupState));
+        Run.Until(() => button.enabled || !(Current is SocialPopupState));
         for (int i = 0; i < 10; i++) EngineLoop.Frame(0.05f); // a closing popup animates out
         if (Current is SocialPopupState) return "open";
         if (!(Current is ReceiveRewardPopupState)) return GenericBody();
         Click("/UI/Popups/ReceiveRewardPopup/CollectButton");
-        Until(() => Current is HUDState);
+        Run.Until(() => Current is HUDState);
         return "reward";
     }
 
@@ -324,7 +312,7 @@ public class StoreTests {
         Build();
         PopupManager.Instance.RequestPopup<SocialPopupState>(null);
         Assert.Equal(Localization.Get("social_loading"), Text("/UI/Popups/SocialPopup/FriendCode"));
-        Until(() => CIGWebService.Instance.UserKey != null);
+        Run.Until(() => CIGWebService.Instance.UserKey != null);
         Assert.Equal(CIGWebService.Instance.UserKey, Text("/UI/Popups/SocialPopup/FriendCode"));
 
         Server.AddGiftCode("old", "Gold:1", DateTime.UtcNow.AddDays(-1));
