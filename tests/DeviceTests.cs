@@ -137,7 +137,7 @@ public class DeviceTests {
     private static GameObject LoadingScreenPanel(string serverUrl = null) {
         Scenes.Register();
         SceneManager.LoadScene("LoadingScreen");
-        if (serverUrl != null) UIScene.Set(GameObject.Find("/LoadingScreen/OtherGame").GetComponent<IXBERO.Promo.QuanoTroGames>(), "serverUrl", serverUrl);
+        if (serverUrl != null) Scenes.Set(GameObject.Find("/LoadingScreen/OtherGame").GetComponent<IXBERO.Promo.QuanoTroGames>(), "serverUrl", serverUrl);
         Run.Frames(1, 0.01f);
         Assert.Null(GameObject.Find("/LoadingScreen/OtherGame/Panel"));
         // Game time runs slower than the real time the downloads take, so the loading screen stays up meanwhile.

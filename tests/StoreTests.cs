@@ -152,7 +152,7 @@ public class StoreTests {
     /// <summary>The web service's serialized server address.</summary>
     private static string ServerUrl {
         get { return (string)typeof(CIGWebService).GetField("_serverUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CIGWebService.Instance); }
-        set { UIScene.Set(CIGWebService.Instance, "_serverUrl", value); }
+        set { Scenes.Set(CIGWebService.Instance, "_serverUrl", value); }
     }
 
     /// <summary>The address of a server that has gone: requests to it fail.</summary>

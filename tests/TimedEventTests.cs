@@ -188,7 +188,7 @@ public class TimedEventTests : IDisposable {
     public void TheCountdownStopsAtZeroOnceTheEventsEndHasPassed() {
         Scene();
         OpenPopup();
-        TimedEventScene.Set(TimedEventManager.Instance.ActiveEvent, "_endDate", DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm"));
+        Scenes.Set(TimedEventManager.Instance.ActiveEvent, "_endDate", DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm"));
         EngineLoop.Frame(Frame);
         Assert.True(TimedEventManager.Instance.EventIsActive);
         Assert.False(TimedEventManager.Instance.EventIsActiveAtThisMoment);
@@ -200,9 +200,9 @@ public class TimedEventTests : IDisposable {
         Engine.Reset();
         Scenes.BuildMain();
         TimedEvent ended = new TimedEvent();
-        TimedEventScene.Set(ended, "_startDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
-        TimedEventScene.Set(ended, "_endDate", DateTime.Today.ToString("yyyy-MM-dd"));
-        TimedEventScene.Set(UnityEngine.Object.FindObjectOfType<TimedEventManager>(), "_timedEvents", new[] { ended });
+        Scenes.Set(ended, "_startDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
+        Scenes.Set(ended, "_endDate", DateTime.Today.ToString("yyyy-MM-dd"));
+        Scenes.Set(UnityEngine.Object.FindObjectOfType<TimedEventManager>(), "_timedEvents", new[] { ended });
         Until(() => Time.realtimeSinceStartup > 100f);
         Assert.Null(UnityEngine.Object.FindObjectOfType<TimedEventMovingObject>());
         Assert.Empty(Items.CurrencyCollectableRewards);

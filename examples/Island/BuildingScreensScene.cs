@@ -127,7 +127,7 @@ public static class BuildingScreensScene {
         UIScene.Button(expansion.gameObject, "CloseButton", expansion, "OnCloseClicked");
 
         ShopPopupView shop = UIScene.Popup<ShopPopupState, ShopPopupView>(states, popups, "ShopPopup");
-        UIScene.Set(shop.State, "_cityIsland", cityIsland);
+        Scenes.Set(shop.State, "_cityIsland", cityIsland);
         foreach (CIGEnums.ShopType type in new[] { CIGEnums.ShopType.residential, CIGEnums.ShopType.commercial, CIGEnums.ShopType.decorations, CIGEnums.ShopType.cash, CIGEnums.ShopType.gold }) {
             UIScene.Label(WithParameter(shop, type.ToString(), "OnShopClicked"), "Label", Localization.Get("shop_" + type));
         }

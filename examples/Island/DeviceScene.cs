@@ -46,18 +46,18 @@ public static class DeviceScene {
         GameObject panel = Scenes.Child(go, "Panel");
         GameObject icon = Scenes.Child(panel, "Icon");
         MoreGamesIcon moreGamesIcon = icon.AddComponent<MoreGamesIcon>();
-        UIScene.Set(moreGamesIcon, "icon", icon.AddComponent<RawImage>());
-        UIScene.Set(moreGamesIcon, "badge", Scenes.Child(icon, "Badge").AddComponent<Image>());
-        UIScene.Set(moreGamesIcon, "NotInstalledBadge", new Sprite { name = "badge_get" });
-        UIScene.Set(moreGamesIcon, "InstalledBadge", new Sprite { name = "badge_installed" });
+        Scenes.Set(moreGamesIcon, "icon", icon.AddComponent<RawImage>());
+        Scenes.Set(moreGamesIcon, "badge", Scenes.Child(icon, "Badge").AddComponent<Image>());
+        Scenes.Set(moreGamesIcon, "NotInstalledBadge", new Sprite { name = "badge_get" });
+        Scenes.Set(moreGamesIcon, "InstalledBadge", new Sprite { name = "badge_installed" });
         SingleItemLoadingScreenController controller = go.AddComponent<SingleItemLoadingScreenController>();
-        UIScene.Set(controller, "root", panel);
-        UIScene.Set(controller, "MoreGamesText", Scenes.Child(panel, "Caption").AddComponent<Text>());
-        UIScene.Set(controller, "anotherGame", moreGamesIcon);
-        UIScene.Set(controller, "thisGroup", panel.AddComponent<VerticalLayoutGroup>());
-        UIScene.Set(controller, "moreGames", Games(go));
-        UIScene.Set(screen, "_otherGame", controller);
-        UIScene.Set(screen, "_quanotroGameId", GameId);
+        Scenes.Set(controller, "root", panel);
+        Scenes.Set(controller, "MoreGamesText", Scenes.Child(panel, "Caption").AddComponent<Text>());
+        Scenes.Set(controller, "anotherGame", moreGamesIcon);
+        Scenes.Set(controller, "thisGroup", panel.AddComponent<VerticalLayoutGroup>());
+        Scenes.Set(controller, "moreGames", Games(go));
+        Scenes.Set(screen, "_otherGame", controller);
+        Scenes.Set(screen, "_quanotroGameId", GameId);
         return screen;
     }
 
@@ -71,17 +71,17 @@ public static class DeviceScene {
 
         GameObject cell = EngineLoop.CreatePrefab("OtherGameItem");
         OtherGameItem item = cell.AddComponent<OtherGameItem>();
-        UIScene.Set(item, "icon", Scenes.Child(cell, "Icon").AddComponent<UITexture>());
-        UIScene.Set(item, "titleLabel", Scenes.Child(cell, "Title").AddComponent<UILabel>());
+        Scenes.Set(item, "icon", Scenes.Child(cell, "Icon").AddComponent<UITexture>());
+        Scenes.Set(item, "titleLabel", Scenes.Child(cell, "Title").AddComponent<UILabel>());
         UIScene.Button(cell, "DownloadButton", item, "OnDownloadButtonClick", "Get");
-        UIScene.Set(view.State, "_quanotroGameId", GameId);
-        UIScene.Set(view.State, "_moreGames", Games(view.gameObject));
-        UIScene.Set(view.State, "_itemPrefab", item);
+        Scenes.Set(view.State, "_quanotroGameId", GameId);
+        Scenes.Set(view.State, "_moreGames", Games(view.gameObject));
+        Scenes.Set(view.State, "_itemPrefab", item);
     }
 
     private static QuanoTroGames Games(GameObject go) {
         QuanoTroGames games = go.AddComponent<QuanoTroGames>();
-        UIScene.Set(games, "serverUrl", ServerUrl);
+        Scenes.Set(games, "serverUrl", ServerUrl);
         return games;
     }
 

@@ -18,10 +18,6 @@ public static class IslandScene {
         return sprite;
     }
 
-    private static AudioClip Clip(string name, float seconds) {
-        return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
-    }
-
     /// <summary>
     /// A 12 x 10 grid: water all round, land inside. Roads: a loop (u 2..7, v 2..5), a river along v 7, a
     /// rail line along u 9 and a walkway along u 5 (v 6..8), both bridging the river. Buildings: House (2x2)
@@ -51,14 +47,14 @@ public static class IslandScene {
         iso.gameState = island.AddComponent<CIGGameState>();
         iso.gameState.startBalance = new Currencies("Cash", 5000m, "Gold", 20m);
         Builder builder = island.AddComponent<Builder>();
-        island.AddComponent<CIGAchievementManager>().completedSound = Clip("achievement_completed", 2f);
+        island.AddComponent<CIGAchievementManager>().completedSound = Scenes.Clip("achievement_completed", 2f);
         island.AddComponent<IslandControls>();
         BuildingManager buildings = Scenes.Child(island, "Buildings").AddComponent<BuildingManager>();
         buildings.buildings = Prefabs();
         Visuals(island, iso.islandWorldBounds);
 
         GameObject audio = Scenes.Inactive("Audio");
-        audio.AddComponent<CIGAudioManager>().GetComponent<AudioSource>().clip = Clip("music", 120f);
+        audio.AddComponent<CIGAudioManager>().GetComponent<AudioSource>().clip = Scenes.Clip("music", 120f);
         audio.GetComponent<AudioSource>().loop = true;
         audio.SetActive(true);
         island.SetActive(true);
@@ -133,7 +129,7 @@ public static class IslandScene {
         Timings(shopBuilding);
         shopBuilding.maxLevel = 3;
         shopBuilding.upgradeTime = 5f;
-        shopBuilding.upgradeSound = Clip("upgrade", 1f);
+        shopBuilding.upgradeSound = Scenes.Clip("upgrade", 1f);
         GameObject tree = Sprited("Tree", Placeholder("tree_trunk", 40, 60));
         tree.AddComponent<Scenery>();
         GameObject crown = Scenes.Child(tree, "Crown");
@@ -157,9 +153,9 @@ public static class IslandScene {
         building.constructionTime = 5f;
         building.demolishTime = 3f;
         building.checkForRoad = true;
-        building.constructionSound = Clip("construct", 2f);
-        building.demolishSound = Clip("demolish", 2f);
-        building.speedUpSound = Clip("speedup", 1f);
+        building.constructionSound = Scenes.Clip("construct", 2f);
+        building.demolishSound = Scenes.Clip("demolish", 2f);
+        building.speedUpSound = Scenes.Clip("speedup", 1f);
     }
 
     /// <summary>A road prefab with a sprite per join (e.g. road_5 joins North and South).</summary>

@@ -57,11 +57,11 @@ public static class StoreScene {
 
     public static void AddManagers(GameObject managers) {
         AddPrinters();
-        UIScene.Set(Scenes.Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
+        Scenes.Set(Scenes.Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
         GameObject store = Scenes.Child(managers, "Store");
         PurchaseHandler handler = store.AddComponent<PurchaseHandler>();
-        UIScene.Set(handler, "_androidPublicKey", "example-public-key");
-        UIScene.Set(store.AddComponent<CIGStoreManager>(), "_purchaseHandler", handler);
+        Scenes.Set(handler, "_androidPublicKey", "example-public-key");
+        Scenes.Set(store.AddComponent<CIGStoreManager>(), "_purchaseHandler", handler);
         GameObject verification = Scenes.Child(managers, "PurchaseVerification");
         Serializing serializing = verification.AddComponent<Serializing>();
         serializing.StorageKey = "PurchaseVerification";
@@ -83,25 +83,25 @@ public static class StoreScene {
     /// <summary>The newsletter and social popups, and the starter package offer in the shop list.</summary>
     public static void AddPopups(GameObject states, GameObject popups, ShopItemsPopupView shop) {
         NewsletterPopupView newsletter = UIScene.Popup<NewsletterPopupState, NewsletterPopupView>(states, popups, "NewsletterPopup");
-        UIScene.Set(newsletter, "_newsletterDescription", UIScene.Label(newsletter.gameObject, "Description"));
-        UIScene.Set(newsletter, "_nameInputbox", Input(newsletter.gameObject, "Name"));
-        UIScene.Set(newsletter, "_emailaddressInputbox", Input(newsletter.gameObject, "Email"));
-        UIScene.Set(newsletter, "_submitButton", UIScene.Button(newsletter.gameObject, "SubmitButton", newsletter, "OnSubmitClicked", "Submit").transform.parent.GetComponent<UIButton>());
+        Scenes.Set(newsletter, "_newsletterDescription", UIScene.Label(newsletter.gameObject, "Description"));
+        Scenes.Set(newsletter, "_nameInputbox", Input(newsletter.gameObject, "Name"));
+        Scenes.Set(newsletter, "_emailaddressInputbox", Input(newsletter.gameObject, "Email"));
+        Scenes.Set(newsletter, "_submitButton", UIScene.Button(newsletter.gameObject, "SubmitButton", newsletter, "OnSubmitClicked", "Submit").transform.parent.GetComponent<UIButton>());
         UIScene.Button(newsletter.gameObject, "CloseButton", newsletter, "OnCloseClicked");
 
         SocialPopupView social = UIScene.Popup<SocialPopupState, SocialPopupView>(states, popups, "SocialPopup");
-        UIScene.Set(social, "_friendCodeLabel", UIScene.Label(social.gameObject, "FriendCode"));
-        UIScene.Set(social, "_redeemInputbox", Input(social.gameObject, "Code"));
-        UIScene.Set(social, "_redeemButton", UIScene.Button(social.gameObject, "RedeemButton", social, "OnRedeemClicked", "Redeem").transform.parent.GetComponent<UIButton>());
+        Scenes.Set(social, "_friendCodeLabel", UIScene.Label(social.gameObject, "FriendCode"));
+        Scenes.Set(social, "_redeemInputbox", Input(social.gameObject, "Code"));
+        Scenes.Set(social, "_redeemButton", UIScene.Button(social.gameObject, "RedeemButton", social, "OnRedeemClicked", "Redeem").transform.parent.GetComponent<UIButton>());
         UIScene.Button(social.gameObject, "FacebookButton", social.State, "OpenFacebook", "Facebook");
         UIScene.Button(social.gameObject, "TwitterButton", social.State, "OpenTwitter", "Twitter");
         UIScene.Button(social.gameObject, "CloseButton", social, "OnCloseClicked");
 
         GameObject pack = Scenes.Child(shop.gameObject, "StarterPackage");
         shop.StarterPackage = pack.AddComponent<StarterPackageButton>();
-        UIScene.Set(shop.StarterPackage, "_priceLabel", UIScene.Label(pack, "Price"));
-        UIScene.Set(shop.StarterPackage, "_valueLabel", UIScene.Label(pack, "Value"));
-        UIScene.Set(shop.StarterPackage, "_xpLabel", UIScene.Label(pack, "XP"));
+        Scenes.Set(shop.StarterPackage, "_priceLabel", UIScene.Label(pack, "Price"));
+        Scenes.Set(shop.StarterPackage, "_valueLabel", UIScene.Label(pack, "Value"));
+        Scenes.Set(shop.StarterPackage, "_xpLabel", UIScene.Label(pack, "XP"));
     }
 
     private static UIInput Input(GameObject parent, string name) {

@@ -3,7 +3,6 @@
 // view with its labels, sprites, buttons (wired to their handlers) and tweens.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using LanvoRix;
 using UnityEngine;
 
@@ -33,21 +32,21 @@ public static class UIScene {
         fade.to = 0.6f;
         fade.duration = 0.25f;
         overlay.SetActive(false);
-        Set(manager, "_fsm", fsm);
-        Set(manager, "_overlay", overlay);
+        Scenes.Set(manager, "_fsm", fsm);
+        Scenes.Set(manager, "_overlay", overlay);
         GameObject states = Scenes.Child(popups, "States");
 
         // The HUD in the safe area, its notch adjuster, and the road button that opens the road menu.
         GameObject safeArea = Scenes.Child(ui, "SafeArea");
         UIWidget area = safeArea.AddComponent<UIWidget>();
         area.leftAnchor.target = area.rightAnchor.target = area.bottomAnchor.target = area.topAnchor.target = ui.transform;
-        Set(safeArea.AddComponent<CIG.NGUISafeArea>(), "_container", area);
+        Scenes.Set(safeArea.AddComponent<CIG.NGUISafeArea>(), "_container", area);
         GameObject hud = Scenes.Child(safeArea, "HUD");
         UIWidget hudArea = hud.AddComponent<UIWidget>();
         hudArea.leftAnchor.target = hudArea.rightAnchor.target = hudArea.bottomAnchor.target = hudArea.topAnchor.target = safeArea.transform;
         NGUINotchAdjuster notch = hud.AddComponent<NGUINotchAdjuster>();
-        Set(notch, "_container", hudArea);
-        Set(notch, "_notchSize", 40);
+        Scenes.Set(notch, "_container", hudArea);
+        Scenes.Set(notch, "_notchSize", 40);
         Pair<HUDState>(states, hud, hud.AddComponent<GUIView>());
         Button(hud, "RoadButton", manager, "OpenRoadMenu", "Roads");
 
@@ -108,7 +107,7 @@ public static class UIScene {
 
         RoadSelectionPopupView roads = Popup<RoadSelectionPopupState, RoadSelectionPopupView>(states, popups, "RoadSelectionPopup");
         foreach (string road in new[] { "Road", "Walkway", "River", "Rail" }) {
-            Set(roads.State, "_" + road.ToLowerInvariant() + "Prefab", BuildingManager.Instance.GetBuilding(road));
+            Scenes.Set(roads.State, "_" + road.ToLowerInvariant() + "Prefab", BuildingManager.Instance.GetBuilding(road));
             Button(roads.gameObject, road + "Button", roads, "On" + road + "Clicked", road);
         }
         Button(roads.gameObject, "CloseButton", roads, "OnCloseClicked");
@@ -121,8 +120,8 @@ public static class UIScene {
         List<ShopItem> cells = new List<ShopItem>();
         for (int i = 0; i < 3; i++) cells.Add(Cell(scroll, "Item" + i));
         shop.GetComponent<ShopItems>().items = cells.ToArray();
-        Set(shop.State, "_lists", new[] { List(CIGEnums.ShopType.residential, "House"), List(CIGEnums.ShopType.commercial, "Shop"), List(CIGEnums.ShopType.decorations, "Pier") });
-        Set(shop.State, "_cashDeals", Deals);
+        Scenes.Set(shop.State, "_lists", new[] { List(CIGEnums.ShopType.residential, "House"), List(CIGEnums.ShopType.commercial, "Shop"), List(CIGEnums.ShopType.decorations, "Pier") });
+        Scenes.Set(shop.State, "_cashDeals", Deals);
         Button(shop.gameObject, "CloseButton", shop, "OnCloseClicked");
 
         MoreCashGoldPopupView more = Popup<MoreCashGoldPopupState, MoreCashGoldPopupView>(states, popups, "MoreCashGoldPopup");
@@ -209,11 +208,6 @@ public static class UIScene {
         Show.Printers[typeof(UITweener)] = c => ((UITweener)c).tweenFactor.ToString("0.00");
         Show.Printers[typeof(InputManager)] = c => ((InputManager)c).IsGameInput ? "game input" : "no game input";
         Show.Printers[typeof(FiniteStateMachine)] = c => "current " + ((FiniteStateMachine)c).CurrentState.GetType().Name;
-    }
-
-    /// <summary>A serialized private field, as the inspector sets it.</summary>
-    public static void Set(object target, string field, object value) {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     private static S Pair<S>(GameObject states, GameObject viewObject, GUIView view) where S : State {
