@@ -19,8 +19,6 @@ public class AchievementTests {
         Run.Seconds(0.1f);
     }
 
-    private State Current { get { return _popups.Fsm.CurrentState; } }
-
     private CIGGameState GameState { get { return IsometricIsland.Current(_popups).gameState; } }
 
     private void Build(string prefab, int u, int v) {
@@ -47,7 +45,7 @@ public class AchievementTests {
         Assert.Equal(new Currencies("Cash", 4500m, "Gold", 20m), GameState.Balance);
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.clip == _achievements.completedSound && a.isPlaying);
         Run.Seconds(0.5f);
-        ReceiveRewardPopupState reward = Assert.IsType<ReceiveRewardPopupState>(Current);
+        ReceiveRewardPopupState reward = Assert.IsType<ReceiveRewardPopupState>(Run.Current);
         Assert.Same(_achievements.AchievementsByKey["Expansions"], reward.Achievement.Definition);
         Assert.Equal("Buy 1 expansion", Run.Text(Reward + "Title"));
         Assert.Equal("500", Run.Text(Reward + "RewardRow/Reward1"));
@@ -63,9 +61,9 @@ public class AchievementTests {
 
         _popups.RequestFirstPopup<AchievementPopupState>(s => ((AchievementPopupState)s).Achievement = CIGEnums.AchievementType.Expansions);
         Assert.True(expansions.Shown);
-        AchievementItem item = Current.View.GetComponent<AchievementItem>();
+        AchievementItem item = Run.Current.View.GetComponent<AchievementItem>();
         Assert.Equal(("Buy 3 expansions", "1/3", "5", "gold"), (item.TitleLabel.text, item.ProgressLabel.text, item.RewardLabel.text, item.CurrencyToggle.target.spriteName));
-        AchievementPopupState popup = (AchievementPopupState)Current;
+        AchievementPopupState popup = (AchievementPopupState)Run.Current;
         Assert.Throws<KeyNotFoundException>(() => popup.Achievement = (CIGEnums.AchievementType)99);
     }
 
@@ -74,7 +72,7 @@ public class AchievementTests {
         Engine.Reset();
         Scene();
         _popups.RequestPopup<AchievementsListPopupState>(null);
-        AchievementsListPopupView list = (AchievementsListPopupView)Current.View;
+        AchievementsListPopupView list = (AchievementsListPopupView)Run.Current.View;
         Assert.Equal("Buy 1 expansion 0/1; Build 1 building 0/1", Rows(list));
 
         _achievements.Buildings.Add(1);
@@ -84,7 +82,7 @@ public class AchievementTests {
         _achievements.Buildings.Add(8);
         Assert.Equal("Buy 1 expansion 0/1; Build 10 buildings Completed!", Rows(list));
         Run.Seconds(0.2f);
-        Assert.IsType<AchievementsListPopupState>(Current);
+        Assert.IsType<AchievementsListPopupState>(Run.Current);
 
         _popups.CloseRecursive(false);
         _achievements.Expansions.Add(6);
@@ -115,7 +113,7 @@ public class AchievementTests {
             _popups.CloseRecursive(false);
         }
         Run.Seconds(0.1f);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     [Fact]

@@ -35,10 +35,6 @@ public class BuildingScreensTests {
         Frames(10);
     }
 
-    private static State Current {
-        get { return PopupManager.Instance.Fsm.CurrentState; }
-    }
-
     private decimal Cash { get { return _game.Balance.GetValue("Cash"); } }
     private decimal Gold { get { return _game.Balance.GetValue("Gold"); } }
 
@@ -52,7 +48,7 @@ public class BuildingScreensTests {
 
     private void OpenShopPopup() {
         Click("/Island/Grid/Shop/ActivateHint");
-        Assert.Same(Shop, ((BuildingPopupState)Current).Building);
+        Assert.Same(Shop, ((BuildingPopupState)Run.Current).Building);
     }
 
     [Fact]
@@ -66,7 +62,7 @@ public class BuildingScreensTests {
         Frames(45);
         Assert.NotEqual(info, label.text);
         Click(Popups + "BuildingPopup/CloseButton");
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
         label.text = "left";
         Frames(60);
         Assert.Equal("left", label.text);
@@ -81,7 +77,7 @@ public class BuildingScreensTests {
         Assert.Equal(BuildingState.Normal, Shop.state);
         Assert.Equal(19m, Gold);
         Assert.Equal(tracked + 1, Tracked("Speedup construction"));
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
         Shop.upgradeTime = 3600f;
         Assert.True(Shop.StartUpgrade());
         tracked = Tracked("Speedup upgrade");
@@ -120,7 +116,7 @@ public class BuildingScreensTests {
         Frames(10);
         Assert.Equal(BuildingState.Normal, Shop.state);
         Assert.Equal((5000m, 20m), (Cash, Gold));
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     [Fact]
@@ -128,7 +124,7 @@ public class BuildingScreensTests {
         Scene();
         OpenShopPopup();
         Click(Popups + "BuildingPopup/DestroyBuildingButton");
-        Assert.IsType<GenericPopupState>(Current);
+        Assert.IsType<GenericPopupState>(Run.Current);
         Assert.Equal(Localization.Get("destroy_building_confirm"), Run.Text(Popups + "GenericPopup/Body"));
         Assert.Equal(BuildingState.Constructing, Shop.state);
         Click(Popups + "GenericPopup/GreenButton");
@@ -148,12 +144,12 @@ public class BuildingScreensTests {
         CIGBuilding shop = Shop;
         OpenShopPopup();
         Click(Popups + "BuildingPopup/RelocateBuildingButton");
-        Assert.IsType<HUDConfirmState>(Current);
+        Assert.IsType<HUDConfirmState>(Run.Current);
         Assert.Equal(GridTile.Status.Moving, shop.status);
         GameObject.Find("/Island").SendMessage("Place", "8,4");
         Click("/UI/HUDConfirm/OKButton");
         Assert.Equal((new GridIndex(8, 4), GridTile.Status.Created), (shop.index, shop.status));
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     [Fact]
@@ -161,7 +157,7 @@ public class BuildingScreensTests {
         Scene();
         OpenShopPopup();
         Click(Popups + "BuildingPopup/UpgradeBuildingButton");
-        Assert.IsType<GenericPopupState>(Current);
+        Assert.IsType<GenericPopupState>(Run.Current);
         string title;
         Assert.Equal(((UpgradableBuilding)Shop).ReasonWhyCantUpgrade(out title), Run.Text(Popups + "GenericPopup/Body"));
         Click(Popups + "GenericPopup/GreenButton");
@@ -169,7 +165,7 @@ public class BuildingScreensTests {
         OpenShopPopup();
         Click(Popups + "BuildingPopup/UpgradeBuildingButton");
         Assert.True(Shop.IsUpgrading);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     /// <summary>The shop list's Shop cell, its buy popup and Buy: placement starts with no popup open.</summary>
@@ -179,7 +175,7 @@ public class BuildingScreensTests {
         Click(Popups + "ShopItemsPopup/Scroll/Item0/Button");
         Assert.Equal("Shop", Run.Text(Popups + "BuyBuildingPopup/Title"));
         Click(Popups + "BuyBuildingPopup/BuyBuildingButton");
-        Assert.IsType<HUDConfirmState>(Current);
+        Assert.IsType<HUDConfirmState>(Run.Current);
         Assert.False(PopupManager.Instance.SuppressQueue);
         Assert.False(PopupManager.Instance.PopupIsOpen());
     }
@@ -198,7 +194,7 @@ public class BuildingScreensTests {
         Currencies price = preview.GetComponent<CIGBuilding>().PurchasePrice;
         // The first building built also reaches the Buildings achievement: 250 cash and its reward popup.
         Assert.Equal((5250m - price.GetValue("Cash"), 20m - price.GetValue("Gold")), (Cash, Gold));
-        Assert.IsType<ReceiveRewardPopupState>(Current);
+        Assert.IsType<ReceiveRewardPopupState>(Run.Current);
     }
 
     [Fact]
@@ -207,7 +203,7 @@ public class BuildingScreensTests {
         BuyShopFromTheList();
         GameObject.Find("/Island").SendMessage("Place", "3,7");
         Click("/UI/HUDConfirm/OKButton");
-        Assert.IsType<HUDConfirmState>(Current);
+        Assert.IsType<HUDConfirmState>(Run.Current);
         Assert.Equal(5000m, Cash);
         Click("/UI/HUDConfirm/CancelButton");
         Assert.False(Builder.isBuilding);
@@ -231,16 +227,16 @@ public class BuildingScreensTests {
         // The achievement rewards of the first expansion and the first building show in turn.
         for (int i = 0; i < 2; i++) {
             Frames(1);
-            Assert.IsType<ReceiveRewardPopupState>(Current);
+            Assert.IsType<ReceiveRewardPopupState>(Run.Current);
             PopupManager.Instance.CloseRecursive(false);
         }
 
         Click("/Island/Expansions/Block1");
         Click(Popups + "BuyExpansionPopup/Gold");
-        Assert.IsType<MoreCashGoldPopupState>(Current);
+        Assert.IsType<MoreCashGoldPopupState>(Run.Current);
         Click(Popups + "MoreCashGoldPopup/CloseButton");
         Frames(10);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
         Assert.Equal(1, _game.GetComponent<CIGAchievementManager>().Expansions.Value);
     }
 
@@ -250,10 +246,10 @@ public class BuildingScreensTests {
         PopupManager.Instance.RequestPopup<ShopPopupState>(null);
         Frames(10);
         Click(Popups + "ShopPopup/commercial");
-        Assert.Equal(CIGEnums.ShopType.commercial, ((ShopItemsPopupState)Current).ShopType);
+        Assert.Equal(CIGEnums.ShopType.commercial, ((ShopItemsPopupState)Run.Current).ShopType);
         Click(Popups + "ShopItemsPopup/CloseButton");
         Click(Popups + "ShopPopup/AskToWatchVideoButton");
-        Assert.IsType<GenericPopupState>(Current);
+        Assert.IsType<GenericPopupState>(Run.Current);
         Click(Popups + "GenericPopup/GreenButton");
         CIGTimeBoostManager.Instance.boostSeconds = 0.2f;
         VideoAdNetwork.Finish(true, "speedup");
@@ -306,7 +302,7 @@ public class BuildingScreensTests {
         Click(Popups + "GenericPopup/GreenButton");
         Frames(30);
         Click("/Island/Grid/House/MissingRails");
-        Assert.IsType<GenericPopupState>(Current);
+        Assert.IsType<GenericPopupState>(Run.Current);
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -89,29 +88,27 @@ public class DeviceTests {
         ConsentLibrary.showConsentDialog("t", "m", "tos", "ok", "x", "y");
         ConsentLibrary.Answer("accept");
         NotificationScheduler.cancelAllNotifications();
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
         Type consent = AndroidJavaClass.Classes[ConsentClass], scheduler = AndroidJavaClass.Classes[SchedulerClass];
         AndroidJavaClass.Classes.Remove(ConsentClass);
         AndroidJavaClass.Classes.Remove(SchedulerClass);
+        string text;
         try {
-            Console.SetOut(log);
-            Assert.True(ConsentRequester.IsLocatedInEU);
-            Assert.False(ConsentRequester.HasRequestedConsent);
-            Assert.False(ConsentRequester.HasConsent);
-            Assert.Equal(0, ConsentRequester.ConsentRequestTimeStamp);
-            Assert.False(ConsentRequester.IsShowingConsentDialog);
-            ConsentRequester.ShowConsentDialog("t", "m", "tos", "ok", "x", "y");
-            ConsentRequester.ResetConsent();
-            Notifier.RequestPermissions();
-            Notifier.ScheduleNotification(new NativeNotification(60, "t", "d"));
-            Notifier.CancelAllNotifications();
+            text = Run.Logged(log => {
+                Assert.True(ConsentRequester.IsLocatedInEU);
+                Assert.False(ConsentRequester.HasRequestedConsent);
+                Assert.False(ConsentRequester.HasConsent);
+                Assert.Equal(0, ConsentRequester.ConsentRequestTimeStamp);
+                Assert.False(ConsentRequester.IsShowingConsentDialog);
+                ConsentRequester.ShowConsentDialog("t", "m", "tos", "ok", "x", "y");
+                ConsentRequester.ResetConsent();
+                Notifier.RequestPermissions();
+                Notifier.ScheduleNotification(new NativeNotification(60, "t", "d"));
+                Notifier.CancelAllNotifications();
+            });
         } finally {
-            Console.SetOut(console);
             AndroidJavaClass.Classes[ConsentClass] = consent;
             AndroidJavaClass.Classes[SchedulerClass] = scheduler;
         }
-        string text = log.ToString();
         Assert.Contains("[AndroidConsentRequester] Failed to obtain Is Located In EU value. Reason: java.lang.ClassNotFoundException: " + ConsentClass, text);
         Assert.Contains("Failed to show the Consent Dialog", text);
         Assert.Contains("Failed to Reset the Consent", text);

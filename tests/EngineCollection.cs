@@ -76,4 +76,21 @@ internal static class Run {
     public static string Text(string path) {
         return GameObject.Find(path).GetComponent<UILabel>().text;
     }
+
+    public static State Current {
+        get { return PopupManager.Instance.Fsm.CurrentState; }
+    }
+
+    /// <summary>Runs the action with what the game logs (Debug.Log, the sounds played) kept; returns the log.</summary>
+    public static string Logged(Action<StringWriter> action) {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try {
+            action(log);
+        } finally {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
 }

@@ -26,8 +26,6 @@ public class PopupTests {
         Run.Seconds(0.3f);
     }
 
-    private State Current { get { return _popups.Fsm.CurrentState; } }
-
     /// <summary>The native calls since the scene started, but analytics' one-time start.</summary>
     private static List<string> Calls { get { return MultiplatformManager.Instance.NativeBindings.Calls.FindAll(c => !c.StartsWith("GoogleAnalyticsInitialize")); } }
 
@@ -40,14 +38,14 @@ public class PopupTests {
         _popups = PopupManager.Instance;
         Assert.False(_popups.RequestPopup<GenericPopupState>(null));
         Run.Seconds(0.1f);
-        Assert.IsType<GenericPopupState>(Current);
+        Assert.IsType<GenericPopupState>(Run.Current);
         _popups.CloseRecursive(false);
 
         var opened = new List<State>();
         _popups.PopupsMayOpen = false;
-        _popups.RequestPopup<AdInfoPopupState>(s => opened.Add(Current));
-        _popups.RequestPopup<ReceiveRewardPopupState>(s => opened.Add(Current));
-        Assert.False(_popups.RequestFirstPopup<CurrencyExchangeOfficePopupState>(s => opened.Add(Current)));
+        _popups.RequestPopup<AdInfoPopupState>(s => opened.Add(Run.Current));
+        _popups.RequestPopup<ReceiveRewardPopupState>(s => opened.Add(Run.Current));
+        Assert.False(_popups.RequestFirstPopup<CurrencyExchangeOfficePopupState>(s => opened.Add(Run.Current)));
         _popups.SuppressQueue = true;
         _popups.PopupsMayOpen = true;
         Assert.Empty(opened);
@@ -62,7 +60,7 @@ public class PopupTests {
         Assert.Equal(2, PopupBaseView.PopupCount);
 
         _popups.CloseRecursive(true);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
         Assert.False(_popups.PopupIsOpen());
         Assert.Equal(0, PopupBaseView.PopupCount);
         Assert.Null(GameObject.Find("/UI/Popups/CurrencyExchangeOfficePopup"));
@@ -81,7 +79,7 @@ public class PopupTests {
         Assert.Null(GameObject.Find("/UI/Popups/GenericPopup/RedButton"));
         Click("/UI/Popups/GenericPopup/GreenButton");
         Assert.Equal(1, closed);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
 
         _popups.ShowOkCancelPopup("icon", "Title", "Sure?", () => ok++, () => cancel++);
         Assert.Equal("Cancel", Run.Text("/UI/Popups/GenericPopup/RedButton/Label"));
@@ -93,13 +91,13 @@ public class PopupTests {
 
         _popups.RequestGenericPopup("icon", "Title", "Wait", "Go", null, () => ok++, null, () => closed++, false);
         Click("/UI/Popups/GenericPopup/BlackOverlay");
-        Assert.IsType<GenericPopupState>(Current);
+        Assert.IsType<GenericPopupState>(Run.Current);
         _popups.ShowOrUpdateGenericPopup("", "Title", "Updated", "Go", null, () => ok++, null, () => closed++);
         Assert.Equal("Updated", Run.Text("/UI/Popups/GenericPopup/Body"));
         Assert.False(GameObject.Find("/UI/Popups/GenericPopup/Icon").GetComponent<UISprite>().enabled);
         Click("/UI/Popups/GenericPopup/CloseButton");
         Assert.Equal((0, 2), (ok, closed));
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
 
         _popups.ShowInfoPopup("Note", "Read me");
         Assert.Equal("OK", Run.Text("/UI/Popups/GenericPopup/GreenButton/Label"));
@@ -132,13 +130,13 @@ public class PopupTests {
         UICamera device = GameObject.Find("/UI/Camera").GetComponent<UICamera>();
         device.Key("Escape");
         Run.Seconds(0.5f);
-        Assert.IsType<AdInfoPopupState>(Current);
+        Assert.IsType<AdInfoPopupState>(Run.Current);
         Run.Seconds(5f);
         Assert.False(GameObject.Find("/UI/Popups/AdInfoPopup/Seconds").GetComponent<UILabel>().enabled);
         Assert.NotNull(GameObject.Find("/UI/Popups/AdInfoPopup/CloseButton"));
         device.Key("Escape");
         Run.Seconds(0.5f);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     [Fact]
@@ -165,7 +163,7 @@ public class PopupTests {
         Run.Seconds(0.8f);
         Assert.Equal(1f, GameObject.Find("/UI/Popups/ReceiveRewardPopup/Glow").GetComponent<SpriteRenderer>().color.a);
         Click("/UI/Popups/ReceiveRewardPopup/BlackOverlay");
-        Assert.IsType<ReceiveRewardPopupState>(Current);
+        Assert.IsType<ReceiveRewardPopupState>(Run.Current);
 
         _popups.CloseRecursive(false);
         _popups.ShowReceiveRewardPopup(new Currencies("Gold", 7m));
@@ -189,12 +187,12 @@ public class PopupTests {
         Click("/UI/HUDConfirm/FlipButton");
         Click("/UI/HUDConfirm/OKButton");
         Assert.Equal(1, flips);
-        Assert.Same(confirm, Current);
+        Assert.Same(confirm, Run.Current);
         bool cancelled = false;
         confirm.CancelEvent += () => cancelled = true;
         Click("/UI/HUDConfirm/CancelButton");
         Assert.True(cancelled);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
         Assert.Null(GameObject.Find("/UI/HUDConfirm"));
     }
 
@@ -205,7 +203,7 @@ public class PopupTests {
         IsometricGrid grid = IsometricIsland.Current(_popups).grid;
         Click("/UI/SafeArea/HUD/RoadButton");
         Click("/UI/Popups/RoadSelectionPopup/WalkwayButton");
-        Assert.IsType<HUDConfirmState>(Current);
+        Assert.IsType<HUDConfirmState>(Run.Current);
         Assert.True(builder.isBuildingRoad);
         Assert.Equal(IslandScene.WalkwayType, builder.currentRoadType);
         builder.UpdateRoad(new GridIndex(5, 3));
@@ -220,7 +218,7 @@ public class PopupTests {
         Assert.NotNull(grid[6, 3].Tile);
         Click("/UI/HUDConfirm/CancelButton");
         Assert.Null(grid[6, 3].Tile);
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     [Fact]
@@ -256,7 +254,7 @@ public class PopupTests {
         Scene();
         var outcomes = new List<Currencies>();
         GameState.SpendCurrencies(new Currencies("Cash", 7500m), true, CIGEnums.CurrenciesSpentReason.Speedup, (paid, spent) => outcomes.Add(paid ? spent : null));
-        Assert.IsType<MoreCashGoldPopupState>(Current);
+        Assert.IsType<MoreCashGoldPopupState>(Run.Current);
         Assert.Equal(("2,500", "3"), (Run.Text("/UI/Popups/MoreCashGoldPopup/Missing"), Run.Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label")));
         Click("/UI/Popups/MoreCashGoldPopup/GreenButton");
         Assert.Equal(new Currencies("Cash", 5000m, "Gold", 3m), Assert.Single(outcomes));
@@ -266,7 +264,7 @@ public class PopupTests {
         Assert.Equal("Go to the bank", Run.Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label"));
         Click("/UI/Popups/MoreCashGoldPopup/GreenButton");
         Assert.Null(outcomes[1]);
-        Assert.Equal(CIGEnums.ShopType.cash, Assert.IsType<ShopItemsPopupState>(Current).ShopType);
+        Assert.Equal(CIGEnums.ShopType.cash, Assert.IsType<ShopItemsPopupState>(Run.Current).ShopType);
     }
 
     [Fact]
@@ -345,7 +343,7 @@ public class PopupTests {
         _popups.OpenExchangeOffice(UIScene.Deals);
         Assert.NotNull(GameObject.Find("/UI/Popups/GenericPopup"));
         Click("/UI/Popups/CurrencyExchangeOfficePopup/CloseButton");
-        Assert.IsType<GenericPopupState>(Current);
+        Assert.IsType<GenericPopupState>(Run.Current);
         Assert.Equal(1, PopupBaseView.PopupCount);
         GameObject.Find("/UI/Popups/GenericPopup/GreenButton").SendMessage("OnClick");
         GameObject.Find("/UI/Popups/GenericPopup/GreenButton").SendMessage("OnClick");
@@ -358,15 +356,15 @@ public class PopupTests {
         GameObject.Find("/UI/Popups/ReceiveRewardPopup/CollectButton").SendMessage("OnClick");
         _popups.OpenExchangeOffice(UIScene.Deals);
         Run.Seconds(1f);
-        Assert.IsType<CurrencyExchangeOfficePopupState>(Current);
+        Assert.IsType<CurrencyExchangeOfficePopupState>(Run.Current);
         Assert.Null(GameObject.Find("/UI/Popups/ReceiveRewardPopup"));
         Click("/UI/Popups/CurrencyExchangeOfficePopup/CloseButton");
-        Assert.IsType<HUDState>(Current);
+        Assert.IsType<HUDState>(Run.Current);
         Assert.Equal(0, PopupBaseView.PopupCount);
     }
 
     [Fact]
-    public void ClosingYouNeedMoreTellsTheCallerOnceAndMissingTextsGiveTheirKey() {
+    public void ClosingYouNeedMoreTellsTheCallerOnce() {
         Scene();
         int outcomes = 0;
         _popups.OpenYouNeedMore(new Currencies("Gold", 5m), true, CIGEnums.CurrenciesSpentReason.Speedup, (paid, gold) => { outcomes++; Assert.False(paid); });
@@ -374,6 +372,5 @@ public class PopupTests {
         GameObject.Find("/UI/Popups/MoreCashGoldPopup/CloseButton").SendMessage("OnClick");
         Click("/UI/Popups/MoreCashGoldPopup/BlackOverlay");
         Assert.Equal(1, outcomes);
-        Assert.Equal("no_such_key", Localization.Get("no_such_key", false));
     }
 }

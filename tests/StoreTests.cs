@@ -114,10 +114,6 @@ public class StoreTests {
         get { return CIGStoreManager.Instance.Store; }
     }
 
-    private static State Current {
-        get { return PopupManager.Instance.Fsm.CurrentState; }
-    }
-
     private static void Loaded() {
         Run.Until(() => Store.IsInitialized && Store.Products.TrueForAll(p => p.FormattedPrice != null));
     }
@@ -126,20 +122,16 @@ public class StoreTests {
         GameObject.Find(path).SendMessage("OnClick");
     }
 
-    private static string Text(string path) {
-        return GameObject.Find(path).GetComponent<UILabel>().text;
-    }
-
     private static void Type(string path, string text) {
         GameObject.Find(path).GetComponent<UIInput>().value = text;
     }
 
     /// <summary>Closes the generic popup with its green button and gives its body text.</summary>
     private static string GenericBody() {
-        Run.Until(() => Current is GenericPopupState);
-        string body = Text("/UI/Popups/GenericPopup/Body");
+        Run.Until(() => Run.Current is GenericPopupState);
+        string body = Run.Text("/UI/Popups/GenericPopup/Body");
         Click("/UI/Popups/GenericPopup/GreenButton");
-        Run.Until(() => !(Current is GenericPopupState));
+        Run.Until(() => !(Run.Current is GenericPopupState));
         return body;
     }
 
@@ -182,7 +174,7 @@ public class StoreTests {
         Assert.Equal("gold_pack1", cell.Icon.spriteName);
         Assert.Equal("€ 1,99", cell._iapPrice.text);
         Assert.True(cell.SaleBanner.enabled);
-        Assert.Equal("€ 2,99", Text("/UI/Popups/ShopItemsPopup/StarterPackage/Price"));
+        Assert.Equal("€ 2,99", Run.Text("/UI/Popups/ShopItemsPopup/StarterPackage/Price"));
     }
 
     [Fact]
@@ -276,29 +268,29 @@ public class StoreTests {
         Click(popup + "CloseButton");
         Assert.False(GameObject.Find(popup + "SubmitButton").GetComponent<UIButton>().isEnabled);
         Assert.Equal(Localization.Get("SSP_ERROR"), GenericBody());
-        Assert.IsType<NewsletterPopupState>(Current);
+        Assert.IsType<NewsletterPopupState>(Run.Current);
 
         Type(popup + "Email", "ann@example.org");
         Click(popup + "SubmitButton");
         Assert.Equal(string.Format(Localization.Get("register_success_confirmation"), "ann@example.org"), GenericBody());
-        Run.Until(() => Current is HUDState);
+        Run.Until(() => Run.Current is HUDState);
         Assert.Contains("ann@example.org", Server.Newsletter);
         Assert.True(registered > 0);
     }
 
     /// <summary>Redeems code in the social popup; gives the info popup's text, "reward" or "open" (still open).</summary>
     private static string Redeem(string code) {
-        if (!(Current is SocialPopupState)) PopupManager.Instance.RequestPopup<SocialPopupState>(null);
+        if (!(Run.Current is SocialPopupState)) PopupManager.Instance.RequestPopup<SocialPopupState>(null);
         EngineLoop.Frame(0.1f);
         Type("/UI/Popups/SocialPopup/Code", code);
         Click("/UI/Popups/SocialPopup/RedeemButton");
         UIButton button = GameObject.Find("/UI/Popups/SocialPopup/RedeemButton").GetComponent<UIButton>();
-        Run.Until(() => button.enabled || !(Current is SocialPopupState));
+        Run.Until(() => button.enabled || !(Run.Current is SocialPopupState));
         for (int i = 0; i < 10; i++) EngineLoop.Frame(0.05f); // a closing popup animates out
-        if (Current is SocialPopupState) return "open";
-        if (!(Current is ReceiveRewardPopupState)) return GenericBody();
+        if (Run.Current is SocialPopupState) return "open";
+        if (!(Run.Current is ReceiveRewardPopupState)) return GenericBody();
         Click("/UI/Popups/ReceiveRewardPopup/CollectButton");
-        Run.Until(() => Current is HUDState);
+        Run.Until(() => Run.Current is HUDState);
         return "reward";
     }
 
@@ -311,9 +303,9 @@ public class StoreTests {
     public void SocialShowsTheFriendCodeAfterThePullAndAnswersEveryRedeemOutcome() {
         Build();
         PopupManager.Instance.RequestPopup<SocialPopupState>(null);
-        Assert.Equal(Localization.Get("social_loading"), Text("/UI/Popups/SocialPopup/FriendCode"));
+        Assert.Equal(Localization.Get("social_loading"), Run.Text("/UI/Popups/SocialPopup/FriendCode"));
         Run.Until(() => CIGWebService.Instance.UserKey != null);
-        Assert.Equal(CIGWebService.Instance.UserKey, Text("/UI/Popups/SocialPopup/FriendCode"));
+        Assert.Equal(CIGWebService.Instance.UserKey, Run.Text("/UI/Popups/SocialPopup/FriendCode"));
 
         Server.AddGiftCode("old", "Gold:1", DateTime.UtcNow.AddDays(-1));
         Server.AddGiftCode("gift", "Gold:7,Cash:300", DateTime.UtcNow.AddDays(1));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using IXBERO.Storage;
 using UnityEngine;
@@ -63,19 +62,6 @@ public class TimedEventTests : IDisposable {
         return Time.realtimeSinceStartup;
     }
 
-    /// <summary>Runs the action with what the game logs (Debug.Log, the sounds played) kept; returns the log.</summary>
-    private static string Logged(Action<StringWriter> action) {
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try {
-            action(log);
-        } finally {
-            Console.SetOut(console);
-        }
-        return log.ToString();
-    }
-
     [Fact]
     public void SleighIsAnnouncedCrossesFromASideDropsItemsFadesAndComesBack() {
         TimedEventMovingObject sleigh = Scene();
@@ -83,7 +69,7 @@ public class TimedEventTests : IDisposable {
         LanvoRix.IsometricIsland island = LanvoRix.IsometricIsland.Current(sleigh);
         Camera camera = island.islandCamera;
         float announced = 0f, appeared = 0f;
-        string log = Logged(sounds => {
+        string log = Run.Logged(sounds => {
             announced = Until(() => sounds.ToString().Contains("Sound: "));
             Assert.Empty(Falling());
             appeared = Until(() => Visible(sleigh));
