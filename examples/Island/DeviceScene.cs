@@ -6,6 +6,7 @@ using IXBERO.Promo;
 using LanvoRix;
 using UnityEngine;
 using UnityEngine.UI;
+using static Scenes;
 
 public static class DeviceScene {
     /// <summary>This game's id on the cross-promotion server (its store id).</summary>
@@ -34,7 +35,7 @@ public static class DeviceScene {
 
     public static void AddManagers(GameObject managers) {
         AddPrinters();
-        Scenes.Child(managers, "FPSLimiter").AddComponent<FPSLimiter>();
+        Child(managers, "FPSLimiter").AddComponent<FPSLimiter>();
     }
 
     /// <summary>
@@ -42,46 +43,46 @@ public static class DeviceScene {
     /// the "Caption" and the game's "Icon" (MoreGamesIcon, RawImage, its "Badge" Image).
     /// </summary>
     public static CIGLoadingScreen AddOtherGamePanel(CIGLoadingScreen screen) {
-        GameObject go = Scenes.Child(screen.gameObject, "OtherGame");
-        GameObject panel = Scenes.Child(go, "Panel");
-        GameObject icon = Scenes.Child(panel, "Icon");
+        GameObject go = Child(screen.gameObject, "OtherGame");
+        GameObject panel = Child(go, "Panel");
+        GameObject icon = Child(panel, "Icon");
         MoreGamesIcon moreGamesIcon = icon.AddComponent<MoreGamesIcon>();
-        Scenes.Set(moreGamesIcon, "icon", icon.AddComponent<RawImage>());
-        Scenes.Set(moreGamesIcon, "badge", Scenes.Child(icon, "Badge").AddComponent<Image>());
-        Scenes.Set(moreGamesIcon, "NotInstalledBadge", new Sprite { name = "badge_get" });
-        Scenes.Set(moreGamesIcon, "InstalledBadge", new Sprite { name = "badge_installed" });
+        Set(moreGamesIcon, "icon", icon.AddComponent<RawImage>());
+        Set(moreGamesIcon, "badge", Child(icon, "Badge").AddComponent<Image>());
+        Set(moreGamesIcon, "NotInstalledBadge", new Sprite { name = "badge_get" });
+        Set(moreGamesIcon, "InstalledBadge", new Sprite { name = "badge_installed" });
         SingleItemLoadingScreenController controller = go.AddComponent<SingleItemLoadingScreenController>();
-        Scenes.Set(controller, "root", panel);
-        Scenes.Set(controller, "MoreGamesText", Scenes.Child(panel, "Caption").AddComponent<Text>());
-        Scenes.Set(controller, "anotherGame", moreGamesIcon);
-        Scenes.Set(controller, "thisGroup", panel.AddComponent<VerticalLayoutGroup>());
-        Scenes.Set(controller, "moreGames", Games(go));
-        Scenes.Set(screen, "_otherGame", controller);
-        Scenes.Set(screen, "_quanotroGameId", GameId);
+        Set(controller, "root", panel);
+        Set(controller, "MoreGamesText", Child(panel, "Caption").AddComponent<Text>());
+        Set(controller, "anotherGame", moreGamesIcon);
+        Set(controller, "thisGroup", panel.AddComponent<VerticalLayoutGroup>());
+        Set(controller, "moreGames", Games(go));
+        Set(screen, "_otherGame", controller);
+        Set(screen, "_quanotroGameId", GameId);
         return screen;
     }
 
     /// <summary>The other-games popup: its scroll view, and the state with the cell prefab (icon, title, download button).</summary>
     public static void AddToUI(GameObject states, GameObject popups) {
         OtherGamesPopupView view = UIScene.Popup<OtherGamesPopupState, OtherGamesPopupView>(states, popups, "OtherGamesPopup");
-        GameObject scroll = Scenes.Child(view.gameObject, "Scroll");
+        GameObject scroll = Child(view.gameObject, "Scroll");
         scroll.AddComponent<UIPanel>().depth = 11;
         view.Scrollview = scroll.AddComponent<UIScrollView>();
         UIScene.Button(view.gameObject, "CloseButton", view, "OnCloseClicked");
 
         GameObject cell = EngineLoop.CreatePrefab("OtherGameItem");
         OtherGameItem item = cell.AddComponent<OtherGameItem>();
-        Scenes.Set(item, "icon", Scenes.Child(cell, "Icon").AddComponent<UITexture>());
-        Scenes.Set(item, "titleLabel", Scenes.Child(cell, "Title").AddComponent<UILabel>());
+        Set(item, "icon", Child(cell, "Icon").AddComponent<UITexture>());
+        Set(item, "titleLabel", Child(cell, "Title").AddComponent<UILabel>());
         UIScene.Button(cell, "DownloadButton", item, "OnDownloadButtonClick", "Get");
-        Scenes.Set(view.State, "_quanotroGameId", GameId);
-        Scenes.Set(view.State, "_moreGames", Games(view.gameObject));
-        Scenes.Set(view.State, "_itemPrefab", item);
+        Set(view.State, "_quanotroGameId", GameId);
+        Set(view.State, "_moreGames", Games(view.gameObject));
+        Set(view.State, "_itemPrefab", item);
     }
 
     private static QuanoTroGames Games(GameObject go) {
         QuanoTroGames games = go.AddComponent<QuanoTroGames>();
-        Scenes.Set(games, "serverUrl", ServerUrl);
+        Set(games, "serverUrl", ServerUrl);
         return games;
     }
 

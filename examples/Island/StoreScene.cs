@@ -7,6 +7,7 @@ using System.Threading;
 using CIG;
 using LanvoRix;
 using UnityEngine;
+using static Scenes;
 
 public static class StoreScene {
     private static GameServer.Server _server;
@@ -57,55 +58,55 @@ public static class StoreScene {
 
     public static void AddManagers(GameObject managers) {
         AddPrinters();
-        Scenes.Set(Scenes.Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
-        GameObject store = Scenes.Child(managers, "Store");
+        Set(Child(managers, "WebService").AddComponent<CIGWebService>(), "_serverUrl", Server.Url);
+        GameObject store = Child(managers, "Store");
         PurchaseHandler handler = store.AddComponent<PurchaseHandler>();
-        Scenes.Set(handler, "_androidPublicKey", "example-public-key");
-        Scenes.Set(store.AddComponent<CIGStoreManager>(), "_purchaseHandler", handler);
-        GameObject verification = Scenes.Child(managers, "PurchaseVerification");
+        Set(handler, "_androidPublicKey", "example-public-key");
+        Set(store.AddComponent<CIGStoreManager>(), "_purchaseHandler", handler);
+        GameObject verification = Child(managers, "PurchaseVerification");
         Serializing serializing = verification.AddComponent<Serializing>();
         serializing.StorageKey = "PurchaseVerification";
         verification.AddComponent<CIGPurchaseVerificationManager>().serializing = serializing;
-        Scenes.Child(managers, "SessionRestarter").AddComponent<CIGSessionRestarter>();
+        Child(managers, "SessionRestarter").AddComponent<CIGSessionRestarter>();
     }
 
     public static void AddToIsland(GameObject island) {
         island.AddComponent<CIGTutorialManager>();
-        Scenes.Child(island, "SaleManager").AddComponent<CIGSaleManager>();
+        Child(island, "SaleManager").AddComponent<CIGSaleManager>();
     }
 
     /// <summary>The "LoadingScreen" scene: the Bootstrap and the loading screen, which then loads "Island".</summary>
     public static void BuildLoadingScreen() {
         Scenes.Bootstrap();
-        DeviceScene.AddOtherGamePanel(Scenes.Inactive("LoadingScreen").AddComponent<CIGLoadingScreen>()).gameObject.SetActive(true);
+        DeviceScene.AddOtherGamePanel(Inactive("LoadingScreen").AddComponent<CIGLoadingScreen>()).gameObject.SetActive(true);
     }
 
     /// <summary>The newsletter and social popups, and the starter package offer in the shop list.</summary>
     public static void AddPopups(GameObject states, GameObject popups, ShopItemsPopupView shop) {
         NewsletterPopupView newsletter = UIScene.Popup<NewsletterPopupState, NewsletterPopupView>(states, popups, "NewsletterPopup");
-        Scenes.Set(newsletter, "_newsletterDescription", UIScene.Label(newsletter.gameObject, "Description"));
-        Scenes.Set(newsletter, "_nameInputbox", Input(newsletter.gameObject, "Name"));
-        Scenes.Set(newsletter, "_emailaddressInputbox", Input(newsletter.gameObject, "Email"));
-        Scenes.Set(newsletter, "_submitButton", UIScene.Button(newsletter.gameObject, "SubmitButton", newsletter, "OnSubmitClicked", "Submit").transform.parent.GetComponent<UIButton>());
+        Set(newsletter, "_newsletterDescription", UIScene.Label(newsletter.gameObject, "Description"));
+        Set(newsletter, "_nameInputbox", Input(newsletter.gameObject, "Name"));
+        Set(newsletter, "_emailaddressInputbox", Input(newsletter.gameObject, "Email"));
+        Set(newsletter, "_submitButton", UIScene.Button(newsletter.gameObject, "SubmitButton", newsletter, "OnSubmitClicked", "Submit").transform.parent.GetComponent<UIButton>());
         UIScene.Button(newsletter.gameObject, "CloseButton", newsletter, "OnCloseClicked");
 
         SocialPopupView social = UIScene.Popup<SocialPopupState, SocialPopupView>(states, popups, "SocialPopup");
-        Scenes.Set(social, "_friendCodeLabel", UIScene.Label(social.gameObject, "FriendCode"));
-        Scenes.Set(social, "_redeemInputbox", Input(social.gameObject, "Code"));
-        Scenes.Set(social, "_redeemButton", UIScene.Button(social.gameObject, "RedeemButton", social, "OnRedeemClicked", "Redeem").transform.parent.GetComponent<UIButton>());
+        Set(social, "_friendCodeLabel", UIScene.Label(social.gameObject, "FriendCode"));
+        Set(social, "_redeemInputbox", Input(social.gameObject, "Code"));
+        Set(social, "_redeemButton", UIScene.Button(social.gameObject, "RedeemButton", social, "OnRedeemClicked", "Redeem").transform.parent.GetComponent<UIButton>());
         UIScene.Button(social.gameObject, "FacebookButton", social.State, "OpenFacebook", "Facebook");
         UIScene.Button(social.gameObject, "TwitterButton", social.State, "OpenTwitter", "Twitter");
         UIScene.Button(social.gameObject, "CloseButton", social, "OnCloseClicked");
 
-        GameObject pack = Scenes.Child(shop.gameObject, "StarterPackage");
+        GameObject pack = Child(shop.gameObject, "StarterPackage");
         shop.StarterPackage = pack.AddComponent<StarterPackageButton>();
-        Scenes.Set(shop.StarterPackage, "_priceLabel", UIScene.Label(pack, "Price"));
-        Scenes.Set(shop.StarterPackage, "_valueLabel", UIScene.Label(pack, "Value"));
-        Scenes.Set(shop.StarterPackage, "_xpLabel", UIScene.Label(pack, "XP"));
+        Set(shop.StarterPackage, "_priceLabel", UIScene.Label(pack, "Price"));
+        Set(shop.StarterPackage, "_valueLabel", UIScene.Label(pack, "Value"));
+        Set(shop.StarterPackage, "_xpLabel", UIScene.Label(pack, "XP"));
     }
 
     private static UIInput Input(GameObject parent, string name) {
-        return Scenes.Child(parent, name).AddComponent<UIInput>();
+        return Child(parent, name).AddComponent<UIInput>();
     }
 
     /// <summary>open NewsletterPopupState / SocialPopupState: no route in the game opens them.</summary>

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using LanvoRix;
 using UnityEngine;
+using static Scenes;
 
 public static class TimedEventScene {
     public const string RunEventName = "WinterFestival";
@@ -17,26 +18,26 @@ public static class TimedEventScene {
         AddPrinters();
         _atlas = EngineLoop.CreatePrefab("EventAtlas").AddComponent<UIAtlas>();
         _atlas.spriteList.Add(new UISpriteData { name = "gift", width = 40, height = 40 });
-        GameObject settings = Scenes.Inactive("Settings");
+        GameObject settings = Inactive("Settings");
         settings.AddComponent<CIGSettings>();
         settings.SetActive(true);
 
         TimedEventMovingObject sleigh = Sleigh();
         BuildingManager buildings = BuildingManager.Instance;
         buildings.buildings = buildings.buildings.Concat(new[] { RewardBuilding() }).ToArray();
-        GameObject events = Scenes.Inactive("TimedEvents");
-        Scenes.Set(events.AddComponent<TimedEventManager>(), "_timedEvents", new[] {
+        GameObject events = Inactive("TimedEvents");
+        Set(events.AddComponent<TimedEventManager>(), "_timedEvents", new[] {
             Event(new TimedEvent(), RunEventName, "Winter Festival", sleigh, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(14)),
             Event(new ChristmasEvent(), "ChristmasEvent", "Christmas", sleigh, null, null),
         });
         events.SetActive(true);
 
-        GameObject onIsland = Scenes.Inactive("TimedEvent", island);
+        GameObject onIsland = Inactive("TimedEvent", island);
         TimedEventCollectableItemManager items = onIsland.AddComponent<TimedEventCollectableItemManager>();
-        Scenes.Set(items, "_currencyRewardClicks", new[] { 5, 10 });
-        Scenes.Set(items, "_currencyRewardValues", new[] { 500, 1000 });
-        Scenes.Set(items, "_buildingRewardClicks", 15);
-        Scenes.Set(onIsland.AddComponent<TimedEventMovingObjectManager>(), "_island", island.GetComponent<IsometricIsland>());
+        Set(items, "_currencyRewardClicks", new[] { 5, 10 });
+        Set(items, "_currencyRewardValues", new[] { 500, 1000 });
+        Set(items, "_buildingRewardClicks", 15);
+        Set(onIsland.AddComponent<TimedEventMovingObjectManager>(), "_island", island.GetComponent<IsometricIsland>());
         onIsland.SetActive(true);
         BuildPopup(onIsland);
     }
@@ -44,18 +45,18 @@ public static class TimedEventScene {
     /// <summary>The event asset; null dates leave them to the event's class (ChristmasEvent's own window).</summary>
     private static TimedEvent Event(TimedEvent e, string name, string title, TimedEventMovingObject sleigh, DateTime? start, DateTime? end) {
         e.name = name;
-        if (start.HasValue) Scenes.Set(e, "_startDate", start.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-        if (end.HasValue) Scenes.Set(e, "_endDate", end.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-        Scenes.Set(e, "_eventName", title);
-        Scenes.Set(e, "_collectableName", "snowflakes");
-        Scenes.Set(e, "_movingObject", sleigh);
-        Scenes.Set(e, "_movingObjectMinSpawnTimeSeconds", 20f);
-        Scenes.Set(e, "_movingObjectMaxSpawnTimeSeconds", 30f);
-        Scenes.Set(e, "_movingObjectMaxLevelReachedMinSpawnTimeInSeconds", 60f);
-        Scenes.Set(e, "_movingObjectMaxLevelReachedMaxSpawnTimeInSeconds", 90f);
-        Scenes.Set(e, "_rewardsBuilding", "Snowman");
-        Scenes.Set(e, "_giftIconSprite", "gift");
-        Scenes.Set(e, "_uiAtlas", _atlas);
+        if (start.HasValue) Set(e, "_startDate", start.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        if (end.HasValue) Set(e, "_endDate", end.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        Set(e, "_eventName", title);
+        Set(e, "_collectableName", "snowflakes");
+        Set(e, "_movingObject", sleigh);
+        Set(e, "_movingObjectMinSpawnTimeSeconds", 20f);
+        Set(e, "_movingObjectMaxSpawnTimeSeconds", 30f);
+        Set(e, "_movingObjectMaxLevelReachedMinSpawnTimeInSeconds", 60f);
+        Set(e, "_movingObjectMaxLevelReachedMaxSpawnTimeInSeconds", 90f);
+        Set(e, "_rewardsBuilding", "Snowman");
+        Set(e, "_giftIconSprite", "gift");
+        Set(e, "_uiAtlas", _atlas);
         return e;
     }
 
@@ -71,23 +72,23 @@ public static class TimedEventScene {
     private static TimedEventMovingObject Sleigh() {
         GameObject prefab = EngineLoop.CreatePrefab("Sleigh");
         TimedEventMovingObject sleigh = prefab.AddComponent<TimedEventMovingObject>();
-        Scenes.Set(sleigh, "_animatedObjectSpriteRenderer", Renderer(prefab, "Sprite", 200, 100));
-        Scenes.Set(sleigh, "_shadowSpriteRenderer", Renderer(prefab, "Shadow", 200, 30));
-        Scenes.Set(sleigh, "_collectableItemsSpawnPoint", Scenes.Child(prefab, "SpawnPoint").transform);
-        Scenes.Set(sleigh, "_trailingParticles", Scenes.Child(prefab, "Trail").AddComponent<ParticleSystem>());
+        Set(sleigh, "_animatedObjectSpriteRenderer", Renderer(prefab, "Sprite", 200, 100));
+        Set(sleigh, "_shadowSpriteRenderer", Renderer(prefab, "Shadow", 200, 30));
+        Set(sleigh, "_collectableItemsSpawnPoint", Child(prefab, "SpawnPoint").transform);
+        Set(sleigh, "_trailingParticles", Child(prefab, "Trail").AddComponent<ParticleSystem>());
         AudioSource bells = prefab.AddComponent<AudioSource>();
-        bells.clip = Scenes.Clip("sleigh_bells", 4f);
+        bells.clip = Clip("sleigh_bells", 4f);
         bells.loop = true;
         bells.volume = 0f;
-        Scenes.Set(sleigh, "_objectAudioSource", bells);
-        Scenes.Set(sleigh, "_randomAudioClips", new[] { Scenes.Clip("ho_ho_ho", 2f), Scenes.Clip("jingle", 2f) });
-        Scenes.Set(sleigh, "_clickSound", Scenes.Clip("sleigh_click", 1f));
-        Scenes.Set(sleigh, "_clickHandler", prefab.AddComponent<Clickable>());
+        Set(sleigh, "_objectAudioSource", bells);
+        Set(sleigh, "_randomAudioClips", new[] { Clip("ho_ho_ho", 2f), Clip("jingle", 2f) });
+        Set(sleigh, "_clickSound", Clip("sleigh_click", 1f));
+        Set(sleigh, "_clickHandler", prefab.AddComponent<Clickable>());
 
         GameObject item = EngineLoop.CreatePrefab("Snowflake");
         item.SetActive(false);
         item.AddComponent<SpriteRenderer>().sprite = IslandScene.Placeholder("snowflake", 30, 30);
-        Scenes.Set(sleigh, "_collectableItemPrefab", item.AddComponent<TimedEventCollectableItem>());
+        Set(sleigh, "_collectableItemPrefab", item.AddComponent<TimedEventCollectableItem>());
         return sleigh;
     }
 
@@ -100,27 +101,27 @@ public static class TimedEventScene {
         GameObject popups = GameObject.Find("/UI/Popups");
         TimedEventProgressPopupView view = UIScene.Popup<TimedEventProgressPopupState, TimedEventProgressPopupView>(GameObject.Find("/UI/Popups/States"), popups, "TimedEventProgressPopup");
         GameObject window = view.Tweens[0].gameObject;
-        Scenes.Set(view.State, "_movingObjectManager", onIsland.GetComponent<TimedEventMovingObjectManager>());
-        Scenes.Set(view, "_popupBackgroundObject", window);
-        Scenes.Set(view, "_titleLabel", UIScene.Label(window, "Title"));
-        Scenes.Set(view, "_timeLeftLabel", UIScene.Label(window, "TimeLeft"));
-        Scenes.Set(view, "_descriptionLabel", UIScene.Label(window, "Description"));
-        GameObject progress = Scenes.Child(window, "Progress");
-        Scenes.Set(view, "_progressContainerObject", progress);
-        Scenes.Set(view, "_progressBarBackground", UIScene.Sprite(progress, "Bar", 400, 20));
-        Scenes.Set(view, "_progressBarForeground", UIScene.Sprite(progress, "Fill", 0, 20));
-        Scenes.Set(view, "_giftIcon", UIScene.Sprite(progress, "Gift", 40, 40));
-        Scenes.Set(view, "_rewardStep", RewardStep());
-        GameObject building = Scenes.Child(window, "SpecialBuilding");
+        Set(view.State, "_movingObjectManager", onIsland.GetComponent<TimedEventMovingObjectManager>());
+        Set(view, "_popupBackgroundObject", window);
+        Set(view, "_titleLabel", UIScene.Label(window, "Title"));
+        Set(view, "_timeLeftLabel", UIScene.Label(window, "TimeLeft"));
+        Set(view, "_descriptionLabel", UIScene.Label(window, "Description"));
+        GameObject progress = Child(window, "Progress");
+        Set(view, "_progressContainerObject", progress);
+        Set(view, "_progressBarBackground", UIScene.Sprite(progress, "Bar", 400, 20));
+        Set(view, "_progressBarForeground", UIScene.Sprite(progress, "Fill", 0, 20));
+        Set(view, "_giftIcon", UIScene.Sprite(progress, "Gift", 40, 40));
+        Set(view, "_rewardStep", RewardStep());
+        GameObject building = Child(window, "SpecialBuilding");
         UI2DSprite icon = building.AddComponent<UI2DSprite>();
         icon.width = icon.height = 160;
-        Scenes.Set(view, "_specialBuildingIcon2d", icon);
-        Scenes.Set(view, "_specialBuildingSpriteAnchor", building.AddComponent<UIAnchor>());
+        Set(view, "_specialBuildingIcon2d", icon);
+        Set(view, "_specialBuildingSpriteAnchor", building.AddComponent<UIAnchor>());
         GameObject claim = UIScene.Button(building, "Claim", view, "OnSpecialBuildingClicked", "Claim").transform.parent.gameObject;
-        Scenes.Set(view, "_collectSpecialBuildingButton", claim.GetComponent<UIButton>());
-        Scenes.Set(view, "_collectSpecialBuildingTweener", claim.AddComponent<Tweening.Tweener>());
-        Scenes.Set(view, "_specialBuildingCollectedSprite", UIScene.Sprite(building, "Collected", 40, 40).gameObject);
-        Scenes.Set(view, "_buildSpecialBuildingButtonObject", UIScene.Button(window, "BuildButton", view, "OnBuildSpecialBuildingClicked", "Build").transform.parent.gameObject);
+        Set(view, "_collectSpecialBuildingButton", claim.GetComponent<UIButton>());
+        Set(view, "_collectSpecialBuildingTweener", claim.AddComponent<Tweening.Tweener>());
+        Set(view, "_specialBuildingCollectedSprite", UIScene.Sprite(building, "Collected", 40, 40).gameObject);
+        Set(view, "_buildSpecialBuildingButtonObject", UIScene.Button(window, "BuildButton", view, "OnBuildSpecialBuildingClicked", "Build").transform.parent.gameObject);
         UIScene.Button(window, "CloseButton", view, "OnCloseClicked");
 
         Action<string> open = Program.Commands["open"];
@@ -134,16 +135,16 @@ public static class TimedEventScene {
     private static TimedEventRewardStep RewardStep() {
         GameObject prefab = EngineLoop.CreatePrefab("RewardStep");
         TimedEventRewardStep step = prefab.AddComponent<TimedEventRewardStep>();
-        Scenes.Set(step, "_rewardText", UIScene.Label(prefab, "Reward"));
+        Set(step, "_rewardText", UIScene.Label(prefab, "Reward"));
         GameObject collect = UIScene.Button(prefab, "CollectButton", step, "OnCollectCurrencyClicked", "Collect").transform.parent.gameObject;
-        Scenes.Set(step, "_collectButton", collect.GetComponent<UIButton>());
-        Scenes.Set(step, "_tweener", collect.AddComponent<Tweening.Tweener>());
-        Scenes.Set(step, "_rewardCollectedSprite", UIScene.Sprite(prefab, "Collected", 30, 30).gameObject);
+        Set(step, "_collectButton", collect.GetComponent<UIButton>());
+        Set(step, "_tweener", collect.AddComponent<Tweening.Tweener>());
+        Set(step, "_rewardCollectedSprite", UIScene.Sprite(prefab, "Collected", 30, 30).gameObject);
         return step;
     }
 
     private static SpriteRenderer Renderer(GameObject parent, string name, int width, int height) {
-        SpriteRenderer renderer = Scenes.Child(parent, name).AddComponent<SpriteRenderer>();
+        SpriteRenderer renderer = Child(parent, name).AddComponent<SpriteRenderer>();
         renderer.sprite = IslandScene.Placeholder(name.ToLowerInvariant(), width, height);
         return renderer;
     }
