@@ -16,20 +16,10 @@ public class AchievementTests {
         Scenes.BuildMain();
         _popups = PopupManager.Instance;
         _achievements = GameObject.Find("/Island").GetComponent<CIGAchievementManager>();
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
     }
-
-    private static void Seconds(float seconds) {
-        for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Frame(1f / 30f);
-    }
-
-    private State Current { get { return _popups.Fsm.CurrentState; } }
 
     private CIGGameState GameState { get { return IsometricIsland.Current(_popups).gameState; } }
-
-    private static string Text(string path) {
-        return GameObject.Find(path).GetComponent<UILabel>().text;
-    }
 
     private void Build(string prefab, int u, int v) {
         Builder builder = _achievements.GetComponent<Builder>();
@@ -48,17 +38,17 @@ public class AchievementTests {
         Scene();
         CIGAudioManager.Instance.EnableSFX(true);
         GameObject.Find("/Island/Expansions/Block0").SendMessage("OnClick", null);
-        Seconds(0.1f);
+        Run.Seconds(0.1f);
         GameObject.Find("/UI/Popups/BuyExpansionPopup/Cash").SendMessage("OnClick", null);
 
         Assert.Equal(1, _achievements.Expansions.Value);
         Assert.Equal(new Currencies("Cash", 4500m, "Gold", 20m), GameState.Balance);
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.clip == _achievements.completedSound && a.isPlaying);
-        Seconds(0.5f);
-        ReceiveRewardPopupState reward = Assert.IsType<ReceiveRewardPopupState>(Current);
+        Run.Seconds(0.5f);
+        ReceiveRewardPopupState reward = Assert.IsType<ReceiveRewardPopupState>(Run.Current);
         Assert.Same(_achievements.AchievementsByKey["Expansions"], reward.Achievement.Definition);
-        Assert.Equal("Buy 1 expansion", Text(Reward + "Title"));
-        Assert.Equal("500", Text(Reward + "RewardRow/Reward1"));
+        Assert.Equal("Buy 1 expansion", Run.Text(Reward + "Title"));
+        Assert.Equal("500", Run.Text(Reward + "RewardRow/Reward1"));
     }
 
     [Fact]
@@ -71,9 +61,9 @@ public class AchievementTests {
 
         _popups.RequestFirstPopup<AchievementPopupState>(s => ((AchievementPopupState)s).Achievement = CIGEnums.AchievementType.Expansions);
         Assert.True(expansions.Shown);
-        AchievementItem item = Current.View.GetComponent<AchievementItem>();
+        AchievementItem item = Run.Current.View.GetComponent<AchievementItem>();
         Assert.Equal(("Buy 3 expansions", "1/3", "5", "gold"), (item.TitleLabel.text, item.ProgressLabel.text, item.RewardLabel.text, item.CurrencyToggle.target.spriteName));
-        AchievementPopupState popup = (AchievementPopupState)Current;
+        AchievementPopupState popup = (AchievementPopupState)Run.Current;
         Assert.Throws<KeyNotFoundException>(() => popup.Achievement = (CIGEnums.AchievementType)99);
     }
 
@@ -82,7 +72,7 @@ public class AchievementTests {
         Engine.Reset();
         Scene();
         _popups.RequestPopup<AchievementsListPopupState>(null);
-        AchievementsListPopupView list = (AchievementsListPopupView)Current.View;
+        AchievementsListPopupView list = (AchievementsListPopupView)Run.Current.View;
         Assert.Equal("Buy 1 expansion 0/1; Build 1 building 0/1", Rows(list));
 
         _achievements.Buildings.Add(1);
@@ -91,8 +81,8 @@ public class AchievementTests {
         Assert.Equal("Build 3 buildings 1/3; Buy 1 expansion 0/1", Rows(list));
         _achievements.Buildings.Add(8);
         Assert.Equal("Buy 1 expansion 0/1; Build 10 buildings Completed!", Rows(list));
-        Seconds(0.2f);
-        Assert.IsType<AchievementsListPopupState>(Current);
+        Run.Seconds(0.2f);
+        Assert.IsType<AchievementsListPopupState>(Run.Current);
 
         _popups.CloseRecursive(false);
         _achievements.Expansions.Add(6);
@@ -118,12 +108,12 @@ public class AchievementTests {
         Assert.Equal("Expansions", _achievements.SortedAchievements.Last().Key);
 
         foreach (string title in new[] { "Buy 1 expansion", "Buy 3 expansions", "Buy 6 expansions" }) {
-            Seconds(0.1f);
-            Assert.Equal(title, Text(Reward + "Title"));
+            Run.Seconds(0.1f);
+            Assert.Equal(title, Run.Text(Reward + "Title"));
             _popups.CloseRecursive(false);
         }
-        Seconds(0.1f);
-        Assert.IsType<HUDState>(Current);
+        Run.Seconds(0.1f);
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     [Fact]

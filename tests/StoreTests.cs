@@ -28,20 +28,8 @@ public class StoreTests {
         for (int i = 0; i < seconds; i++) EngineLoop.Frame(1f);
     }
 
-    /// <summary>Short frames until the condition holds (server replies arrive in real time), at most 10 s.</summary>
-    private static void Until(Func<bool> condition) {
-        DateTime end = DateTime.UtcNow.AddSeconds(10);
-        while (!condition()) {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            Thread.Sleep(10);
-            EngineLoop.Frame(0.05f);
-        }
-    }
-
     private static void Restart() {
-        Storage.SaveAll();
-        Engine.Restart();
-        Scenes.BuildMain();
+        Run.Restart();
         EngineLoop.Frame(0.1f);
     }
 
@@ -81,10 +69,10 @@ public class StoreTests {
     [Fact]
     public void ServerSaleComesWithThePullSurvivesARestartAndEndsAtItsExpiry() {
         Build();
-        Until(() => CIGWebService.Instance.UserKey != null);
+        Run.Until(() => CIGWebService.Instance.UserKey != null);
         Server.SetSale("cash,expansions", DateTime.UtcNow.AddSeconds(4));
         CIGWebService.Instance.ForcePullRequest();
-        Until(() => CIGSaleManager.Instance.CurrentSale.HasSale);
+        Run.Until(() => CIGSaleManager.Instance.CurrentSale.HasSale);
         Assert.True(CIGSaleManager.Instance.CurrentSale.Cash && CIGSaleManager.Instance.CurrentSale.Expansions);
         Assert.False(CIGSaleManager.Instance.CurrentSale.Gold);
 
@@ -92,7 +80,7 @@ public class StoreTests {
         Assert.True(CIGSaleManager.Instance.CurrentSale.Cash);
         var changes = new List<CIGSaleManager.Sale>();
         CIGSaleManager.Instance.SaleChanged += (old, now) => changes.Add(now);
-        Until(() => changes.Exists(s => !s.HasSale));
+        Run.Until(() => changes.Exists(s => !s.HasSale));
     }
 
     private static void PauseFor(double seconds) {
@@ -126,20 +114,12 @@ public class StoreTests {
         get { return CIGStoreManager.Instance.Store; }
     }
 
-    private static State Current {
-        get { return PopupManager.Instance.Fsm.CurrentState; }
-    }
-
     private static void Loaded() {
-        Until(() => Store.IsInitialized && Store.Products.TrueForAll(p => p.FormattedPrice != null));
+        Run.Until(() => Store.IsInitialized && Store.Products.TrueForAll(p => p.FormattedPrice != null));
     }
 
     private static void Click(string path) {
         GameObject.Find(path).SendMessage("OnClick");
-    }
-
-    private static string Text(string path) {
-        return GameObject.Find(path).GetComponent<UILabel>().text;
     }
 
     private static void Type(string path, string text) {
@@ -148,10 +128,10 @@ public class StoreTests {
 
     /// <summary>Closes the generic popup with its green button and gives its body text.</summary>
     private static string GenericBody() {
-        Until(() => Current is GenericPopupState);
-        string body = Text("/UI/Popups/GenericPopup/Body");
+        Run.Until(() => Run.Current is GenericPopupState);
+        string body = Run.Text("/UI/Popups/GenericPopup/Body");
         Click("/UI/Popups/GenericPopup/GreenButton");
-        Until(() => !(Current is GenericPopupState));
+        Run.Until(() => !(Run.Current is GenericPopupState));
         return body;
     }
 
@@ -164,7 +144,7 @@ public class StoreTests {
     /// <summary>The web service's serialized server address.</summary>
     private static string ServerUrl {
         get { return (string)typeof(CIGWebService).GetField("_serverUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CIGWebService.Instance); }
-        set { UIScene.Set(CIGWebService.Instance, "_serverUrl", value); }
+        set { Scenes.Set(CIGWebService.Instance, "_serverUrl", value); }
     }
 
     /// <summary>The address of a server that has gone: requests to it fail.</summary>
@@ -185,7 +165,7 @@ public class StoreTests {
         Seconds(899);
         Assert.DoesNotContain(Store.Products, p => p.IsSale);
         Seconds(2);
-        Until(() => Store.Products.Exists(p => p.IsSale));
+        Run.Until(() => Store.Products.Exists(p => p.IsSale));
         Loaded();
 
         PopupManager.Instance.OpenShopMenu(CIGEnums.ShopType.gold);
@@ -194,7 +174,7 @@ public class StoreTests {
         Assert.Equal("gold_pack1", cell.Icon.spriteName);
         Assert.Equal("€ 1,99", cell._iapPrice.text);
         Assert.True(cell.SaleBanner.enabled);
-        Assert.Equal("€ 2,99", Text("/UI/Popups/ShopItemsPopup/StarterPackage/Price"));
+        Assert.Equal("€ 2,99", Run.Text("/UI/Popups/ShopItemsPopup/StarterPackage/Price"));
     }
 
     [Fact]
@@ -204,7 +184,7 @@ public class StoreTests {
         string url = ServerUrl;
         ServerUrl = DeadServer();
         EngineLoop.Frame(0.1f);
-        Until(() => Store.LoadingError == IAPStoreError.ConnectionError);
+        Run.Until(() => Store.LoadingError == IAPStoreError.ConnectionError);
         ServerUrl = url;
         Seconds(59);
         Assert.False(Store.IsInitialized);
@@ -249,7 +229,7 @@ public class StoreTests {
         var results = new List<string>();
         CIGPurchaseVerificationManager.Instance.purchaseVerifiedEvent += (purchase, verified) => results.Add(purchase.sku + " " + verified);
         Seconds(31);
-        Until(() => results.Count == 2);
+        Run.Until(() => results.Count == 2);
         Assert.Equal(new[] { "cash_pack_1 True", "gold_pack_1 False" }, results);
         Assert.Empty(Queue());
         Assert.True(LanvoRix.Singleton<LanvoRix.Ads.SharedAdState>.Instance.IsPayingUser);
@@ -265,7 +245,7 @@ public class StoreTests {
         ServerUrl = url;
         Server.ConfirmOrder(Queue()[0].orderId);
         Seconds(600);
-        Until(() => results.Count == 3);
+        Run.Until(() => results.Count == 3);
         Assert.Empty(Queue());
     }
 
@@ -288,29 +268,29 @@ public class StoreTests {
         Click(popup + "CloseButton");
         Assert.False(GameObject.Find(popup + "SubmitButton").GetComponent<UIButton>().isEnabled);
         Assert.Equal(Localization.Get("SSP_ERROR"), GenericBody());
-        Assert.IsType<NewsletterPopupState>(Current);
+        Assert.IsType<NewsletterPopupState>(Run.Current);
 
         Type(popup + "Email", "ann@example.org");
         Click(popup + "SubmitButton");
         Assert.Equal(string.Format(Localization.Get("register_success_confirmation"), "ann@example.org"), GenericBody());
-        Until(() => Current is HUDState);
+        Run.Until(() => Run.Current is HUDState);
         Assert.Contains("ann@example.org", Server.Newsletter);
         Assert.True(registered > 0);
     }
 
     /// <summary>Redeems code in the social popup; gives the info popup's text, "reward" or "open" (still open).</summary>
     private static string Redeem(string code) {
-        if (!(Current is SocialPopupState)) PopupManager.Instance.RequestPopup<SocialPopupState>(null);
+        if (!(Run.Current is SocialPopupState)) PopupManager.Instance.RequestPopup<SocialPopupState>(null);
         EngineLoop.Frame(0.1f);
         Type("/UI/Popups/SocialPopup/Code", code);
         Click("/UI/Popups/SocialPopup/RedeemButton");
         UIButton button = GameObject.Find("/UI/Popups/SocialPopup/RedeemButton").GetComponent<UIButton>();
-        Until(() => button.enabled || !(Current is SocialPopupState));
+        Run.Until(() => button.enabled || !(Run.Current is SocialPopupState));
         for (int i = 0; i < 10; i++) EngineLoop.Frame(0.05f); // a closing popup animates out
-        if (Current is SocialPopupState) return "open";
-        if (!(Current is ReceiveRewardPopupState)) return GenericBody();
+        if (Run.Current is SocialPopupState) return "open";
+        if (!(Run.Current is ReceiveRewardPopupState)) return GenericBody();
         Click("/UI/Popups/ReceiveRewardPopup/CollectButton");
-        Until(() => Current is HUDState);
+        Run.Until(() => Run.Current is HUDState);
         return "reward";
     }
 
@@ -323,9 +303,9 @@ public class StoreTests {
     public void SocialShowsTheFriendCodeAfterThePullAndAnswersEveryRedeemOutcome() {
         Build();
         PopupManager.Instance.RequestPopup<SocialPopupState>(null);
-        Assert.Equal(Localization.Get("social_loading"), Text("/UI/Popups/SocialPopup/FriendCode"));
-        Until(() => CIGWebService.Instance.UserKey != null);
-        Assert.Equal(CIGWebService.Instance.UserKey, Text("/UI/Popups/SocialPopup/FriendCode"));
+        Assert.Equal(Localization.Get("social_loading"), Run.Text("/UI/Popups/SocialPopup/FriendCode"));
+        Run.Until(() => CIGWebService.Instance.UserKey != null);
+        Assert.Equal(CIGWebService.Instance.UserKey, Run.Text("/UI/Popups/SocialPopup/FriendCode"));
 
         Server.AddGiftCode("old", "Gold:1", DateTime.UtcNow.AddDays(-1));
         Server.AddGiftCode("gift", "Gold:7,Cash:300", DateTime.UtcNow.AddDays(1));

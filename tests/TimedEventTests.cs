@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using IXBERO.Storage;
 using UnityEngine;
@@ -63,19 +62,6 @@ public class TimedEventTests : IDisposable {
         return Time.realtimeSinceStartup;
     }
 
-    /// <summary>Runs the action with what the game logs (Debug.Log, the sounds played) kept; returns the log.</summary>
-    private static string Logged(Action<StringWriter> action) {
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try {
-            action(log);
-        } finally {
-            Console.SetOut(console);
-        }
-        return log.ToString();
-    }
-
     [Fact]
     public void SleighIsAnnouncedCrossesFromASideDropsItemsFadesAndComesBack() {
         TimedEventMovingObject sleigh = Scene();
@@ -83,7 +69,7 @@ public class TimedEventTests : IDisposable {
         LanvoRix.IsometricIsland island = LanvoRix.IsometricIsland.Current(sleigh);
         Camera camera = island.islandCamera;
         float announced = 0f, appeared = 0f;
-        string log = Logged(sounds => {
+        string log = Run.Logged(sounds => {
             announced = Until(() => sounds.ToString().Contains("Sound: "));
             Assert.Empty(Falling());
             appeared = Until(() => Visible(sleigh));
@@ -188,7 +174,7 @@ public class TimedEventTests : IDisposable {
     public void TheCountdownStopsAtZeroOnceTheEventsEndHasPassed() {
         Scene();
         OpenPopup();
-        TimedEventScene.Set(TimedEventManager.Instance.ActiveEvent, "_endDate", DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm"));
+        Scenes.Set(TimedEventManager.Instance.ActiveEvent, "_endDate", DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm"));
         EngineLoop.Frame(Frame);
         Assert.True(TimedEventManager.Instance.EventIsActive);
         Assert.False(TimedEventManager.Instance.EventIsActiveAtThisMoment);
@@ -200,9 +186,9 @@ public class TimedEventTests : IDisposable {
         Engine.Reset();
         Scenes.BuildMain();
         TimedEvent ended = new TimedEvent();
-        TimedEventScene.Set(ended, "_startDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
-        TimedEventScene.Set(ended, "_endDate", DateTime.Today.ToString("yyyy-MM-dd"));
-        TimedEventScene.Set(UnityEngine.Object.FindObjectOfType<TimedEventManager>(), "_timedEvents", new[] { ended });
+        Scenes.Set(ended, "_startDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
+        Scenes.Set(ended, "_endDate", DateTime.Today.ToString("yyyy-MM-dd"));
+        Scenes.Set(UnityEngine.Object.FindObjectOfType<TimedEventManager>(), "_timedEvents", new[] { ended });
         Until(() => Time.realtimeSinceStartup > 100f);
         Assert.Null(UnityEngine.Object.FindObjectOfType<TimedEventMovingObject>());
         Assert.Empty(Items.CurrencyCollectableRewards);

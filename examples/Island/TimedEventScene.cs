@@ -5,9 +5,9 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using LanvoRix;
 using UnityEngine;
+using static Scenes;
 
 public static class TimedEventScene {
     public const string RunEventName = "WinterFestival";
@@ -18,21 +18,21 @@ public static class TimedEventScene {
         AddPrinters();
         _atlas = EngineLoop.CreatePrefab("EventAtlas").AddComponent<UIAtlas>();
         _atlas.spriteList.Add(new UISpriteData { name = "gift", width = 40, height = 40 });
-        GameObject settings = Scenes.Inactive("Settings");
+        GameObject settings = Inactive("Settings");
         settings.AddComponent<CIGSettings>();
         settings.SetActive(true);
 
         TimedEventMovingObject sleigh = Sleigh();
         BuildingManager buildings = BuildingManager.Instance;
         buildings.buildings = buildings.buildings.Concat(new[] { RewardBuilding() }).ToArray();
-        GameObject events = Scenes.Inactive("TimedEvents");
+        GameObject events = Inactive("TimedEvents");
         Set(events.AddComponent<TimedEventManager>(), "_timedEvents", new[] {
             Event(new TimedEvent(), RunEventName, "Winter Festival", sleigh, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(14)),
             Event(new ChristmasEvent(), "ChristmasEvent", "Christmas", sleigh, null, null),
         });
         events.SetActive(true);
 
-        GameObject onIsland = Scenes.Inactive("TimedEvent", island);
+        GameObject onIsland = Inactive("TimedEvent", island);
         TimedEventCollectableItemManager items = onIsland.AddComponent<TimedEventCollectableItemManager>();
         Set(items, "_currencyRewardClicks", new[] { 5, 10 });
         Set(items, "_currencyRewardValues", new[] { 500, 1000 });
@@ -74,8 +74,8 @@ public static class TimedEventScene {
         TimedEventMovingObject sleigh = prefab.AddComponent<TimedEventMovingObject>();
         Set(sleigh, "_animatedObjectSpriteRenderer", Renderer(prefab, "Sprite", 200, 100));
         Set(sleigh, "_shadowSpriteRenderer", Renderer(prefab, "Shadow", 200, 30));
-        Set(sleigh, "_collectableItemsSpawnPoint", Scenes.Child(prefab, "SpawnPoint").transform);
-        Set(sleigh, "_trailingParticles", Scenes.Child(prefab, "Trail").AddComponent<ParticleSystem>());
+        Set(sleigh, "_collectableItemsSpawnPoint", Child(prefab, "SpawnPoint").transform);
+        Set(sleigh, "_trailingParticles", Child(prefab, "Trail").AddComponent<ParticleSystem>());
         AudioSource bells = prefab.AddComponent<AudioSource>();
         bells.clip = Clip("sleigh_bells", 4f);
         bells.loop = true;
@@ -106,13 +106,13 @@ public static class TimedEventScene {
         Set(view, "_titleLabel", UIScene.Label(window, "Title"));
         Set(view, "_timeLeftLabel", UIScene.Label(window, "TimeLeft"));
         Set(view, "_descriptionLabel", UIScene.Label(window, "Description"));
-        GameObject progress = Scenes.Child(window, "Progress");
+        GameObject progress = Child(window, "Progress");
         Set(view, "_progressContainerObject", progress);
         Set(view, "_progressBarBackground", UIScene.Sprite(progress, "Bar", 400, 20));
         Set(view, "_progressBarForeground", UIScene.Sprite(progress, "Fill", 0, 20));
         Set(view, "_giftIcon", UIScene.Sprite(progress, "Gift", 40, 40));
         Set(view, "_rewardStep", RewardStep());
-        GameObject building = Scenes.Child(window, "SpecialBuilding");
+        GameObject building = Child(window, "SpecialBuilding");
         UI2DSprite icon = building.AddComponent<UI2DSprite>();
         icon.width = icon.height = 160;
         Set(view, "_specialBuildingIcon2d", icon);
@@ -144,25 +144,9 @@ public static class TimedEventScene {
     }
 
     private static SpriteRenderer Renderer(GameObject parent, string name, int width, int height) {
-        SpriteRenderer renderer = Scenes.Child(parent, name).AddComponent<SpriteRenderer>();
+        SpriteRenderer renderer = Child(parent, name).AddComponent<SpriteRenderer>();
         renderer.sprite = IslandScene.Placeholder(name.ToLowerInvariant(), width, height);
         return renderer;
-    }
-
-    private static AudioClip Clip(string name, float seconds) {
-        return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
-    }
-
-    /// <summary>Sets a serialized field (public or [SerializeField] private, also a base class's), as the scene file would.</summary>
-    public static void Set(object target, string field, object value) {
-        for (Type t = target.GetType(); t != null; t = t.BaseType) {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new ArgumentException(target.GetType().Name + " has no field " + field);
     }
 
     private static void AddPrinters() {
