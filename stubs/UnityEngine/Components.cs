@@ -163,6 +163,11 @@ namespace UnityEngine {
             StopCoroutines(c => c == routine);
         }
 
+        /// <summary>The first commit's Scheduler hides this overload with its own.</summary>
+        public void StopCoroutine(IEnumerator routine) {
+            StopCoroutines(c => c._routine == routine);
+        }
+
         public void StopCoroutine(string methodName) {
             StopCoroutines(c => c._methodName == methodName);
         }

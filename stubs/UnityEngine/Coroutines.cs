@@ -12,7 +12,7 @@ namespace UnityEngine {
     /// </summary>
     public sealed class Coroutine : YieldInstruction {
         internal readonly MonoBehaviour _owner;
-        private readonly IEnumerator _routine;
+        internal readonly IEnumerator _routine;
         internal string _methodName;
         internal bool _done;
         private object _wait;
