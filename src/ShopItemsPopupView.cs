@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A titled list of ShopItem cells; cells are added as copies of the first when the list is longer.
+/// A titled list of ShopItem cells; cells are added as copies of the first, as it was before use, when the list is longer.
 /// </summary>
 [RequireComponent(typeof(ShopItems))]
 public class ShopItemsPopupView : PopupBaseView
@@ -13,14 +13,23 @@ public class ShopItemsPopupView : PopupBaseView
 	/// <summary>The starter package offer, shown in the cash and gold lists.</summary>
 	public StarterPackageButton StarterPackage;
 
+	// An untouched copy of the first cell, taken before any Init resizes its icon.
+	private GameObject _cellTemplate;
+
 	public void Fill(string title, List<object> items, Action<ShopItem> clickCallback)
 	{
 		SetTitle(title);
 		ShopItems cells = GetComponent<ShopItems>();
 		var all = new List<ShopItem>(cells.items);
+		if (_cellTemplate == null)
+		{
+			_cellTemplate = Instantiate(all[0].gameObject, transform);
+			_cellTemplate.SetActive(false);
+		}
 		while (all.Count < items.Count)
 		{
-			GameObject copy = Instantiate(all[0].gameObject, all[0].transform.parent);
+			GameObject copy = Instantiate(_cellTemplate, all[0].transform.parent);
+			copy.SetActive(true);
 			copy.name = "Item" + all.Count;
 			all.Add(copy.GetComponent<ShopItem>());
 		}
