@@ -68,13 +68,17 @@ public class CityIsland : MonoBehaviour
 			{
 				CIGBuilding building = builder.currentTile.GetComponent<CIGBuilding>();
 				Currencies price = (building != null) ? building.PurchasePrice : Currencies.Zero;
-				// Paid at once or, after the "you need more" popup, later; either way it is built then.
+				// Paid at once or, after the "you need more" popup, later; either way it is built then. Not paid, it is not built.
 				IsometricIsland.Current(this).gameState.SpendCurrencies(price, true, CIGEnums.CurrenciesSpentReason.Building, delegate(bool paid, Currencies spent)
 				{
 					if (paid)
 					{
 						builder.FinishBuild();
 						SingletonMonobehaviour<PopupManager>.Instance.Fsm.SwitchState<HUDState>();
+					}
+					else
+					{
+						builder.CancelBuild();
 					}
 				});
 			}

@@ -59,7 +59,16 @@ public class MoreCashGoldPopupState : PopupBaseState
 		ClosePopup(() =>
 		{
 			callback(false, Currencies.Zero);
-			SingletonMonobehaviour<PopupManager>.Instance.OpenShopMenu(shopType);
+			// Closed back to a shop list, the request for the current popup would be ignored: switch that list.
+			var list = _fsm.CurrentState as ShopItemsPopupState;
+			if (list != null)
+			{
+				list.EnterShopType(shopType);
+			}
+			else
+			{
+				SingletonMonobehaviour<PopupManager>.Instance.OpenShopMenu(shopType);
+			}
 		});
 	}
 

@@ -53,7 +53,9 @@ public class ShopItemsPopupState : PopupBaseState
 				items.Add(SingletonMonobehaviour<BuildingManager>.Instance.GetBuilding(name).GetComponent<CIGBuilding>());
 			}
 		}
-		if (type == CIGEnums.ShopType.cash || type == CIGEnums.ShopType.gold)
+		bool currencyList = type == CIGEnums.ShopType.cash || type == CIGEnums.ShopType.gold;
+		((ShopItemsPopupView)View).StarterPackage.gameObject.SetActive(currencyList);
+		if (currencyList)
 		{
 			string currency = type == CIGEnums.ShopType.cash ? "Cash" : "Gold";
 			items.InsertRange(0, StoreProducts(p => p.IsShopProduct && p.Currencies.ContainsApproximate(currency)));

@@ -191,7 +191,7 @@ public class BuildingScreensTests {
         Click("/UI/HUDConfirm/OKButton");
         Assert.Same(preview, _grid[8, 4].Tile);
         Assert.Equal(BuildingState.Constructing, preview.GetComponent<Building>().state);
-        Currencies price = preview.GetComponent<CIGBuilding>().PurchasePrice;
+        Currencies price = BuildingManager.Instance.GetBuilding("Shop").GetComponent<CIGBuilding>().PurchasePrice;
         // The first building built also reaches the Buildings achievement: 250 cash and its reward popup.
         Assert.Equal((5250m - price.GetValue("Cash"), 20m - price.GetValue("Gold")), (Cash, Gold));
         Assert.IsType<ReceiveRewardPopupState>(Run.Current);

@@ -284,6 +284,8 @@ public static class UIScene {
         item.SaleBanner = Sprite(go, "SaleBanner");
         item.OldPriceLabel = Label(go, "OldPrice");
         item.StrikeSprite = Sprite(go, "Strike");
+        // A scene leaves the sale banner and old price off; a sale switches them on.
+        item.SaleBanner.enabled = item.OldPriceLabel.enabled = item.StrikeSprite.enabled = false;
         item.ImgButton = item.Icon2D.gameObject.AddComponent<UIButton>();
         item.ImgButton.onClick.Add(new EventDelegate(item, "OnClicked"));
         return item;

@@ -177,7 +177,9 @@ namespace UnityEngine {
             }
             // A stand-in's own serialized classes (e.g. NGUI's EventDelegate) are copied too, their references remapped.
             if ((!deep && t.Assembly != typeof(Object).Assembly) || depth >= 10) return value;
-            object result = RuntimeHelpers.GetUninitializedObject(t);
+            // As Unity's deserializer does, the parameterless constructor runs where the type has one.
+            object result = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
             CopyFields(value, result, map, true, depth + 1);
             return result;
         }
