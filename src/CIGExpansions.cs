@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using IXBERO.Core;
+using IXBERO.Storage;
 using LanvoRix;
 using UnityEngine;
 
@@ -43,13 +45,22 @@ public class CIGExpansions : MonoBehaviour
 	public Currencies basePrice = new Currencies("Cash", 1000m, "Gold", 10m);
 
 	private int _bought;
+	/// <summary>The bought blocks by origin, kept in the game's Storage.</summary>
+	private Dictionary<string, object> _state;
 
 	private void Start()
 	{
 		IsometricGrid grid = IsometricIsland.Current(this).grid;
+		_state = Storage.Get(StorageLifecycle.Game).GetDictionary("Expansions");
+		_bought = _state.Count;
 		foreach (ExpansionBlock block in blocks)
 		{
 			block.owner = this;
+			if (_state.ContainsKey(block.origin.ToString()))
+			{
+				block.unlocked = true;
+				block.sign.SetActive(false);
+			}
 			if (block.unlocked)
 			{
 				continue;
@@ -93,6 +104,7 @@ public class CIGExpansions : MonoBehaviour
 		}
 		block.unlocked = true;
 		_bought++;
+		_state[block.origin.ToString()] = true;
 		block.sign.SetActive(false);
 		Debug.Log(string.Format("Expansion at {0} bought for {1}", block.origin, paid));
 	}

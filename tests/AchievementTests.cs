@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using IXBERO.Storage;
 using LanvoRix;
 using UnityEngine;
 using Xunit;
@@ -127,7 +126,7 @@ public class AchievementTests {
         Assert.Equal(0, _achievements.Buildings.Value);
         Build("Shop", 8, 4);
         _achievements.Expansions.Add(2);
-        Storage.SaveAll();
+        EngineLoop.Pause(true);
 
         Engine.Restart();
         Scene();

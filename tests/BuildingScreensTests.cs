@@ -238,6 +238,14 @@ public class BuildingScreensTests {
         Frames(10);
         Assert.IsType<HUDState>(Run.Current);
         Assert.Equal(1, _game.GetComponent<CIGAchievementManager>().Expansions.Value);
+
+        // The bought block stays bought across a restart, and the next one keeps its raised price.
+        Run.Restart();
+        Frames(2);
+        CIGExpansions expansions = GameObject.Find("/Island").GetComponentInChildren<CIGExpansions>();
+        Assert.Null(GameObject.Find("/Island/Expansions/Block0"));
+        Assert.True(expansions.blocks[0].unlocked);
+        Assert.Equal(new Currencies("Cash", 2000m, "Gold", 20m), expansions.blocks[1].CalculatePrice());
     }
 
     [Fact]

@@ -47,9 +47,9 @@ public static class Engine {
 
 /// <summary>Steps the tests share: a player restart, frames, frames until something is done, a label's text.</summary>
 internal static class Run {
-    /// <summary>Saves as the game does, quits, and loads the main scene again from the same folders.</summary>
+    /// <summary>Pauses the app (the game saves), quits, and loads the main scene again from the same folders.</summary>
     public static void Restart() {
-        IXBERO.Storage.Storage.SaveAll();
+        EngineLoop.Pause(true);
         Engine.Restart();
         Scenes.BuildMain();
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXBERO.Scheduling;
-using IXBERO.Storage;
 using LanvoRix;
 using UnityEngine;
 using Xunit;
@@ -279,7 +278,7 @@ public class IslandTests {
         Assert.Equal(1L, state.TotalMinutesPlayed);
         Assert.Contains(CIGGameState.LevelKey, changed);
 
-        Storage.SaveAll();
+        EngineLoop.Pause(true);
         Engine.Restart();
         Scenes.BuildMain();
         state = CIGGameState.Instance;

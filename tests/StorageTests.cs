@@ -124,7 +124,7 @@ public class StorageTests {
         root["entry"] = new PurchaseEntry("order", "product", gold);
         root["purchases"] = new[] { new CIGPurchaseData { sku = "sku", orderId = "order", purchaseData = "{}", signature = "sig" } };
         root["item"] = new WWWCachedItem("http://host/a", "/cache/a") { ExpireDate = expires };
-        Storage.SaveAll();
+        EngineLoop.Pause(true);
         Engine.Restart();
 
         root = Storage.Get(StorageLifecycle.Game).Root;
@@ -243,7 +243,7 @@ public class StorageTests {
         Assert.Equal(new[] { "coins:5>7", "any" }, changes);
         Assert.Equal("none", state.GetValue("coins", "none"));
 
-        Storage.SaveAll();
+        EngineLoop.Pause(true);
         Engine.Restart();
         state = new GameObject("State").AddComponent<CoinState>();
         Assert.Same(state, CoinState.Instance);
@@ -268,7 +268,7 @@ public class StorageTests {
         }
 
         Storage.Get(StorageLifecycle.Game).Root["kept"] = 1;
-        Storage.SaveAll();
+        EngineLoop.Pause(true);
         foreach (string file in Directory.GetFiles(folder)) File.WriteAllText(file, "{ \"kept\": ");
         Engine.Restart();
         Assert.Empty(Storage.Get(StorageLifecycle.Game).Root);

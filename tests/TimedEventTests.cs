@@ -126,9 +126,7 @@ public class TimedEventTests : IDisposable {
         Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
         Assert.True(first.Collected && !second.Collected);
 
-        Storage.SaveAll();
-        Engine.Restart();
-        Scenes.BuildMain();
+        Run.Restart();
         EngineLoop.Frame(Frame);
         Assert.Equal(5, Items.TotalCollected);
         Assert.True(Items.CurrencyCollectableRewards[0].Collected);

@@ -161,7 +161,8 @@ public static class BuildingScreensScene {
         Show.Printers[typeof(CIGExpansions)] = c => {
             CIGExpansions e = (CIGExpansions)c;
             string blocks = string.Join(", ", Array.ConvertAll(e.blocks, b => b.origin + (b.unlocked ? " bought" : " locked")));
-            return blocks + "; next price " + e.blocks[0].CalculatePrice();
+            // The price needs the owner that CIGExpansions.Start sets.
+            return e.blocks[0].owner == null ? blocks : blocks + "; next price " + e.blocks[0].CalculatePrice();
         };
         Show.Printers[typeof(Pling)] = c => string.Format(CultureInfo.InvariantCulture, "at ({0:0},{1:0})", c.transform.position.x, c.transform.position.y);
         Show.Printers[typeof(CityIsland)] = c => ((CityIsland)c).IsTimeSpeedupActive ? "time boost" : "normal time";

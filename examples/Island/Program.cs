@@ -48,7 +48,8 @@ public static class Program {
                 Console.WriteLine("Failed: " + e.Message);
             }
         }
-        // Unity writes PlayerPrefs and tears the scene down when the player quits.
+        // The player leaves as on a device: the app pauses, then Unity writes PlayerPrefs and tears the scene down.
+        EngineLoop.Pause(true);
         PlayerPrefs.Save();
         EngineLoop.Reset();
     }

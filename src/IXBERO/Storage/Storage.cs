@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text.Json;
+using IXBERO.Core.Utilities;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace IXBERO.Storage {
     /// <summary>
@@ -34,6 +36,16 @@ namespace IXBERO.Storage {
         public static Storage Get(StorageLifecycle lifecycle) {
             Storage storage;
             if (!_storages.TryGetValue(lifecycle, out storage)) {
+                if (_storages.Count == 0) {
+                    // Everything is written when the app pauses, the moment a device may end it.
+                    GameObject saver = new GameObject("StorageSaver");
+                    Object.DontDestroyOnLoad(saver);
+                    saver.AddComponent<ApplicationPauseListener>().applicationPauseEvent += pause => {
+                        if (pause) {
+                            SaveAll();
+                        }
+                    };
+                }
                 storage = new Storage(Path.Combine(Application.persistentDataPath, lifecycle + ".storage"));
                 _storages[lifecycle] = storage;
             }
