@@ -57,8 +57,6 @@ public class CIGAchievementManager : MonoBehaviour
 	}
 
 	public readonly Counter Expansions = new Counter("Expansions");
-	/// <summary>Buildings the player built (not moved) on the island.</summary>
-	public readonly Counter Buildings = new Counter("Buildings");
 
 	/// <summary>The sound every achievement plays when a level is reached.</summary>
 	public AudioClip completedSound;
@@ -87,7 +85,7 @@ public class CIGAchievementManager : MonoBehaviour
 			definition.Level = Stored(definition.Key + LevelSuffix);
 			AchievementsByKey[definition.Key] = definition;
 		}
-		foreach (Counter counter in new[] { Expansions, Buildings })
+		foreach (Counter counter in new[] { Expansions })
 		{
 			counter.Value = Stored(counter.Name);
 			counter.Changed += OnCounterChanged;
@@ -100,23 +98,10 @@ public class CIGAchievementManager : MonoBehaviour
 		SortedAchievements = Sorted();
 	}
 
-	private void Start()
-	{
-		// After the scene is loaded, so the buildings it places are not counted as built.
-		GetComponent<Builder>().OnTileBuild += OnTileBuild;
-	}
-
 	private int Stored(string key)
 	{
 		object value;
 		return _state.TryGetValue(key, out value) ? Convert.ToInt32(value) : 0;
-	}
-
-	private void OnTileBuild(GridTile tile)
-	{
-		// A new building is still a preview here; a moved one is not.
-		if (tile is Building && tile.status == GridTile.Status.Preview)
-			Buildings.Add(1);
 	}
 
 	private void OnCounterChanged(Counter counter)

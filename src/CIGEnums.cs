@@ -48,7 +48,6 @@ public class CIGEnums
     /// <summary>The keys of CIGAchievementManager.AchievementsByKey.</summary>
     public enum AchievementType
     {
-        Expansions,
-        Buildings
+        Expansions
     }
 }

@@ -13,18 +13,13 @@ public class MoreCashGoldPopupState : PopupBaseState
 	[SerializeField] private int _cashPerGold = 1000;
 
 	private Currencies _missing;
+	/// <summary>Gold that replaces the missing cash, or -1 when gold may not or cannot stand in for it.</summary>
 	private decimal _goldCost;
 	private Action<bool, Currencies> _callback;
 
 	public static MoreCashGoldPopupState Instance
 	{
 		get { return SingletonMonobehaviour<PopupManager>.Instance.Fsm.GetState<MoreCashGoldPopupState>(); }
-	}
-
-	/// <summary>Gold that replaces the missing cash, or -1 when gold may not or cannot stand in for it.</summary>
-	public decimal GoldCost
-	{
-		get { return _goldCost; }
 	}
 
 	public void ShowPopup(Currencies missing, bool enableGoldAsAlternativeForCash, CIGEnums.CurrenciesSpentReason reason, Action<bool, Currencies> callback)

@@ -21,8 +21,6 @@ public class ShopItemsPopupState : PopupBaseState
 	[SerializeField] private ShopList[] _lists = new ShopList[0];
 	[SerializeField] private CIGCurrencyExchangeOffice.ExchangeDeal[] _cashDeals = new CIGCurrencyExchangeOffice.ExchangeDeal[0];
 
-	public CIGEnums.ShopType ShopType { get; private set; }
-
 	public void EnterShopType(CIGEnums.ShopType type)
 	{
 		EnterShopType(type, null);
@@ -31,7 +29,6 @@ public class ShopItemsPopupState : PopupBaseState
 	/// <summary>Fills the list; buildings are used for the custom list, the type's own list otherwise.</summary>
 	public void EnterShopType(CIGEnums.ShopType type, CIGBuilding[] buildings)
 	{
-		ShopType = type;
 		var items = new List<object>();
 		if (type == CIGEnums.ShopType.custom_list)
 		{

@@ -4,7 +4,7 @@ using LanvoRix;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The example's achievements (see AchievementScene): Expansions (targets 1, 3, 6) and Buildings (1, 3, 10).</summary>
+/// <summary>The example's achievement (see AchievementScene): Expansions (targets 1, 3, 6).</summary>
 [Collection("Engine")]
 public class AchievementTests {
     private const string Reward = "/UI/Popups/ReceiveRewardPopup/";
@@ -19,12 +19,6 @@ public class AchievementTests {
     }
 
     private CIGGameState GameState { get { return IsometricIsland.Current(_popups).gameState; } }
-
-    private void Build(string prefab, int u, int v) {
-        Builder builder = _achievements.GetComponent<Builder>();
-        builder.BeginBuild(BuildingManager.Instance.GetBuilding(prefab), new GridIndex(u, v));
-        builder.FinishBuild();
-    }
 
     /// <summary>Title and progress of each row of the list, top down.</summary>
     private static string Rows(AchievementsListPopupView list) {
@@ -67,27 +61,23 @@ public class AchievementTests {
     }
 
     [Fact]
-    public void ListIsBuiltOnceRefreshedOnEnterAndOnOrderOrActiveChangesOnlyWhileOpen() {
+    public void ListIsRefreshedOnEnterAndWhenAnAchievementEndsWhileOpen() {
         Engine.Reset();
         Scene();
         _popups.RequestPopup<AchievementsListPopupState>(null);
         AchievementsListPopupView list = (AchievementsListPopupView)Run.Current.View;
-        Assert.Equal("Buy 1 expansion 0/1; Build 1 building 0/1", Rows(list));
-
-        _achievements.Buildings.Add(1);
-        Assert.Equal("Build 3 buildings 1/3; Buy 1 expansion 0/1", Rows(list));
-        _achievements.Buildings.Add(1);
-        Assert.Equal("Build 3 buildings 1/3; Buy 1 expansion 0/1", Rows(list));
-        _achievements.Buildings.Add(8);
-        Assert.Equal("Buy 1 expansion 0/1; Build 10 buildings Completed!", Rows(list));
-        Run.Seconds(0.2f);
-        Assert.IsType<AchievementsListPopupState>(Run.Current);
+        Assert.Equal("Buy 1 expansion 0/1", Rows(list));
+        _achievements.Expansions.Add(1);
+        Assert.Equal("Buy 1 expansion 0/1", Rows(list));
 
         _popups.CloseRecursive(false);
-        _achievements.Expansions.Add(6);
-        Assert.Equal("Buy 1 expansion 0/1; Build 10 buildings Completed!", Rows(list));
+        _achievements.Expansions.Add(1);
         _popups.RequestPopup<AchievementsListPopupState>(null);
-        Assert.Equal("Buy 6 expansions Completed!; Build 10 buildings Completed!", Rows(list));
+        Assert.Equal("Buy 3 expansions 2/3", Rows(list));
+        _achievements.Expansions.Add(4);
+        Assert.Equal("Buy 6 expansions Completed!", Rows(list));
+        Run.Seconds(0.2f);
+        Assert.IsType<AchievementsListPopupState>(Run.Current);
     }
 
     [Fact]
@@ -116,24 +106,18 @@ public class AchievementTests {
     }
 
     [Fact]
-    public void ProgressPersistsAndNeitherTheScenesNorMovedBuildingsCount() {
+    public void CounterAndLevelPersistAcrossARestart() {
         Engine.Reset();
         Scene();
-        Builder builder = _achievements.GetComponent<Builder>();
-        builder.BeginMove(GameObject.Find("/Island/Grid/Shop"));
-        builder.UpdateBuild(new GridIndex(8, 3));
-        builder.FinishBuild();
-        Assert.Equal(0, _achievements.Buildings.Value);
-        Build("Shop", 8, 4);
         _achievements.Expansions.Add(2);
         EngineLoop.Pause(true);
 
         Engine.Restart();
         Scene();
-        Assert.Equal((1, 2), (_achievements.Buildings.Value, _achievements.Expansions.Value));
+        Assert.Equal(2, _achievements.Expansions.Value);
         AchievementDefinition expansions = _achievements.AchievementsByKey["Expansions"];
         Assert.Equal((1, 2), (expansions.Level, expansions.Count));
         _achievements.Expansions.Add(1);
-        Assert.Equal((2, new Currencies("Cash", 5750m, "Gold", 25m)), (expansions.Level, GameState.Balance));
+        Assert.Equal((2, new Currencies("Cash", 5500m, "Gold", 25m)), (expansions.Level, GameState.Balance));
     }
 }

@@ -192,9 +192,8 @@ public class BuildingScreensTests {
         Assert.Same(preview, _grid[8, 4].Tile);
         Assert.Equal(BuildingState.Constructing, preview.GetComponent<Building>().state);
         Currencies price = BuildingManager.Instance.GetBuilding("Shop").GetComponent<CIGBuilding>().PurchasePrice;
-        // The first building built also reaches the Buildings achievement: 250 cash and its reward popup.
-        Assert.Equal((5250m - price.GetValue("Cash"), 20m - price.GetValue("Gold")), (Cash, Gold));
-        Assert.IsType<ReceiveRewardPopupState>(Run.Current);
+        Assert.Equal((5000m - price.GetValue("Cash"), 20m - price.GetValue("Gold")), (Cash, Gold));
+        Assert.IsType<HUDState>(Run.Current);
     }
 
     [Fact]
@@ -224,12 +223,10 @@ public class BuildingScreensTests {
         Assert.Equal(tracked + 1, Tracked("Expansion, #1"));
         Assert.Null(GameObject.Find("/Island/Expansions/Block0"));
         Assert.True(Builder.BuildAt(building, new GridIndex(10, 2), false, false));
-        // The achievement rewards of the first expansion and the first building show in turn.
-        for (int i = 0; i < 2; i++) {
-            Frames(1);
-            Assert.IsType<ReceiveRewardPopupState>(Run.Current);
-            PopupManager.Instance.CloseRecursive(false);
-        }
+        // The first expansion's achievement reward shows.
+        Frames(1);
+        Assert.IsType<ReceiveRewardPopupState>(Run.Current);
+        PopupManager.Instance.CloseRecursive(false);
 
         Click("/Island/Expansions/Block1");
         Click(Popups + "BuyExpansionPopup/Gold");
@@ -254,7 +251,8 @@ public class BuildingScreensTests {
         PopupManager.Instance.RequestPopup<ShopPopupState>(null);
         Frames(10);
         Click(Popups + "ShopPopup/commercial");
-        Assert.Equal(CIGEnums.ShopType.commercial, ((ShopItemsPopupState)Run.Current).ShopType);
+        Assert.IsType<ShopItemsPopupState>(Run.Current);
+        Assert.Equal("Shops", Run.Text(Popups + "ShopItemsPopup/Title"));
         Click(Popups + "ShopItemsPopup/CloseButton");
         Click(Popups + "ShopPopup/AskToWatchVideoButton");
         Assert.IsType<GenericPopupState>(Run.Current);

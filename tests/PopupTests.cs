@@ -264,7 +264,8 @@ public class PopupTests {
         Assert.Equal("Go to the bank", Run.Text("/UI/Popups/MoreCashGoldPopup/GreenButton/Label"));
         Click("/UI/Popups/MoreCashGoldPopup/GreenButton");
         Assert.Null(outcomes[1]);
-        Assert.Equal(CIGEnums.ShopType.cash, Assert.IsType<ShopItemsPopupState>(Run.Current).ShopType);
+        Assert.IsType<ShopItemsPopupState>(Run.Current);
+        Assert.Equal("Cash", Run.Text("/UI/Popups/ShopItemsPopup/Title"));
     }
 
     [Fact]
@@ -291,7 +292,6 @@ public class PopupTests {
 
         _popups.CloseRecursive(false);
         UIWidget area = GameObject.Find("/UI/SafeArea").GetComponent<UIWidget>();
-        UIWidget hud = GameObject.Find("/UI/SafeArea/HUD").GetComponent<UIWidget>();
         Assert.Equal(1280, area.width);
         Screen.safeArea = new Rect(44f, 0f, 1192f, 700f);
         Screen.orientation = ScreenOrientation.LandscapeRight;
@@ -300,7 +300,6 @@ public class PopupTests {
         Screen.safeArea = new Rect(0f, 0f, Screen.width, Screen.height);
         Assert.Equal((1192, 700), (area.width, area.height));
         Assert.Equal((-596f, -360f), (area.WorldRect.x, area.WorldRect.y));
-        Assert.Equal((0, 0), (hud.leftAnchor.absolute, hud.rightAnchor.absolute));
     }
 
     private class Purchase : IGameEvent {

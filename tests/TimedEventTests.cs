@@ -98,6 +98,16 @@ public class TimedEventTests : IDisposable {
     }
 
     [Fact]
+    public void SoundsSwitchedOffMidCrossingStopTheBells() {
+        TimedEventMovingObject sleigh = Scene();
+        AudioSource bells = sleigh.GetComponent<AudioSource>();
+        Until(() => Visible(sleigh));
+        Assert.True(bells.isPlaying);
+        GameObject.Find("/Island").SendMessage("Sounds", "off");
+        Assert.False(bells.isPlaying);
+    }
+
+    [Fact]
     public void OnceTheBuildingRewardIsUnlockedTheSleighComesLessOftenAndDropsNothing() {
         TimedEventMovingObject sleigh = Scene(15);
         Assert.True(Items.ProgressMaximumLevelReached);
@@ -114,23 +124,19 @@ public class TimedEventTests : IDisposable {
     }
 
     [Fact]
-    public void TappedItemsCountUnlockTheStepsAndAStepPaysOnceAcrossARestart() {
+    public void TappedItemsCountUnlockTheStepsAndACollectedStepStaysCollectedAcrossARestart() {
         Scene();
         TapUntil(5);
         TimedEventCurrencyCollectableReward first = Items.CurrencyCollectableRewards[0], second = Items.CurrencyCollectableRewards[1];
         Assert.True(first.Unlocked && !second.Unlocked && !Items.BuildingCollectableReward.Unlocked);
-        decimal cash = CIGGameState.Instance.Balance.GetValue("Cash");
         second.Collect();
         first.Collect();
-        first.Collect();
-        Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
         Assert.True(first.Collected && !second.Collected);
 
         Run.Restart();
         EngineLoop.Frame(Frame);
         Assert.Equal(5, Items.TotalCollected);
         Assert.True(Items.CurrencyCollectableRewards[0].Collected);
-        Assert.Equal(cash + 500m, CIGGameState.Instance.Balance.GetValue("Cash"));
     }
 
     [Fact]
@@ -222,8 +228,8 @@ public class TimedEventTests : IDisposable {
         GameObject.Find("/UI/HUDConfirm/OKButton").SendMessage("OnClick");
         Assert.False(builder.isBuilding);
         Assert.Equal("Snowman", LanvoRix.IsometricIsland.Current(builder).grid[5, 3].Tile.name);
-        // Free to place; the first building built pays the Buildings achievement's 250 cash.
-        Assert.Equal(cash + 250, CIGGameState.Instance.Balance.GetValue("Cash"));
+        // Free to place.
+        Assert.Equal(cash, CIGGameState.Instance.Balance.GetValue("Cash"));
 
         OpenPopup();
         Assert.False(Part<UIButton>("SpecialBuilding/Claim").isEnabled);

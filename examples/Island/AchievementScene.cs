@@ -8,7 +8,7 @@ public static class AchievementScene {
     public static void Build(GameObject ui) {
         Show.Printers[typeof(CIGAchievementManager)] = c => {
             CIGAchievementManager m = (CIGAchievementManager)c;
-            return "expansions " + m.Expansions.Value + ", buildings " + m.Buildings.Value;
+            return "expansions " + m.Expansions.Value;
         };
         GameObject popups = Scenes.Inactive("Achievements", GameObject.Find("/UI/Popups")), states = GameObject.Find("/UI/Popups/States");
 

@@ -63,6 +63,6 @@ public class IslandControls : MonoBehaviour {
     }
 
     private void Sounds(string on) {
-        CIGAudioManager.Instance.EnableSFX(on == "on");
+        CIGSettings.Instance.SoundEffectsEnabled = on == "on";
     }
 }

@@ -29,18 +29,18 @@ namespace LanvoRix
         /// </summary>
         public string ReasonWhyCantUpgrade(out string title)
         {
-            title = "Upgrade";
+            title = Localization.Get("building_upgrade");
             if (state != BuildingState.Normal || status != Status.Created)
             {
-                return "The building must be finished first.";
+                return Localization.Get("building_upgrade_unfinished");
             }
             if (_isUpgrading)
             {
-                return "The building is already being upgraded.";
+                return Localization.Get("building_upgrade_upgrading");
             }
             if (level >= maxLevel)
             {
-                return "The building is at its highest level.";
+                return Localization.Get("building_upgrade_highest_level");
             }
             title = null;
             return null;

@@ -129,8 +129,6 @@ namespace IXBERO.Storage {
                     writer.WriteNumber("int", (int)value);
                 } else if (value is long) {
                     writer.WriteNumber("long", (long)value);
-                } else if (value is float) {
-                    writer.WriteNumber("float", (float)value);
                 } else if (value is double) {
                     writer.WriteNumber("double", (double)value);
                 } else if (value is decimal) {
@@ -180,8 +178,6 @@ namespace IXBERO.Storage {
                 return value.GetInt32();
             } else if (element.TryGetProperty("long", out value)) {
                 return value.GetInt64();
-            } else if (element.TryGetProperty("float", out value)) {
-                return value.GetSingle();
             } else if (element.TryGetProperty("double", out value)) {
                 return value.GetDouble();
             } else if (element.TryGetProperty("decimal", out value)) {
