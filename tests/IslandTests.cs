@@ -298,6 +298,7 @@ public class IslandTests {
             particles.spawnMethod = method;
             particles.initialParticleCount = method == LinearParticles.SpawnMethod.Reuse ? 2 : 0;
             particles.minSpeed = particles.maxSpeed = 200f;
+            Scenes.Set(flock.transform, "_localRotation", Quaternion.AngleAxis(180f, new Vector3(0f, 0f, 1f)));
             flock.SetActive(true);
             Run.Seconds(1.2f);
             Transform[] birds = flock.GetComponentsInChildren<Transform>().Skip(1).ToArray();
@@ -310,6 +311,32 @@ public class IslandTests {
             Assert.Equal(method == LinearParticles.SpawnMethod.Reuse, birds[0] != null);
             UnityEngine.Object.Destroy(flock);
         }
+
+        // Without a delay one comes each frame, and an empty prefab entry makes none.
+        foreach (var method in new[] { LinearParticles.SpawnMethod.Delayed, LinearParticles.SpawnMethod.Reuse }) {
+            GameObject gappy = Scenes.Inactive("Gappy", GameObject.Find("/Island"));
+            LinearParticles every = gappy.AddComponent<LinearParticles>();
+            every.prefabs = new[] { null, GameObject.Find("/Island/Birds").GetComponent<LinearParticles>().prefabs[0] };
+            every.prefabChoice = LinearParticles.PrefabChoice.Cycle;
+            every.spawnMethod = method;
+            every.bounds = new Bounds(Vector3.zero, new Vector3(100f, 100f, 0f));
+            every.initialParticleCount = 2;
+            every.minDelay = every.maxDelay = 0f;
+            gappy.SetActive(true);
+            Run.Frames(2);
+            Assert.Equal(method == LinearParticles.SpawnMethod.Reuse ? 1 : 2, gappy.transform.childCount);
+        }
+    }
+
+    [Fact]
+    public void AMirroredOblongTileIsClampedAndJudgedByItsTurnedFootprint() {
+        Island();
+        Prefab("Shop").GetComponent<GridTile>().size = new GridSize(3, 1);
+        _builder.BeginBuild(Prefab("Shop"), new GridIndex(1, 3), true);
+        _builder.UpdateBuild(new GridIndex(0, 0), true);
+        Assert.Equal(new GridIndex(0, 2), _builder.currentTile.index);
+        _builder.UpdateBuild(new GridIndex(1, 3), true);
+        Assert.True(_builder.CanBuild());
     }
 
     [Fact]

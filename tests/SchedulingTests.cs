@@ -33,8 +33,14 @@ public class SchedulingTests {
         log.Add(name);
     }
 
-    private static IEnumerator Wrap(IEnumerator child) {
+    private static IEnumerator Wrap(IEnumerator child, List<string> log = null) {
         yield return child;
+        if (log != null) log.Add("resumed");
+    }
+
+    private static IEnumerator Stop(IEnumerator other) {
+        yield return null;
+        Scheduler.Instance.StopRoutine(other);
     }
 
     private static IEnumerator Forever(int[] count) {
@@ -115,7 +121,8 @@ public class SchedulingTests {
         Assert.Null(task.Error);
 
         Assert.Equal("lost", CoTask<string>.CreateAndStart(Count(steps, 0, CoReturn.Error("lost")), ixbero).Error);
-        Assert.Throws<Exception>(() => CoTask<int, string>.CreateAndStart(Count(steps, 0, CoReturn.Result("text")), ixbero));
+        var mismatched = CoTask<int, string>.CreateAndStart(Count(steps, 0, CoReturn.Result("text")), ixbero);
+        Assert.Throws<Exception>(() => mismatched.Result);
 
         var unity = CoTask<int, string>.CreateAndStart(WaitThen(0.5f, CoReturn.Result(7)), new UnityScheduler());
         EngineLoop.Frame(0.25f);
@@ -188,6 +195,21 @@ public class SchedulingTests {
         s.StartRoutine(parent);
         s.StopRoutine(parent);
         Assert.False(s.IsRunning(child));
+
+        var log = new List<string>();
+        IEnumerator waitedOn = Wrap(Forever(count));
+        s.StartRoutine(Wrap(waitedOn, log));
+        s.StopRoutine(waitedOn);
+        Run.Frames(1);
+        Assert.Equal(new[] { "resumed" }, log);
+
+        int[] later = { 0 };
+        IEnumerator stoppedLater = Forever(later);
+        s.StartRoutine(Stop(stoppedLater));
+        s.StartRoutine(stoppedLater);
+        Run.Frames(1);
+        Assert.False(s.IsRunning(stoppedLater));
+        Assert.Equal(1, later[0]);
 
         int[] owned = { 0 };
         GameObject owner = new GameObject("Owner");

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -200,6 +202,30 @@ public class StorageTests {
         Assert.True(null != price);
         Assert.True(wallet != price);
         Assert.Throws<ArgumentException>(() => new Currencies("gold", 5m, "cash", 2));
+
+        var withZero = new Currencies("cash", 0m, "gold", 1.0m);
+        Assert.Equal(new Currencies("gold", 1m).GetHashCode(), withZero.GetHashCode());
+        Assert.Equal(new Currencies("gold", 1m), withZero);
+        Assert.True(withZero.Contains("cash"));
+        IStorable loaded = new Currencies("gold", 9m);
+        loaded.GetHashCode();
+        loaded.FromStorage(new Dictionary<string, object> { { "gold", 1m }, { "cash", 2m } });
+        Assert.Equal(new Currencies("cash", 2m, "gold", 1m), loaded);
+        Assert.Equal(new Currencies("cash", 2m, "gold", 1m).GetHashCode(), loaded.GetHashCode());
+
+        var read = new CurrencyValue();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        try {
+            CultureInfo.CurrentCulture = comma;
+            Scenes.Set(read, "stringValue", typeof(CurrencyValue).GetField("stringValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new CurrencyValue("gold", 2.5m)));
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Assert.Equal(2.5m, read.Value);
+        } finally {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

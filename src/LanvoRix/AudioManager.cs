@@ -11,6 +11,7 @@ namespace LanvoRix
 		bool MusicEnabled { get; set; }
 		bool SFXEnabled { get; set; }
 		bool _sfxSetting;
+		bool _muted;
 
 		AudioSource _audio;
 
@@ -26,8 +27,10 @@ namespace LanvoRix
 			if (MusicEnabled)
 				_audio.Stop();
 
-			// Unmute restores the SFX setting saved by the most recent Mute.
-			_sfxSetting = SFXEnabled;
+			// Unmute restores the SFX setting from before the first Mute; a second Mute keeps it.
+			if (!_muted)
+				_sfxSetting = SFXEnabled;
+			_muted = true;
 			SFXEnabled = false;
 		}
 
@@ -37,6 +40,7 @@ namespace LanvoRix
 				_audio.Play();
 
 			SFXEnabled = _sfxSetting;
+			_muted = false;
 		}
 
 		public void EnableMusic(bool enabled)

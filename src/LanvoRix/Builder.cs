@@ -179,6 +179,12 @@ public class Builder : MonoBehaviour
 			
 		cloneObject.name = prefab.name;
         
+        // A mirror request is dropped for tiles that cannot mirror, as in UpdateBuild.
+        if (mirrored && !cloneTile.canMirror)
+        {
+            mirrored = false;
+        }
+
         GridSize tileSize = cloneTile.size;
         if (mirrored)
 		{
@@ -803,7 +809,7 @@ public class Builder : MonoBehaviour
 
     public bool CanBuild()
     {
-        return CanBuildTile(_currentTile, _currentTile.grid, _currentTile.index, false, false);
+        return CanBuildTile(_currentTile, _currentTile.grid, _currentTile.index, _currentTile.mirrored, false);
     }
 
     protected bool CanBuildTile(GridTile tile, IsometricGrid grid, GridIndex index, bool mirrored, bool forced)
@@ -889,19 +895,24 @@ public class Builder : MonoBehaviour
             return;
         }
 
-        // Clamps the index so the footprint's low corner, per tile.size, is not negative, and the
-        // index stays inside the grid.
-        if (index.u < (tile.size.u - 1))
+        GridSize tileSize = tile.size;
+        if (mirrored)
         {
-            index.u = tile.size.u - 1;
+            tileSize = new GridSize(tileSize.v, tileSize.u);
+        }
+        // Clamps the index so the footprint's low corner, per the (mirrored) size, is not
+        // negative, and the index stays inside the grid.
+        if (index.u < (tileSize.u - 1))
+        {
+            index.u = tileSize.u - 1;
         }
         if ((index.u >= grid.Size.u))
         {
             index.u = grid.Size.u - 1;
         }
-        if (index.v < (tile.size.v - 1))
+        if (index.v < (tileSize.v - 1))
         {
-            index.v = tile.size.v - 1;
+            index.v = tileSize.v - 1;
         }
         if ((index.v >= grid.Size.v))
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 using IXBERO.Storage;
@@ -24,7 +25,7 @@ namespace LanvoRix
             this.value = -1;
             this.currency = currency;
             this.value = value;
-            stringValue = value.ToString();
+            stringValue = value.ToString(CultureInfo.InvariantCulture);
         }
 
         public string Currency
@@ -45,11 +46,11 @@ namespace LanvoRix
                         // A missing stored string counts as zero and is written back so later
                         // reads agree.
                         value = 0.0m;
-                        stringValue = value.ToString();
+                        stringValue = value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        value = decimal.Parse(stringValue);
+                        value = decimal.Parse(stringValue, CultureInfo.InvariantCulture);
                     }
                 }
 
@@ -99,10 +100,11 @@ namespace LanvoRix
 
         public override int GetHashCode()
         {
-            // Caches the hash computed from the text form; zero means not yet computed.
+            // Caches the hash of the name and amount, so 1.0 and 1 hash alike as Equals has them;
+            // zero means not yet computed.
             if (hash == 0)
             {
-                hash = ToString().GetHashCode();
+                hash = (Currency == null ? 0 : Currency.GetHashCode()) ^ Value.GetHashCode();
             }
 
             return hash;
@@ -329,12 +331,13 @@ namespace LanvoRix
 
         void IStorable.FromStorage(IDictionary<string, object> dict)
         {
-            // Loaded entries are appended in dictionary order, not sorted, and each value must box
-            // a decimal or the cast throws.
+            // Loaded entries go in sorted like any other, and each value must box a decimal or the
+            // cast throws.
             values.Clear();
+            hash = 0;
             foreach (var entry in dict)
             {
-                values.Add(new CurrencyValue(entry.Key, (decimal)entry.Value));
+                SetValue(entry.Key, (decimal)entry.Value);
             }
         }
 
@@ -353,7 +356,12 @@ namespace LanvoRix
         {
             if (hash == 0)
             {
-                hash = ToString().GetHashCode();
+                // Built from the amounts as Equals sees them: zero amounts left out, and 1.0 and 1
+                // alike.
+                foreach (CurrencyValue val in values)
+                {
+                    if (val.Value != 0.0m) hash = hash * 31 + val.GetHashCode();
+                }
             }
 
             return hash;
@@ -382,14 +390,14 @@ namespace LanvoRix
         {
             if (!(obj is Currencies)) return false;
 
-            List<CurrencyValue> l1 = values == null ? new List<CurrencyValue>() : values;
-            List<CurrencyValue> l2 = ((Currencies)obj).values == null ? new List<CurrencyValue>() : ((Currencies)obj).values;
+            // Copies, so that leaving out the zero amounts below changes neither bundle.
+            List<CurrencyValue> l1 = values == null ? new List<CurrencyValue>() : new List<CurrencyValue>(values);
+            List<CurrencyValue> l2 = ((Currencies)obj).values == null ? new List<CurrencyValue>() : new List<CurrencyValue>(((Currencies)obj).values);
 
             for (int i = 0; i < l1.Count;)
             {
                 if (l1[i].Value == 0.0m)
                 {
-                    // These removals change the lists of both bundles being compared.
                     l1.RemoveAt(i);
                 }
                 else

@@ -27,27 +27,29 @@ namespace LanvoRix {
 		void Start() {
 			for (int i = 0; i < initialParticleCount; i++) {
 				var particle = CreateParticle();
-				RandomizeParticle(particle);
+				if (particle != null)
+					RandomizeParticle(particle);
 			}
 			SetNextSpawnTime();
 		}
 
 		void Update() {
 			if (spawnMethod == SpawnMethod.Delayed) {
-				// A while, not an if, so a long frame spawns every particle whose time has passed;
-				// minDelay of zero or less would keep this loop spinning forever.
-				while (Time.time >= nextSpawnTime) {
+				// At most one a frame, since the next time counts from now; a minDelay of zero or
+				// less then spawns one each frame.
+				if (Time.time >= nextSpawnTime) {
 					var particle = CreateParticle();
-					RandomizeParticle(particle);
-					MoveParticleToStart(particle);
+					if (particle != null) {
+						RandomizeParticle(particle);
+						MoveParticleToStart(particle);
+					}
 					SetNextSpawnTime();
 				}
 			}
-			var worldBounds = new Bounds();
-			worldBounds.center = transform.TransformPoint(this.bounds.center);
-			// Extents go through TransformDirection, so rotation is applied but not scale, and a
-			// rotated transform can yield negative extents.
-			worldBounds.extents = transform.TransformDirection(this.bounds.extents);
+			// The area's corners in world space, so scale counts and a turned or flipped transform
+			// still gives positive extents.
+			var worldBounds = new Bounds(transform.TransformPoint(this.bounds.min), Vector3.zero);
+			worldBounds.Encapsulate(transform.TransformPoint(this.bounds.max));
 			List<Particle> destroyParticles = null;
 			foreach (var particle in particles) {
 				if (particle == null)
@@ -92,8 +94,7 @@ namespace LanvoRix {
 		}
 
 		/// <summary>
-		/// Returns null when prefabs is empty or the chosen entry is null; callers pass the result
-		/// straight on, so an empty or null prefab list fails in RandomizeParticle.
+		/// Returns null when prefabs is empty or the chosen entry is null; callers then skip it.
 		/// </summary>
 		Particle CreateParticle() {
 			Particle result = null;
@@ -141,9 +142,8 @@ namespace LanvoRix {
 		}
 
 		void MoveParticleToStart(Particle particle) {
-			var worldBounds = new Bounds();
-			worldBounds.center = transform.TransformPoint(this.bounds.center);
-			worldBounds.extents = transform.TransformDirection(this.bounds.extents);
+			var worldBounds = new Bounds(transform.TransformPoint(this.bounds.min), Vector3.zero);
+			worldBounds.Encapsulate(transform.TransformPoint(this.bounds.max));
 			var bounds = new Bounds();
 			if (particle.spriteRenderer == null) {
 				bounds.center = particle.gameObject.transform.position;

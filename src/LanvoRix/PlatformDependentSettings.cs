@@ -66,17 +66,25 @@ namespace LanvoRix
 				return match.Equals(key);
 			});
 				
-			// Order is China entry, then Android entry, then default. An empty entry counts as
-			// unset and falls through. Each list's length is checked on its own rather than
+			// Order is China entry, then this platform's entry, then default. An empty entry counts
+			// as unset and falls through. Each list's length is checked on its own rather than
 			// assumed equal to _keys.
+			List<string> platformValues = _androidValues;
+#if UNITY_IOS
+			platformValues = _iosValues;
+#elif UNITY_WSA
+			platformValues = _windowsStoreValues;
+#elif UNITY_STANDALONE_OSX
+			platformValues = _osxStoreValues;
+#endif
 			if (gameInterface.GetCountryCode().ToLower() == "cn" && settingIndex >= 0 && settingIndex < _chineseValues.Count && !string.IsNullOrEmpty(_chineseValues[settingIndex]))
 			{
 				return _chineseValues[settingIndex]; // get chinese settings for China
 			}
 
-			if (settingIndex >= 0 && settingIndex < _androidValues.Count && !string.IsNullOrEmpty(_androidValues[settingIndex])) 
+			if (settingIndex >= 0 && settingIndex < platformValues.Count && !string.IsNullOrEmpty(platformValues[settingIndex])) 
 			{
-				return _androidValues[settingIndex];
+				return platformValues[settingIndex];
 			}
 
 			if (settingIndex >= 0 && settingIndex < _values.Count && !string.IsNullOrEmpty(_values[settingIndex]))

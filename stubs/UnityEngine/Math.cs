@@ -183,6 +183,13 @@ namespace UnityEngine {
 
         private void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
 
+        /// <summary>Grows the box to hold the point.</summary>
+        public void Encapsulate(Vector3 point) {
+            Vector3 lo = min, hi = max;
+            SetMinMax(new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z)),
+                new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
+        }
+
         public bool Intersects(Bounds other) {
             return min.x <= other.max.x && max.x >= other.min.x && min.y <= other.max.y && max.y >= other.min.y
                 && min.z <= other.max.z && max.z >= other.min.z;

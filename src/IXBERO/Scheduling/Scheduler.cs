@@ -36,6 +36,9 @@ namespace IXBERO.Scheduling {
         private void Update() {
             // Iterates a copy, because Execute removes and re-adds keys while the loop runs.
             foreach (IEnumerator routine in new List<IEnumerator>(Routines.Keys)) {
+                // A step earlier in this loop may have stopped this routine.
+                if (!IsRunning(routine))
+                    continue;
 
                 object yielded = routine.Current;
                 if (yielded != null) {
@@ -230,7 +233,12 @@ namespace IXBERO.Scheduling {
                 // Unity's overloaded == is true for a destroyed object, so such routines are not
                 // advanced and are only logged.
                 if (gameObject != null) {
-                    moveNext = routine.MoveNext();
+                    try {
+                        moveNext = routine.MoveNext();
+                    } catch (Exception ex) {
+                        // A step that throws ends the routine, so it is cleaned up below.
+                        UnityEngine.Debug.LogException(ex);
+                    }
                 } else { // GameObject destroyed
 
                     // Unity IEnumerators that are destroyed with their gameobject are disposed.
@@ -250,7 +258,11 @@ namespace IXBERO.Scheduling {
                     UnityEngine.Debug.LogError(string.Format("Routine was still running on gameObject ({0}) that has been destroyed.{1}", name,  debugInfo));
                 }
             } else {
-                moveNext = routine.MoveNext();
+                try {
+                    moveNext = routine.MoveNext();
+                } catch (Exception ex) {
+                    UnityEngine.Debug.LogException(ex);
+                }
             }
 
             if (moveNext) {
@@ -377,10 +389,9 @@ namespace IXBERO.Scheduling {
 
                     CleanupRoutine(parent, wasRunning, false);
                 }
-                else {
-                    // There are parents still lefts
-                    CleanupRoutine(routine, true, executeParents);
-                }
+
+                // Either way the routines waiting on this one go on
+                CleanupRoutine(routine, true, executeParents);
                 
             }
         }

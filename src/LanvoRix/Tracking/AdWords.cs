@@ -2,7 +2,7 @@ using System;
 
 namespace LanvoRix.Tracking
 {
-	public class AdWords : Singleton<GoogleAnalytics>, ITracker
+	public class AdWords : Singleton<AdWords>, ITracker
 	{
 		public static readonly string adWordsPurchaseConversionId = "YOUR_ADWORDS_CONVERSION_ID";
 		public static readonly string adWordsPurchaseLabel = "YOUR_ADWORDS_CONVERSION_LABEL";
@@ -18,7 +18,7 @@ namespace LanvoRix.Tracking
 			AdWordsConversion conv = gameEvent.Convert(new AdWordsConversion()) as AdWordsConversion;
 			if(conv != null)
 			{
-				Singleton<GameInterface>.Instance.GetNativeBindings().AdWordsReportConversion(adWordsPurchaseConversionId, adWordsPurchaseLabel, conv.EuroValue.ToString(), true);
+				Singleton<GameInterface>.Instance.GetNativeBindings().AdWordsReportConversion(adWordsPurchaseConversionId, adWordsPurchaseLabel, conv.EuroValue.ToString(System.Globalization.CultureInfo.InvariantCulture), true);
 			}
 		}
 		

@@ -41,7 +41,7 @@ namespace LanvoRix.Tracking
 		/// </summary>
 		public static GoogleConversion PurchaseConversion(double euroValue)
 		{
-			return new GoogleConversion("YOUR_PURCHASE_CONVERSION_ID", "YOUR_PURCHASE_CONVERSION_LABEL",(0.7f * euroValue).ToString(), true);
+			return new GoogleConversion("YOUR_PURCHASE_CONVERSION_ID", "YOUR_PURCHASE_CONVERSION_LABEL",(0.7 * euroValue).ToString(System.Globalization.CultureInfo.InvariantCulture), true);
 		}
 		
 		public static GoogleConversion DownloadConversion()

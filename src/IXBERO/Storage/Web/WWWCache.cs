@@ -208,9 +208,7 @@ namespace IXBERO.Storage.Web {
             WWWCachedItem cacheditem = this[url];
             if (cacheditem == null) {
                 cacheditem = new WWWCachedItem(url, System.IO.Path.Combine(AbsolutePath, GetCacheFilePathFromUrl(url)));
-                _cachedItems[url] = cacheditem;
             }
-            cacheditem.ExpireDate = DateTime.UtcNow + expiretime;
 
             try {
                 string dirname = System.IO.Path.GetDirectoryName(cacheditem.FilePath);
@@ -258,6 +256,9 @@ namespace IXBERO.Storage.Web {
                 return false;
             }
 
+            // Indexed only once the file is in place.
+            cacheditem.ExpireDate = DateTime.UtcNow + expiretime;
+            _cachedItems[url] = cacheditem;
             return true;
         }
 
