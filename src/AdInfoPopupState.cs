@@ -17,6 +17,7 @@ public class AdInfoPopupState : PopupBaseState
 
     public override void Leave (State newState) {
         base.Leave (newState);
+        CancelInvoke("UpdateSeconds");
     }
 
     public override void Enter (State oldState) {

@@ -76,7 +76,7 @@ public class CachedWWW : CustomYieldInstruction {
                 return true;
             }
         } catch (Exception ex) {
-            Debug.LogErrorFormat("Error checking download exists in cache: {1}{2}{3}", ConvertToFilePath(url), Environment.NewLine, ex);
+            Debug.LogErrorFormat("Error checking download exists in cache: {0}{1}{2}", ConvertToFilePath(url), Environment.NewLine, ex);
             return false;
         }
         return false;

@@ -71,6 +71,8 @@ public class Icon : MonoBehaviour {
     }
 
     protected virtual void Hide(){
+        // No taps while popping out, whether the balloon was tapped or its time ran out.
+        ClickHandler.OnClickEvent -= OnIconClicked;
         localAnim.Play("BalloonPopOut");
         // Destruction waits for the full pop-out clip so the animation is not cut off.
         StartCoroutine(DestroyAfter(localAnim["BalloonPopOut"].length));

@@ -18,7 +18,11 @@ public class InputManager : SingletonMonobehaviour<InputManager>
 	void Update()
     {
         if (!Mathf.Approximately(0f, Input.GetAxis("Mouse ScrollWheel")))
+        {
             IsGameInput = true;
+            // A scroll counts for this frame only, unless a press is still down.
+            if (downCount == 0) waitTillEndOfFrame = true;
+        }
     }
  
     void LateUpdate()

@@ -40,7 +40,7 @@ public class PopupBaseView : GUIView
         }
 
         // Modify our depth based on base depth and number of open popups
-        popupPanel.depth += CalculateNextPopupDepth(originalDepth);
+        popupPanel.depth = CalculateNextPopupDepth(originalDepth);
 
         base.Open();
     }

@@ -52,9 +52,8 @@ public sealed class PopupManager : SingletonMonobehaviour<PopupManager> {
         get { return _popupsAreSuppressed; }
         set {
             _popupsAreSuppressed = value;
-            // While suppressed, OpenNextPopup leaves the queue intact and only counts the attempt,
-            // so this call adds one to SuppressedPopups.
-            if (value) {
+            // Lifting the suppression opens the first queued request, as allowing popups does.
+            if (!value) {
                 OpenNextPopup();
             }
         }

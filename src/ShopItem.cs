@@ -60,6 +60,11 @@ public class ShopItem : MonoBehaviour {
         greyMaterial = new Material(Shader.Find("Unlit/Transparent Greyscale (SoftClip)"));
     }
 
+    private void OnDestroy()
+    {
+        Destroy(greyMaterial);
+    }
+
     #region Init
     // ReSharper disable once OptionalParameterHierarchyMismatch
     public void Init(object item, Action<ShopItem> clickCallback)
@@ -102,7 +107,7 @@ public class ShopItem : MonoBehaviour {
         CashGoldToggle.enabled = false;
         Lock.enabled = false;
         Button.enabled = false;
-        ImgButton.isEnabled = true;
+        ImgButton.isEnabled = false;
     }
 
     private void InitWithBuilding(CIGBuilding building)
@@ -229,6 +234,7 @@ public class ShopItem : MonoBehaviour {
         // Info items draw only the NGUI sprite, never Icon2D.
         Icon2D.enabled = false;
 
+        SaleBanner.enabled = false;
         OldPriceLabel.enabled = false;
         StrikeSprite.enabled = false;
         CashGoldToggle.enabled = false;
@@ -252,10 +258,9 @@ public class ShopItem : MonoBehaviour {
             Icon.width = Mathf.RoundToInt (iconArea.width);
             Icon.height = Mathf.RoundToInt (iconArea.height);
         }
-        // With no price text, the regular Price label is shown with whatever text it already
-        // holds.
+        // With no price text, neither price label is shown.
         if (String.IsNullOrEmpty (info.Price)) {
-            Price.enabled = true;
+            Price.enabled = false;
             _iapPrice.enabled = false;
         } else {
             Price.enabled = false;

@@ -33,8 +33,8 @@ public class SocialPopupState : PopupBaseState
 
 			if (webService != null)
 			{
-				// The handler is added on every entry without a key and never removed in this
-				// class, so repeated entries stack up calls to UpdateView.
+				// Taken off first, so repeated entries keep one handler.
+				webService.PullRequestCompleted -= UpdateView;
 				webService.PullRequestCompleted += UpdateView;
 				webService.ForcePullRequest();
 			}

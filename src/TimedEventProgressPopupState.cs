@@ -53,6 +53,11 @@ public class TimedEventProgressPopupState : PopupBaseState
 	{
 		base.Enter(oldState, openView);
 		TimedEventBuildingCollectableReward buildingCollectableReward = SingletonMonobehaviour<TimedEventCollectableItemManager>.Instance.BuildingCollectableReward;
+		// Not loaded yet: the view keeps its original state, and the steps come with Deserialized.
+		if (buildingCollectableReward == null)
+		{
+			return;
+		}
 		// Progress is total collected over the building reward's clicks; 50 of 200 gives 0.5.
 		float percentage = (float)SingletonMonobehaviour<TimedEventCollectableItemManager>.Instance.TotalCollected / (float)buildingCollectableReward.Clicks;
 		SingletonMonobehaviour<TimedEventCollectableItemManager>.Instance.ProgressMaximumLevelReached = buildingCollectableReward.Unlocked;

@@ -149,10 +149,10 @@ public class UICenteredContainer : UIWidgetContainer
 					newPosition.x += b.size.x / 2;
 				}
 				if (pivot == UIWidget.Pivot.Top || pivot == UIWidget.Pivot.TopLeft || pivot == UIWidget.Pivot.TopRight) {
-					newPosition.y -= b.size.y /2;
+					newPosition.y += b.size.y /2;
 				}
 				if (pivot == UIWidget.Pivot.Bottom || pivot == UIWidget.Pivot.BottomLeft || pivot == UIWidget.Pivot.BottomRight) {
-					newPosition.y += b.size.y /2;
+					newPosition.y -= b.size.y /2;
 				}
 				child.localPosition = newPosition;
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using IXBERO.Core;
@@ -50,13 +51,12 @@ public class PopupTests {
         _popups.PopupsMayOpen = true;
         Assert.Empty(opened);
         _popups.SuppressQueue = false;
-        _popups.PopupsMayOpen = true;
         Assert.IsType<CurrencyExchangeOfficePopupState>(Assert.Single(opened));
         Assert.True(GameObject.Find("/UI/Popups/Overlay").activeSelf);
         _popups.PopupsMayOpen = true;
         Assert.IsType<AdInfoPopupState>(opened[1]);
-        Assert.Equal(20, GameObject.Find("/UI/Popups/CurrencyExchangeOfficePopup").GetComponent<UIPanel>().depth);
-        Assert.Equal(120, GameObject.Find("/UI/Popups/AdInfoPopup").GetComponent<UIPanel>().depth);
+        Assert.Equal(10, GameObject.Find("/UI/Popups/CurrencyExchangeOfficePopup").GetComponent<UIPanel>().depth);
+        Assert.Equal(110, GameObject.Find("/UI/Popups/AdInfoPopup").GetComponent<UIPanel>().depth);
         Assert.Equal(2, PopupBaseView.PopupCount);
 
         _popups.CloseRecursive(true);
@@ -279,6 +279,12 @@ public class PopupTests {
         Assert.Equal(-30f, GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardRow/Reward1").transform.localPosition.x, 3);
         Assert.Equal(35f, GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardRow/Reward2").transform.localPosition.x, 3);
         Assert.Equal(130, GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardBackground").GetComponent<UISprite>().width);
+        UIWidget reward1 = GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardRow/Reward1").GetComponent<UIWidget>();
+        reward1.pivot = UIWidget.Pivot.Top;
+        row.SendMessage("Reposition");
+        Run.Seconds(0.1f);
+        // A top pivot sits half the 40 pixel height of label and icon above the row's middle.
+        Assert.Equal(20f, reward1.transform.localPosition.y, 3);
 
         UIToggleImages toggle = GameObject.Find("/UI/Popups/ReceiveRewardPopup/RewardRow/Reward2/Currency2").GetComponent<UIToggleImages>();
         toggle.Toggle(false);
@@ -300,6 +306,9 @@ public class PopupTests {
         Screen.safeArea = new Rect(0f, 0f, Screen.width, Screen.height);
         Assert.Equal((1192, 700), (area.width, area.height));
         Assert.Equal((-596f, -360f), (area.WorldRect.x, area.WorldRect.y));
+        GameObject.Find("/UI/SafeArea").GetComponent<CIG.NGUISafeArea>().Disable();
+        Run.Seconds(0.1f);
+        Assert.Equal((1192, 700), (area.width, area.height));
     }
 
     private class Purchase : IGameEvent {
@@ -324,9 +333,13 @@ public class PopupTests {
         Assert.True(InputManager.Instance.IsGameInput);
         Run.Seconds(0.05f);
         Assert.False(InputManager.Instance.IsGameInput);
+        bool scrolled = false;
+        IEnumerator DuringTheFrame() { yield return null; scrolled = InputManager.Instance.IsGameInput; }
         camera.Scroll("0.5");
+        InputManager.Instance.StartCoroutine(DuringTheFrame());
         EngineLoop.Frame(0.02f);
-        Assert.True(InputManager.Instance.IsGameInput);
+        Assert.True(scrolled);
+        Assert.False(InputManager.Instance.IsGameInput);
 
         Trackers.Instance.Track(new ScreenView("Shop"));
         Trackers.Instance.Track(new MinGold("Speedup construction", 3, "House"));

@@ -174,6 +174,8 @@ public class StoreTests {
         Assert.Equal("gold_pack1", cell.Icon.spriteName);
         Assert.Equal("€ 1,99", cell._iapPrice.text);
         Assert.True(cell.SaleBanner.enabled);
+        cell.Init(new ShopItem.ShopItemInfo("100", "cash_pack1", "5", null), null);
+        Assert.False(cell.SaleBanner.enabled);
         Assert.Equal("€ 2,99", Run.Text("/UI/Popups/ShopItemsPopup/StarterPackage/Price"));
     }
 

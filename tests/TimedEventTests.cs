@@ -169,9 +169,10 @@ public class TimedEventTests : IDisposable {
         Items.enabled = false;
         EngineLoop.Frame(Frame);
         Assert.Empty(Items.CurrencyCollectableRewards);
+        TimedEventProgressPopupView view = OpenPopup();
         Items.enabled = true;
         EngineLoop.Frame(Frame);
-        Assert.Equal(2, OpenPopup().GetComponentsInChildren<TimedEventRewardStep>().Length);
+        Assert.Equal(2, view.GetComponentsInChildren<TimedEventRewardStep>().Length);
     }
 
     [Fact]

@@ -15,9 +15,13 @@ namespace CIG {
         private static IConsentRequester _consentRequester;
 
         static ConsentRequester() {
-            // The Android implementation is always chosen, whatever the platform; its own try
+            // iOS has its own native side; elsewhere the Android one is used, and its own try
             // blocks absorb failures where the Java class is missing.
+#if UNITY_IOS
+            _consentRequester = new IOSConsentRequester();
+#else
             _consentRequester = new AndroidConsentRequester();
+#endif
         }
 
         #region Functions

@@ -42,8 +42,9 @@ namespace CIG {
 		void Update()
 		{
 			var orientation = Screen.orientation;
-			// The safe area differs per orientation, so anchors are recomputed on rotation.
-			if (_currentOrientation != orientation)
+			// The safe area differs per orientation, so anchors are recomputed on rotation while
+			// enabled.
+			if (Enabled && _currentOrientation != orientation)
 			{
 			    _currentOrientation = orientation;
 				SetSafeAreaToUnitySafeArea();
