@@ -106,10 +106,10 @@ namespace LanvoRix
 			_fadeLoop = StartCoroutine(FadeLoop(source, 1, fadeInSpeed));
 		}
 
-		public void FadeOut(AudioSource source, float fadeOuSpeed)
+		public void FadeOut(AudioSource source, float fadeOutSpeed)
 		{
 			StopFadeLoop();
-			_fadeLoop = StartCoroutine(FadeLoop(source, 0, fadeOuSpeed));
+			_fadeLoop = StartCoroutine(FadeLoop(source, 0, fadeOutSpeed));
 		}
 
 		public void StopFadeLoop()

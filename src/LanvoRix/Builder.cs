@@ -168,7 +168,7 @@ public class Builder : MonoBehaviour
             return;
         }
         
-        GameObject cloneObject = GameObject.Instantiate(prefab) as GameObject;
+        GameObject cloneObject = GameObject.Instantiate(prefab);
         GridTile cloneTile = cloneObject.GetComponent<GridTile>();
         if (cloneTile == null)
         {
@@ -435,7 +435,7 @@ public class Builder : MonoBehaviour
 		}
         
         // The prefab is instantiated only to read its road type, then thrown away.
-        GameObject cloneObject = GameObject.Instantiate(prefab) as GameObject;
+        GameObject cloneObject = GameObject.Instantiate(prefab);
         Road cloneRoad = cloneObject.GetComponent<Road>();
         if (cloneRoad == null)
         {
@@ -533,7 +533,7 @@ public class Builder : MonoBehaviour
     
     private GameObject createRoadObject(GameObject prefab)
     {
-        GameObject newTileObject = GameObject.Instantiate(prefab) as GameObject;
+        GameObject newTileObject = GameObject.Instantiate(prefab);
         GridTile newTile = newTileObject.GetComponent<GridTile>();
         if (newTile == null)
         {
@@ -638,7 +638,7 @@ public class Builder : MonoBehaviour
 
     public bool BuildAt(GameObject prefab, GridIndex index, bool mirrored, bool forced)
     {
-        GameObject cloneObject = GameObject.Instantiate(prefab) as GameObject;
+        GameObject cloneObject = GameObject.Instantiate(prefab);
         GridTile cloneTile = cloneObject.GetComponent<GridTile>();
         if (cloneTile == null)
         {

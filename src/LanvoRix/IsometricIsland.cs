@@ -45,8 +45,7 @@ namespace LanvoRix
                 Vector3 bottom = grid.GetPositionForGridPoint(new GridPoint(size.u, size.v));
                 Vector3 left = grid.GetPositionForGridPoint(new GridPoint(0, size.v));
                 Vector3 center = grid.transform.position + new Vector3((left.x + right.x) * 0.5f, (top.y + bottom.y) * 0.5f, 0f);
-                Bounds bounds = new Bounds(center, new Vector3(right.x - left.x, top.y - bottom.y, 0f));
-                return bounds;
+                return new Bounds(center, new Vector3(right.x - left.x, top.y - bottom.y, 0f));
             }
         }
     }

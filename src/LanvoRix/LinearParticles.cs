@@ -35,7 +35,7 @@ namespace LanvoRix {
 
 		void Update() {
 			if (spawnMethod == SpawnMethod.Delayed) {
-				// At most one a frame, since the next time counts from now; a minDelay of zero or
+				// At most one a frame, since the next time counts from now; a delay of zero or
 				// less then spawns one each frame.
 				if (Time.time >= nextSpawnTime) {
 					var particle = CreateParticle();
@@ -55,10 +55,10 @@ namespace LanvoRix {
 				if (particle == null)
 					continue;
 
-				var a = particle.gameObject.transform.localPosition;
-				a.x += particle.velocity.x * Time.deltaTime;
-				a.y += particle.velocity.y * Time.deltaTime;
-				particle.gameObject.transform.localPosition = a;
+				var localPosition = particle.gameObject.transform.localPosition;
+				localPosition.x += particle.velocity.x * Time.deltaTime;
+				localPosition.y += particle.velocity.y * Time.deltaTime;
+				particle.gameObject.transform.localPosition = localPosition;
 
 				var bounds = new Bounds();
 				if (particle.spriteRenderer == null) {

@@ -45,12 +45,12 @@ namespace LanvoRix {
 			// layer sits at its default spot when the camera views that pivot point.
 			dp.x = (_defaultPosition.x - pivot.x * bounds.extents.x * 2) * (1 - speed.x);
 			dp.y = (_defaultPosition.y - pivot.y * bounds.extents.y * 2) * (1 - speed.y);
-			Vector3 position2;
+			Vector3 layerPosition;
 			// Speed 1 keeps the layer fixed in the world; speed 0 moves it with the camera.
-			position2.x = _defaultPosition.x + (position.x - _defaultPosition.x) * (1 - speed.x) + dp.x;
-			position2.y = _defaultPosition.y + (position.y - _defaultPosition.y) * (1 - speed.y) + dp.y;
-			position2.z = _defaultPosition.z;
-			transform.position = position2;
+			layerPosition.x = _defaultPosition.x + (position.x - _defaultPosition.x) * (1 - speed.x) + dp.x;
+			layerPosition.y = _defaultPosition.y + (position.y - _defaultPosition.y) * (1 - speed.y) + dp.y;
+			layerPosition.z = _defaultPosition.z;
+			transform.position = layerPosition;
 		} // LateUpdate
 
 	} // class Parallax

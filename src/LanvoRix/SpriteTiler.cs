@@ -66,7 +66,7 @@ public class SpriteTiler: MonoBehaviour {
 					Component[] xs = h.GetComponents<Component>();
 					// Only the tiler copy is destroyed, otherwise each clone would tile itself
 					// again in its own Start.
-					GameObject.Destroy(xs[index] as UnityEngine.Object);
+					GameObject.Destroy(xs[index]);
 				}
 				h.name = name + " (" + ix + ", " + iy + ")";
 				tiles.Add(h);

@@ -135,9 +135,7 @@ namespace LanvoRix{
 				break;	
 				
 			}
-			GridPoint result=new GridPoint(currentLocation.u+(vecDirection.u*deltaTime),currentLocation.v+(vecDirection.v*deltaTime));
-			
-			return result;
+			return new GridPoint(currentLocation.u+(vecDirection.u*deltaTime),currentLocation.v+(vecDirection.v*deltaTime));
 		}
 		/**
 		 \brief Place vehicle at a particular location in grid on a specific road type. Road must exist and be of the correct type!
@@ -188,14 +186,14 @@ namespace LanvoRix{
 			while (!isStillStuck && dt>0){
 				
 				float dist=location.DistanceTo(targetLocation); //distance to target
-				float timeToUse=speed*dt; //the distance needed to move
+				float distToMove=speed*dt; //the distance needed to move
 				
 				// Compares the distance this frame's movement covers with the distance left to the
 				// target tile centre.
-				if (timeToUse<dist){
+				if (distToMove<dist){
 					//the distance moved isn't enough to get it to the target
 					location=GetNewLocation(speed,dt,location,direction);
-					dist-=timeToUse;
+					dist-=distToMove;
 					dt=0;	//no time left
 				}
 				else {

@@ -72,8 +72,7 @@ namespace IXBERO.Core {
             TValue value;
             if (dictionary.TryGetValue(key, out value)) {
                 try {
-                    float result = Convert.ToSingle(value, CultureInfo.InvariantCulture);
-                    return result;
+                    return Convert.ToSingle(value, CultureInfo.InvariantCulture);
                 }
                 catch (Exception error) {
                     UnityEngine.Debug.LogException(error);
@@ -86,8 +85,7 @@ namespace IXBERO.Core {
             TValue value;
             if (dictionary.TryGetValue(key, out value)) {
                 try {
-                    decimal result = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
-                    return result;
+                    return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                 }
                 catch (Exception error) {
                     UnityEngine.Debug.LogException(error);
@@ -100,8 +98,7 @@ namespace IXBERO.Core {
             TValue value;
             if (dictionary.TryGetValue(key, out value)) {
                 try {
-                    double result = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                    return result;
+                    return Convert.ToDouble(value, CultureInfo.InvariantCulture);
                 }
                 catch (Exception error) {
                     UnityEngine.Debug.LogException(error);

@@ -38,8 +38,8 @@ namespace IXBERO.Promo
         /// </summary>
         public void Initialise(string quanotroGameId, string localizedMoreGamesText)
         {
-            var engine = LanvoRix.MultiplatformManager.Instance.NativeBindings;
-            moreGames.Initialise(quanotroGameId, engine.OpenAppInStore, engine.IsAppInstalled, 720);
+            var nativeBindings = LanvoRix.MultiplatformManager.Instance.NativeBindings;
+            moreGames.Initialise(quanotroGameId, nativeBindings.OpenAppInStore, nativeBindings.IsAppInstalled, 720);
             moreGames.GetMoreGamesList(true, this.LoadedGames, false);
             MoreGamesText.text = localizedMoreGamesText;
         }

@@ -77,8 +77,7 @@ namespace IXBERO.Scheduling
 						UnityEngine.Debug.LogError("Busy IEnumerator was null. This is unexpected!");
 						throw new System.Exception("Busy IEnumerator was null. This is unexpected!");
 					}
-					Coroutine coroutine = runner.StartCoroutine(routine);
-					return coroutine;
+					return runner.StartCoroutine(routine);
 				case CoYield.YieldType.WWW:
 				case CoYield.YieldType.UnityYield:
 					if (_yieldable == null)

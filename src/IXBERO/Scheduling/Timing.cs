@@ -136,7 +136,7 @@ namespace IXBERO.Scheduling{
 		private void SetBuildingScale(double scale) {
 			// Fold the time passed so far into the base before the scale changes, so the clock
 			// does not jump. Example: base 0, 10 s passed at scale 2 gives base 20 s.
-			_baseTime = (long) (10000000 * GameTimeWithoutOffset);
+			_baseTime = (long) (TimeSpan.TicksPerSecond * GameTimeWithoutOffset);
 			_startTicks = DateTime.UtcNow.Ticks;
 			_state[StartTicksKey] = _startTicks;
 			_state[BaseTimeKey] = _baseTime;
@@ -151,7 +151,7 @@ namespace IXBERO.Scheduling{
 
 		private DateTime ToUtc_internal(double seconds) {
 			// Undoes GameTime for scale 1 only; under any other scale the result is off.
-			long ticks = (long) (seconds * 10000000 - _offset - _baseTime + _startTicks);
+			long ticks = (long) (seconds * TimeSpan.TicksPerSecond - _offset - _baseTime + _startTicks);
 			return new DateTime(ticks);
 		}
 

@@ -46,8 +46,7 @@ namespace IXBERO.Storage.Web {
         }
 
         public WWW Load() {
-            WWW www = new WWW("file:///" + FilePath);
-            return www;
+            return new WWW("file:///" + FilePath);
         }
     }
 }

@@ -22,7 +22,6 @@ namespace LanvoRix
 
         public CurrencyValue(string currency, decimal value)
         {
-            this.value = -1;
             this.currency = currency;
             this.value = value;
             stringValue = value.ToString(CultureInfo.InvariantCulture);
@@ -302,7 +301,7 @@ namespace LanvoRix
         }
 
         /// <summary>
-        /// Inserts new currencies in ordinal-sorted position (string.Compare, culture-sensitive)
+        /// Inserts new currencies in sorted position (string.Compare, culture-sensitive)
         /// and replaces existing ones; a null name is ignored. The cached hash is reset because the
         /// contents changed.
         /// </summary>
