@@ -59,12 +59,12 @@ public class BuildingPopupState : PopupBaseState
 		BuildingPopupView view = base.View as BuildingPopupView;
 		if (view != null && _building != null)
 		{
-			PopupImage ps = _building.GetComponent<PopupImage>();
-			SpriteRenderer sr = _building.GetComponent<SpriteRenderer>();
-			if (ps != null || sr != null)
+			PopupImage popupImage = _building.GetComponent<PopupImage>();
+			SpriteRenderer spriteRenderer = _building.GetComponent<SpriteRenderer>();
+			if (popupImage != null || spriteRenderer != null)
 			{
 				// A PopupImage sprite wins over the SpriteRenderer sprite when both exist.
-				view.SetSprite((!(ps != null)) ? sr.sprite : ps.sprite);
+				view.SetSprite((popupImage != null) ? popupImage.sprite : spriteRenderer.sprite);
 			}
 			while (_building != null)
 			{
@@ -77,7 +77,7 @@ public class BuildingPopupState : PopupBaseState
 				view.SetInfo(info);
 				// Refreshes every second while the building reports changing info, otherwise once
 				// a minute.
-				yield return new WaitForSeconds((!refresh) ? 60f : 1f);
+				yield return new WaitForSeconds(refresh ? 1f : 60f);
 			}
 		}
 	}
@@ -85,14 +85,14 @@ public class BuildingPopupState : PopupBaseState
 	public override void Init()
 	{
 		base.Init();
-		GameObject gameObject = GameObject.Find("/Island");
-		if (gameObject != null)
+		GameObject islandObject = GameObject.Find("/Island");
+		if (islandObject != null)
 		{
-			island = gameObject.GetComponent<CityIsland>();
+			island = islandObject.GetComponent<CityIsland>();
 			isoIsland = (island != null) ? island.GetComponent<LanvoRix.IsometricIsland>() : null;
 			if (island == null)
 			{
-				Debug.LogWarning(string.Format("{0} has no CityIsland", gameObject.name));
+				Debug.LogWarning(string.Format("{0} has no CityIsland", islandObject.name));
 			}
 		}
 		else
@@ -116,10 +116,10 @@ public class BuildingPopupState : PopupBaseState
 		{
 			ClosePopup(delegate
 			{
-				PopupManager instanceIfAvailable = SingletonMonobehaviour<PopupManager>.InstanceIfAvailable;
-				if (instanceIfAvailable != null)
+				PopupManager popupManager = SingletonMonobehaviour<PopupManager>.InstanceIfAvailable;
+				if (popupManager != null)
 				{
-					instanceIfAvailable.RequestFirstGenericPopup("option_demolish", Localization.Get("building_destroy"), Localization.Get("destroy_building_confirm"), Localization.Get("ok"), Localization.Get("cancel"), delegate
+					popupManager.RequestFirstGenericPopup("option_demolish", Localization.Get("building_destroy"), Localization.Get("destroy_building_confirm"), Localization.Get("ok"), Localization.Get("cancel"), delegate
 					{
 						if (building != null)
 						{
@@ -146,13 +146,13 @@ public class BuildingPopupState : PopupBaseState
 			Debug.LogWarning("Building is destroyed or null, cannot upgrade");
 			return;
 		}
-		UpgradableBuilding component = _building.GetComponent<UpgradableBuilding>();
-		if (component != null)
+		UpgradableBuilding upgradable = _building.GetComponent<UpgradableBuilding>();
+		if (upgradable != null)
 		{
-			if (!component.StartUpgrade())
+			if (!upgradable.StartUpgrade())
 			{
 				string title;
-				string text = component.ReasonWhyCantUpgrade(out title);
+				string text = upgradable.ReasonWhyCantUpgrade(out title);
 				if (!string.IsNullOrEmpty(text))
 				{
 					ClosePopup(delegate
@@ -222,12 +222,12 @@ public class BuildingPopupState : PopupBaseState
 		int secondsLeft = GetSecondsLeft();
 		// Minutes are rounded up. Up to 15 minutes costs 1 gold. Above that, integer division
 		// applies: 3600 s gives 60 min, so 1 + 60/50 = 2 gold.
-		int num = Mathf.CeilToInt((float)secondsLeft / 60f);
-		if (num <= 15)
+		int minutesLeft = Mathf.CeilToInt(secondsLeft / 60f);
+		if (minutesLeft <= 15)
 		{
 			return new Currencies("Gold", 1m);
 		}
-		return new Currencies("Gold", 1 + num / 50);
+		return new Currencies("Gold", 1 + minutesLeft / 50);
 	}
 
 	private Currencies CalcSpeedUpCashCosts()
@@ -235,9 +235,9 @@ public class BuildingPopupState : PopupBaseState
 		// Profit per hour is counted as at least 10000 and time left as at least 60 s. Cost is
 		// factor × profit/hour × hours left / 10, never below 750. At profit 20000 and 3600 s this
 		// gives 2000 × factor.
-		int num = Mathf.RoundToInt(Mathf.Max(10000f, (float)isoIsland.gameState.CalculateProfitPerHour().GetValue("Cash")));
-		int b = Mathf.Max(GetSecondsLeft(), 60);
-		return new Currencies("Cash", (decimal)Mathf.Max(750f, SingletonMonobehaviour<CIGVariables>.Instance.FactorForSpeedupCostCash() * (float)num * (float)b / 60f / 60f / 10f));
+		int profitPerHour = Mathf.RoundToInt(Mathf.Max(10000f, (float)isoIsland.gameState.CalculateProfitPerHour().GetValue("Cash")));
+		int secondsLeft = Mathf.Max(GetSecondsLeft(), 60);
+		return new Currencies("Cash", (decimal)Mathf.Max(750f, SingletonMonobehaviour<CIGVariables>.Instance.FactorForSpeedupCostCash() * profitPerHour * secondsLeft / 60f / 60f / 10f));
 	}
 
 	private void SpeedUp(Currencies costs, bool enableGoldAsAlternativeForCash)
@@ -271,13 +271,13 @@ public class BuildingPopupState : PopupBaseState
 					}
 					else
 					{
-						UpgradableBuilding component = _building.GetComponent<UpgradableBuilding>();
-						if ((bool)component && component.IsUpgrading)
+						UpgradableBuilding upgradable = _building.GetComponent<UpgradableBuilding>();
+						if (upgradable && upgradable.IsUpgrading)
 						{
 							if (spent.GetValue("Gold") > 0m)
 							{
-								ActivatableBuilding component2 = _building.GetComponent<ActivatableBuilding>();
-								if (component2 != null && !component2.Activated)
+								ActivatableBuilding activatable = _building.GetComponent<ActivatableBuilding>();
+								if (activatable != null && !activatable.Activated)
 								{
 									Singleton<Trackers>.Instance.Track(new MinGold("Speedup activation", (int)spent.GetValue("Gold"), Building.name));
 								}
@@ -286,7 +286,7 @@ public class BuildingPopupState : PopupBaseState
 									Singleton<Trackers>.Instance.Track(new MinGold("Speedup upgrade", (int)spent.GetValue("Gold"), Building.name));
 								}
 							}
-							component.FinishUpgrade();
+							upgradable.FinishUpgrade();
 						}
 					}
 					// The popup closes only after a successful payment.
@@ -312,10 +312,10 @@ public class BuildingPopupState : PopupBaseState
 		}
 		else
 		{
-			UpgradableBuilding component = _building.GetComponent<UpgradableBuilding>();
-			if ((bool)component && component.IsUpgrading)
+			UpgradableBuilding upgradable = _building.GetComponent<UpgradableBuilding>();
+			if (upgradable && upgradable.IsUpgrading)
 			{
-				result = Mathf.FloorToInt((float)component.UpgradeTimeLeft);
+				result = Mathf.FloorToInt((float)upgradable.UpgradeTimeLeft);
 			}
 		}
 		return result;

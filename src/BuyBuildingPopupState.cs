@@ -13,10 +13,10 @@ public class BuyBuildingPopupState : PopupBaseState
 	public override void Init()
 	{
 		base.Init();
-		GameObject gameObject = GameObject.Find("/Island");
-		if (gameObject != null)
+		GameObject islandObject = GameObject.Find("/Island");
+		if (islandObject != null)
 		{
-			_island = gameObject.GetComponent<CityIsland>();
+			_island = islandObject.GetComponent<CityIsland>();
 		}
 	}
 

@@ -70,12 +70,12 @@ public class BuyExpansionPopupState : PopupBaseState
 			Debug.LogError("Game state is not known, buying will be cancelled");
 			return false;
 		}
-		CIGGameState instance = SingletonMonobehaviour<CIGGameState>.Instance;
+		CIGGameState gameState = SingletonMonobehaviour<CIGGameState>.Instance;
 		// Only the chosen currency's part of the price is charged, with no gold fallback.
 		decimal value = Price.GetValue(currency);
 		Currencies currencies = new Currencies(currency, value);
 		// Returns what SpendCurrencies returns. The popup closes whether or not payment succeeds.
-		return instance.SpendCurrencies(currencies, false, CIGEnums.CurrenciesSpentReason.Expansion, delegate(bool succes, Currencies spent)
+		return gameState.SpendCurrencies(currencies, false, CIGEnums.CurrenciesSpentReason.Expansion, delegate(bool succes, Currencies spent)
 		{
 			if (succes)
 			{

@@ -90,7 +90,7 @@ public class CIGSaleManager : SingletonMonobehaviour<CIGSaleManager>
     }
 
     private void GameStateValueChanged(string key, object oldValue, object newValue) {
-        if(key.Equals("Level")) {
+        if(key.Equals(CIGGameState.LevelKey)) {
             CheckPrivateSale();
         }
     }

@@ -9,6 +9,6 @@ public class CurrencyExchangeOfficePopupState : PopupBaseState
     /// </summary>
     public void LoadDeals(CIGCurrencyExchangeOffice.ExchangeDeal[] deals)
     {
-        ((CurrencyExchangeOfficePopupView)(object)View).DisplayDeals(deals);
+        ((CurrencyExchangeOfficePopupView)View).DisplayDeals(deals);
     }
 }

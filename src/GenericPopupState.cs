@@ -55,13 +55,13 @@ public class GenericPopupState : PopupBaseState
         this.redButtonAction = redButtonAction;
         this.greenButtonAction = greenButtonAction;
         this.closeAction = closeAction;
-        ((GenericPopupView)(object)View).UpdateInfo(nguiSpriteName, icon, title, bodytext, greentext, redtext, dismissable);
+        ((GenericPopupView)View).UpdateInfo(nguiSpriteName, icon, title, bodytext, greentext, redtext, dismissable);
     }
 
     protected override void DismissPopup()
     {
         // A tap outside does nothing unless the view was marked dismissable in UpdateInfo.
-        if (((GenericPopupView)(object)View).Dismissable)
+        if (((GenericPopupView)View).Dismissable)
         {
             ClosePopup(closeAction);
         }

@@ -17,8 +17,8 @@ public class HUDConfirmState : State
 		// The flip button and hint start hidden on each entry; callers re-enable them via
 		// ShowFlipButton and SetHintText.
 		base.Enter(oldState);
-		((HUDConfirmView)(object)View).SetFlipButtonVisible(false);
-		((HUDConfirmView)(object)View).HideHint();
+		((HUDConfirmView)View).SetFlipButtonVisible(false);
+		((HUDConfirmView)View).HideHint();
 	}
 	
 	public override void Leave(State newState, bool closeView)
@@ -42,7 +42,7 @@ public class HUDConfirmState : State
 
 	public void ShowFlipButton()
 	{
-		((HUDConfirmView)(object)View).SetFlipButtonVisible(true);
+		((HUDConfirmView)View).SetFlipButtonVisible(true);
 	}
 
 	public void OKClicked()
@@ -79,6 +79,6 @@ public class HUDConfirmState : State
 
 	public void SetHintText(string text)
 	{
-		((HUDConfirmView)(object)View).SetHintText(text);
+		((HUDConfirmView)View).SetHintText(text);
 	}
 }

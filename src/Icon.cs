@@ -24,12 +24,12 @@ public class Icon : MonoBehaviour {
 	    
 	}
 
-    public virtual void Show(Sprite spriteName, Transform followTarget, float duration, CIGFeedbackManager.VehicleWithMission mission)
+    public virtual void Show(Sprite sprite, Transform followTarget, float duration, CIGFeedbackManager.VehicleWithMission mission)
     {
         // Parenting to the target makes the balloon move with the vehicle.
         localTransform.parent = followTarget;
         localTransform.localPosition = new Vector3(0, 0, -10);
-        SpriteRenderer.sprite = spriteName;
+        SpriteRenderer.sprite = sprite;
 
         vehicleWithMission = mission;
 

@@ -253,10 +253,10 @@ public sealed class PopupManager : SingletonMonobehaviour<PopupManager> {
             buildings[i] = cigBuilding;
         }
 
-        this.RequestFirstPopup<ShopItemsPopupState>((state1) =>
+        this.RequestFirstPopup<ShopItemsPopupState>((state) =>
         {
-            ((ShopItemsPopupState)state1).EnterShopType(CIGEnums.ShopType.custom_list, buildings);
-            ((ShopItemsPopupState)state1).SetCustomTitle(titleKey);
+            ((ShopItemsPopupState)state).EnterShopType(CIGEnums.ShopType.custom_list, buildings);
+            ((ShopItemsPopupState)state).SetCustomTitle(titleKey);
         });
     }
 

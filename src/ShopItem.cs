@@ -142,7 +142,7 @@ public class ShopItem : MonoBehaviour {
         Icon2D.width = (int)sc.width;
         Icon2D.height = (int)sc.height;
         Icon2D.depth = 25;
-        if (showLock == true) {
+        if (showLock) {
             Icon2D.material = greyMaterial;
         }
         // The price is shown in gold whenever the price contains gold. Otherwise it is shown in

@@ -11,8 +11,8 @@ public class ThereCanBeOnlyOne : MonoBehaviour
 			// Lookup is by name, hence the rename below dropping Unity's "(Clone)" suffix.
 			if(!GameObject.Find(Prefab.name))
 			{
-				GameObject _go = (GameObject)Instantiate(Prefab);
-				_go.name = Prefab.name;
+				GameObject instance = Instantiate(Prefab);
+				instance.name = Prefab.name;
 			}
 		}
 		else

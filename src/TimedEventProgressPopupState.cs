@@ -59,7 +59,7 @@ public class TimedEventProgressPopupState : PopupBaseState
 			return;
 		}
 		// Progress is total collected over the building reward's clicks; 50 of 200 gives 0.5.
-		float percentage = (float)SingletonMonobehaviour<TimedEventCollectableItemManager>.Instance.TotalCollected / (float)buildingCollectableReward.Clicks;
+		float percentage = (float)SingletonMonobehaviour<TimedEventCollectableItemManager>.Instance.TotalCollected / buildingCollectableReward.Clicks;
 		SingletonMonobehaviour<TimedEventCollectableItemManager>.Instance.ProgressMaximumLevelReached = buildingCollectableReward.Unlocked;
 		_popupView.UpdateProgressBar(percentage);
 		// The claim button shows only while the building is unlocked and not yet collected, so it
@@ -74,7 +74,7 @@ public class TimedEventProgressPopupState : PopupBaseState
 		{
 			// Marker position is the reward's click count as a fraction of the building reward's
 			// clicks, e.g. 25 of 100 clicks puts the marker at 0.25 along the bar.
-			float stepPosition = (float)currencyReward.Clicks / (float)buildingReward.Clicks;
+			float stepPosition = (float)currencyReward.Clicks / buildingReward.Clicks;
 			((TimedEventProgressPopupView)View).CreateRewardStep(stepPosition, currencyReward);
 		}
 	}

@@ -93,7 +93,7 @@ public class TimedEventProgressPopupView : PopupBaseView
 
 	public void CreateRewardStep(float percentage, TimedEventCurrencyCollectableReward reward)
 	{
-		TimedEventRewardStep rewardStep = Instantiate(this._rewardStep, this._progressBarBackground.transform) as TimedEventRewardStep;
+		TimedEventRewardStep rewardStep = Instantiate(this._rewardStep, this._progressBarBackground.transform);
 		// percentage is a fraction of the bar background's width. For example, 0.25 on a 400-wide
 		// background places the step at x = 100.
 		rewardStep.transform.localPosition = new Vector3(percentage * _progressBarBackground.width, 0, 0);
@@ -154,7 +154,7 @@ public class TimedEventProgressPopupView : PopupBaseView
 		// The icon is hidden while its sprite and size are swapped, then shown again.
 		_specialBuildingIcon2d.gameObject.SetActive(false);
 		
-		Rect r = new Rect(0.0f, 0f, (float)this._specialBuildingIcon2d.width, (float)this._specialBuildingIcon2d.height);
+		Rect r = new Rect(0.0f, 0f, this._specialBuildingIcon2d.width, this._specialBuildingIcon2d.height);
 		_specialBuildingIcon2d.material = null;
 		_specialBuildingIcon2d.sprite2D = specialBuildingSprite;
 		// Scales the new sprite to fit the icon's current width and height.

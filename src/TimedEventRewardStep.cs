@@ -21,7 +21,7 @@ public class TimedEventRewardStep : MonoBehaviour
     public void Init(TimedEventCurrencyCollectableReward reward)
     {
         _reward = reward;
-        _rewardText.text = Formatter.GameCurrency((decimal)reward.RewardValue);
+        _rewardText.text = Formatter.GameCurrency(reward.RewardValue);
     }
 
     public void OnCollectCurrencyClicked()

@@ -10,7 +10,7 @@ namespace CIG {
         public const string ConsentDialogResultCancelled = "cancelled";
 
         /// <summary>
-        /// Set once in the static constructor and never reassigned in the code shown.
+        /// Set once in the static constructor and never reassigned.
         /// </summary>
         private static IConsentRequester _consentRequester;
 

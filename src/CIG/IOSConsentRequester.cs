@@ -55,7 +55,7 @@ namespace CIG
         {
             // The target object is looked up by name when the answer arrives, so if it has been
             // destroyed or renamed by then the result is silently dropped.
-            StringCallback succcesCallback = delegate (string result)
+            StringCallback successCallback = delegate (string result)
             {
                 var callbackObject = GameObject.Find(callbackGameObjectName);
 
@@ -68,7 +68,7 @@ namespace CIG
                 Debug.LogErrorFormat("Error showing consent alert: {0}", error);
             };
 
-            _showConsentSuccessCallbacks += succcesCallback;
+            _showConsentSuccessCallbacks += successCallback;
             _showConsentErrorCallbacks += errorCallback;
 
             // The managed flag, not IsShowingConsentDialog, guards against opening a second native

@@ -25,14 +25,14 @@ namespace CIG {
 		}
  
 		public void Enable() {
-			if(Enabled == false) {
+			if(!Enabled) {
 				SetSafeAreaToUnitySafeArea();
 				Enabled = true;
 			}
 		}
  
 		public void Disable() {
-			if(Enabled == true) {
+			if(Enabled) {
 				// This clears the flag only. Anchors already applied stay in place, and a later
 				// Enable reapplies them.
 				Enabled = false;

@@ -24,7 +24,7 @@ namespace CIG
         {
             // Each public call is forwarded only while IsAvailableOnPlatform is true, which the
             // getter below always returns.
-            if (IsAvailableOnPlatform == true)
+            if (IsAvailableOnPlatform)
             {
                 _notifier.CancelAllNotifications();
             }
@@ -35,7 +35,7 @@ namespace CIG
         /// </summary>
         public static void RequestPermissions()
         {
-            if (IsAvailableOnPlatform == true)
+            if (IsAvailableOnPlatform)
             {
                 _notifier.RegisterForNotifications();
             }
@@ -49,7 +49,7 @@ namespace CIG
         public static void ScheduleNotification(NativeNotification notification)
         {
             // The notification is passed through unchanged; nothing here validates it.
-            if (IsAvailableOnPlatform == true)
+            if (IsAvailableOnPlatform)
             {
                 _notifier.ScheduleNotification(notification);
             }
