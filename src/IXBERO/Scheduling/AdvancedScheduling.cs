@@ -71,7 +71,7 @@ namespace IXBERO.Scheduling
         private TError _error;
         private TResult _result;
         private IEnumerator<IYieldStatement> _routine;
-        private ICoroutine _onComplete;
+        private ICoroutine _coroutine;
 
         public TResult Result
         {
@@ -145,14 +145,14 @@ namespace IXBERO.Scheduling
         public void Stop()
         {
             this._running = false;
-            if (this._onComplete != null)
-                this._onComplete.Stop();
+            if (this._coroutine != null)
+                this._coroutine.Stop();
         }
 
         public void Start(IScheduler scheduler)
         {
             this._running = true;
-            this._onComplete = scheduler.StartCoroutine(this._routine);
+            this._coroutine = scheduler.StartCoroutine(this._routine);
         }
 
         public void Pause()
@@ -166,21 +166,21 @@ namespace IXBERO.Scheduling
         }
 
         /// <summary>
-        /// Only valid after Start, because _onComplete is assigned there.
+        /// Only valid after Start, because _coroutine is assigned there.
         /// </summary>
         public object UnityYieldable()
         {
-            return ((IYieldStatement)_onComplete).UnityYieldable();
+            return ((IYieldStatement)_coroutine).UnityYieldable();
         }
 
         public object UnityYieldable(MonoBehaviour runner)
         {
-            return ((IYieldStatement)_onComplete).UnityYieldable(runner);
+            return ((IYieldStatement)_coroutine).UnityYieldable(runner);
         }
 
         public object IXBEROYieldable()
         {
-            return _onComplete.IXBEROYieldable();
+            return _coroutine.IXBEROYieldable();
         }
 
         private IEnumerator<IYieldStatement> InternalRoutine(IEnumerator<IYieldStatement> coroutine)

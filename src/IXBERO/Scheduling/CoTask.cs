@@ -68,9 +68,9 @@ namespace IXBERO.Scheduling
 			// Clearing the flag alone ends InternalRoutine at its next step; the scheduler handle
 			// is stopped too so it drops the routine now.
 			_running = false;
-			if (_onComplete != null)
+			if (_coroutine != null)
 			{
-				_onComplete.Stop();
+				_coroutine.Stop();
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace IXBERO.Scheduling
 		{
 			//For UnityScheduler this will implicitly call CreateScheduleExecutor
 			_running = true;
-			_onComplete = scheduler.StartCoroutine(_routine);
+			_coroutine = scheduler.StartCoroutine(_routine);
 		}
 
 		public void Pause()
@@ -92,17 +92,17 @@ namespace IXBERO.Scheduling
 
 		public object UnityYieldable()
 		{
-			return ((IYieldStatement)_onComplete).UnityYieldable();
+			return ((IYieldStatement)_coroutine).UnityYieldable();
 		}
 
 		public object UnityYieldable(UnityEngine.MonoBehaviour runner)
 		{
-			return ((IYieldStatement)_onComplete).UnityYieldable(runner);
+			return ((IYieldStatement)_coroutine).UnityYieldable(runner);
 		}
 
 		public object IXBEROYieldable()
 		{
-			return _onComplete.IXBEROYieldable();
+			return _coroutine.IXBEROYieldable();
 		}
 
 		private IEnumerator<IYieldStatement> InternalRoutine(IEnumerator<IYieldStatement> coroutine)
@@ -146,7 +146,7 @@ namespace IXBERO.Scheduling
 		private bool _paused;
 		private TError _error;
 		private IEnumerator<IYieldStatement> _routine;
-		private ICoroutine _onComplete;
+		private ICoroutine _coroutine;
 	}
 }
 #pragma warning restore 612

@@ -352,28 +352,28 @@ namespace IXBERO.Scheduling {
                     }
                 }
             } else {
-                // Go up the food chain
-                IEnumerator parent = null;
-                bool parentHadOnlyChildren = false;
+                // Go down the food chain
+                IEnumerator child = null;
+                bool childHadOnlyParent = false;
 
-                // The keys here are children, so the code looks for the child this routine waits
-                // on; break is needed because the dictionary is changed below.
-                foreach (IEnumerator potentialParent in _parents.Keys) {
-                    if (_parents[potentialParent].Contains(routine)) {
-                        parent = potentialParent; // Found it
+                // The child this routine waits on; break is needed because the dictionary is
+                // changed below.
+                foreach (IEnumerator potentialChild in _parents.Keys) {
+                    if (_parents[potentialChild].Contains(routine)) {
+                        child = potentialChild; // Found it
 
-                        if (_parents[potentialParent].Count > 1) {
-                            _parents[potentialParent].Remove(routine);
+                        if (_parents[potentialChild].Count > 1) {
+                            _parents[potentialChild].Remove(routine);
                         }
                         else {
-                            parentHadOnlyChildren = true;
+                            childHadOnlyParent = true;
                         }
 
                         break;
                     }
                 }
 
-                if (parent == null) {
+                if (child == null) {
                     // This is most likely because a routine yielded another IEnumerator twice. A bug that can only really be trapped by the developer.
                     UnityEngine.Debug.LogWarning("Unable to find routine in _parents");
 
@@ -382,12 +382,12 @@ namespace IXBERO.Scheduling {
 
                 // When this routine was the child's only parent, the orphaned child is stopped
                 // too, and so on down the chain.
-                if (parentHadOnlyChildren) {
-                    _parents.Remove(parent);
+                if (childHadOnlyParent) {
+                    _parents.Remove(child);
 
-                    bool wasRunning = Routines.Remove(parent);
+                    bool wasRunning = Routines.Remove(child);
 
-                    CleanupRoutine(parent, wasRunning, false);
+                    CleanupRoutine(child, wasRunning, false);
                 }
 
                 // Either way the routines waiting on this one go on
