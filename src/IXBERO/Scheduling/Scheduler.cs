@@ -42,14 +42,14 @@ namespace IXBERO.Scheduling {
 
                 object yielded = routine.Current;
                 if (yielded != null) {
-                    if ((yielded is double)) {
+                    if (yielded is double) {
                         // Timers sort by wake time, so the first one still waiting means every
                         // later one is too.
                         if (TimeLeft(routine) > 0d) {
                             // If this routine's still waiting, then the ones after must be too
                             break;
                         }
-                    } else if ((yielded is WWW)) {
+                    } else if (yielded is WWW) {
                         WWW www = (WWW)yielded;
 
                         if (!www.isDone) {
@@ -86,7 +86,7 @@ namespace IXBERO.Scheduling {
                 if (y != null)
                     return -1; // x first
 
-            } else if ((x is double || y is double)) {
+            } else if (x is double || y is double) {
 
                 // Not that this accounts for a weird situation when there
                 // are two doubles with Mathf.Infinity as their value.
